@@ -1,0 +1,29 @@
+namespace Artemis.Services;
+
+using MessagesModels;
+
+
+/// <summary>
+/// Sends change messages used by cloud synchronisation.
+/// </summary>
+public interface INotifyService
+{
+    /// <summary>
+    /// Wysyłanie wiadomości o zmianie w obiekcie bazy danych
+    /// </summary>
+    /// <param name="entityChangeMessage"></param>
+    /// <returns></returns>
+    Task<bool> Send(EntityChangeMessage entityChangeMessage);
+
+    /// <summary>
+    /// Wysyłanie wiadomości o wykonaniu zadania synchronizacji
+    /// </summary>
+    /// <param name="entityChangeMessage"></param>
+    /// <returns></returns>
+    Task<bool> Send(RunJobSyncMessage entityChangeMessage);
+
+    /// <summary>
+    /// Czy system pozwala na synchronizację z wykorzystaniem wiadomości do chmury
+    /// </summary>
+    bool AllowCloudSync { get; }
+}

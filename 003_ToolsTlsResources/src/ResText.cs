@@ -1,0 +1,8 @@
+namespace Tools.TlsResources;
+
+/// <summary>
+/// Declares no members; keyed message lookups live in Tools2Lang's static properties.
+/// </summary>
+public class ResText
+{
+}

@@ -1,0 +1,29 @@
+using Artemis.App.Properties;
+using Microsoft.Maui.Controls.Xaml;
+using System.Globalization;
+
+namespace Artemis.App.Helpers;
+
+public class BoolToColorConverter : IValueConverter, IMarkupExtension
+{
+    /// <summary>
+    /// Null, non-bool or false values all give gray; only true gives green.
+    /// </summary>
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        var list = value as bool?;
+        if (list == null || !list.Value)
+            list = false;
+        return list.Value ? Colors.Green : Colors.Gray;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotImplementedException();
+    }
+
+    public object ProvideValue(IServiceProvider serviceProvider)
+    {
+        return this;
+    }
+}

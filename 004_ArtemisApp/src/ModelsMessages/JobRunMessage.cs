@@ -1,0 +1,27 @@
+using Artemis.Data;
+using CommunityToolkit.Mvvm.Messaging.Messages;
+using Quartz;
+using System;
+
+namespace Artemis.App.ModelsMessages
+{
+    public class JobRunMessage : ValueChangedMessage<string>
+    {
+        /// <summary>
+        /// Only the job name is required. ProgressInfo and JobData may be null, and ForceRun
+        /// defaults to false.
+        /// </summary>
+        public JobRunMessage(string jobName, bool forceRun = false,
+            IProgress<ProgressInfo> progressInfo = null, JobDataMap jobData = null) : base(jobName)
+        {
+            ProgressInfo = progressInfo;
+            ForceRun = forceRun;
+            JobData = jobData;
+        }
+
+        public IProgress<ProgressInfo> ProgressInfo { get; }
+        public bool ForceRun { get; }
+        public JobDataMap JobData { get; }
+
+    }
+}

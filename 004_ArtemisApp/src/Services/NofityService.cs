@@ -1,0 +1,88 @@
+namespace Artemis.App.Services;
+
+using System.Threading.Tasks;
+using Artemis.App.ModelsMessages;
+using Artemis.MessagesModels;
+using Artemis.Services;
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
+using Quartz;
+using Quartz.Util;
+using Artemis.App;
+using Artemis.Data;
+using Artemis.Shared.Data;
+using Artemis.App.Helpers;
+
+internal class NofityService : INotifyService
+{
+    public Task<bool> Send(EntityChangeMessage entityChangeMessage)
+    {
+        WeakReferenceMessenger.Default.Send(new NotifyEntityMessage(entityChangeMessage));
+        return Task.FromResult(true);
+    }
+
+    /// <summary>
+    /// Hybrid order jobs are skipped when the active tenant is local, yet the result is still true,
+    /// so callers see them as sent.
+    /// </summary>
+    public Task<bool> Send(RunJobSyncMessage entityChangeMessage)
+    {
+        if (IsHybridOrdersJob(entityChangeMessage.RunJobType) && IsActiveTenantLocal)
+        {
+            return Task.FromResult(true);
+        }
+
+        // Job types not listed here are ignored without error.
+        switch (entityChangeMessage.RunJobType)
+        {
+            case RunJobTypeEnum.SyncData:
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncDataOutbox", force: entityChangeMessage.Force));
+                break;
+            // Hybridne objednavky
+            case RunJobTypeEnum.HybridOrdersSync:
+                // pushOnly limits this run to sending; the full variant below omits it.
+                var dataMapHybridSync = new JobDataMap();
+                dataMapHybridSync.Add("pushOnly", true);
+                dataMapHybridSync.Add("quiet_log", true);
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridSync));
+                break;
+            case RunJobTypeEnum.HybridOrdersSyncFull:
+                var dataMapHybridFull = new JobDataMap();
+                dataMapHybridFull.Add("quiet_log", true);
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridFull));
+                break;
+            case RunJobTypeEnum.HybridOrdersPreparesRefresh:
+                var dataMapHybridPreparesRefresh = new JobDataMap();
+                dataMapHybridPreparesRefresh.Add("preparesRefresh", true);
+                dataMapHybridPreparesRefresh.Add("quiet_log", true);
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridPreparesRefresh));
+                break;
+            case RunJobTypeEnum.PrintQueueDispatch:
+                var dataMapPrintQueueDispatch = new JobDataMap();
+                dataMapPrintQueueDispatch.Add("quiet_log", true);
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("PrintQueueDispatchJob", force: true, data: dataMapPrintQueueDispatch));
+                break;
+            case RunJobTypeEnum.SyncVersionsCheck:
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: entityChangeMessage.Force));
+                break;
+            case RunJobTypeEnum.SyncVersionsCheckFull:
+                var dataMap = new JobDataMap();
+                dataMap.Add("full", true);
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: true, data: dataMap));
+                break;
+        }
+        return Task.FromResult(true);
+    }
+
+    private static bool IsHybridOrdersJob(RunJobTypeEnum type) =>
+        type is RunJobTypeEnum.HybridOrdersSync or RunJobTypeEnum.HybridOrdersSyncFull or RunJobTypeEnum.HybridOrdersPreparesRefresh;
+
+    /// <summary>
+    /// False when no service provider or tenant context is registered, so hybrid jobs are then
+    /// sent.
+    /// </summary>
+    private static bool IsActiveTenantLocal =>
+        AppServices.ServiceProvider?.GetService<ITenantContext>()?.IsActiveTenantLocal == true;
+
+    public bool AllowCloudSync => Settings.AllowCloudSync;
+}
