@@ -295,12 +295,12 @@ namespace Callisto.Api.Core
     {
       // Ping is the only GET call and sends no parameters, so the device id and name are not
       // included.
-      return CreateApiRequest<ApiResponseBase>($"{_apiUrl}/api/Ping", HttpMethod.GET);
+      return CreateApiRequest<ApiResponseBase>($"{_apiUrl}/api/Ping", HttpMethod.GET, (UrlParamsDictionary)null);
     }
 
     public async Task<ApiResponse<ApiResponseBase>> PingAsync()
     {
-      return await CreateApiRequestAsync<ApiResponseBase>($"{_apiUrl}/api/Ping", HttpMethod.GET).ConfigureAwait(false);
+      return await CreateApiRequestAsync<ApiResponseBase>($"{_apiUrl}/api/Ping", HttpMethod.GET, (UrlParamsDictionary)null).ConfigureAwait(false);
     }
 
     public ApiResponse<ApiResponseBase> SetPhoneState(string accessToken, int state, string phoneNo, int phoneDirection)
@@ -522,7 +522,7 @@ namespace Callisto.Api.Core
             if (request.CookieContainer == null)
               request.CookieContainer = new CookieContainer();
             if (!string.IsNullOrWhiteSpace(sessionId))
-              request.CookieContainer.Add(new Cookie(AspNetCookieName, sessionId) { HttpOnly = true, Domain = request.RequestUri.Authority });
+              request.CookieContainer.Add(new Cookie(AspNetCookieName, sessionId) { HttpOnly = true, Domain = request.RequestUri.Host });
           }
           catch
           {
@@ -683,7 +683,7 @@ namespace Callisto.Api.Core
             if (request.CookieContainer == null)
               request.CookieContainer = new CookieContainer();
             if (!string.IsNullOrWhiteSpace(sessionId))
-              request.CookieContainer.Add(new Cookie(AspNetCookieName, sessionId) { HttpOnly = true, Domain = request.RequestUri.Authority });
+              request.CookieContainer.Add(new Cookie(AspNetCookieName, sessionId) { HttpOnly = true, Domain = request.RequestUri.Host });
           }
           catch
           {

@@ -1,5 +1,4 @@
 using Artemis.App.Helpers;
-using Artemis.Models;
 using Artemis.App.ModelsMessages;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
@@ -138,7 +137,7 @@ namespace Artemis.App
         /// </summary>
         private static void ApplyWebLikeInputBorder(TextBox textBox)
         {
-            void SetBrush(string key, Windows.UI.Color color)
+            void SetBrush(string key, global::Windows.UI.Color color)
                 => textBox.Resources[key] = new Microsoft.UI.Xaml.Media.SolidColorBrush(color);
 
             try
@@ -146,11 +145,11 @@ namespace Artemis.App
                 bool light = Application.Current?.RequestedTheme == AppTheme.Light;
                 // The light theme uses a darker gray (110) and the dark theme a lighter one (172),
                 // so the border stays visible on either background.
-                var border = light ? Windows.UI.Color.FromArgb(255, 110, 110, 110) : Windows.UI.Color.FromArgb(255, 172, 172, 172);
-                var borderHover = Windows.UI.Color.FromArgb(255, 255, 165, 73);
+                var border = light ? global::Windows.UI.Color.FromArgb(255, 110, 110, 110) : global::Windows.UI.Color.FromArgb(255, 172, 172, 172);
+                var borderHover = global::Windows.UI.Color.FromArgb(255, 255, 165, 73);
                 // Hover is always orange 255,165,73. Focus uses that same orange in the light
                 // theme and a darker orange, 193,95,46, in the dark theme.
-                var borderFocus = light ? borderHover : Windows.UI.Color.FromArgb(255, 193, 95, 46);
+                var borderFocus = light ? borderHover : global::Windows.UI.Color.FromArgb(255, 193, 95, 46);
 
                 // These keys replace the theme resources of the TextBox template for this control
                 // only. The template reads them for its pointer-over, focused and disabled states.
@@ -203,7 +202,7 @@ namespace Artemis.App
                 // when it is Stopped, so repeated calls don't restart it.
                 await MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    if (Services.SyncJobServiceState() == ServiceState.Stopped)
+                    if (Services.SyncJobServiceState() == ServiceStateEnum.Stoped)
                         Services.SyncJobServiceAction(ServiceAction.Start);
                 }).ConfigureAwait(false);
             }

@@ -1,6 +1,5 @@
 using Artemis.Shared.Data;
 
-using Sarah.DbEntityModels.Classes;
 
 
 namespace Artemis.MessagesModels

@@ -1,4 +1,3 @@
-using Sarah.DbEntityModels.Classes;
 
 namespace Artemis.Services
 {

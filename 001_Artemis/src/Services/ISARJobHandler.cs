@@ -1,4 +1,4 @@
-using Artemis.Shared.API;
+using Artemis.Shared.Api;
 using Newtonsoft.Json;
 using Sarah;
 using System.Threading;

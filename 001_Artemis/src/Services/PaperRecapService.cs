@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 
-using Sarah.DbEntityModels.Classes;
 using Sarah.Models;
 namespace Artemis.Services;
 

@@ -7,5 +7,10 @@ namespace Artemis.Services
     {
         Utf8,
         Windows1250,
+        /// <summary>
+        /// UTF-8 z dodanym BOM - preferuje np. Excel przy CSV.
+        /// </summary>
+        Utf8WithBom,
+        Win1250 = Windows1250,
     }
 }

@@ -1,24 +1,6 @@
 namespace Artemis.Services
 {
     /// <summary>
-    /// Kodowanie tekstu przekazywanego do udostępnienia jako plik.
-    /// </summary>
-    public enum ShareFileEncoding
-    {
-        /// <summary>
-        /// Zwykłe UTF-8 bez BOM - domyślne kodowanie tekstów.
-        /// </summary>
-        Utf8 = 0,
-
-
-        /// <summary>
-        /// UTF-8 z dodanym BOM - preferuje np. Excel przy CSV.
-        /// </summary>
-        Utf8WithBom = 1
-    }
-
-
-    /// <summary>
     /// Usługa przekazywania tekstów do udostępnienia jako plików - Udostępnij / Zapisz do plików.
     /// </summary>
     public interface IShareFileService

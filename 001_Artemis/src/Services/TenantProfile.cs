@@ -13,4 +13,8 @@ namespace Artemis.Services
         Store,
         Restaurant,
     }
+
+    public class TenantProfile
+    {
+    }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using Artemis.App.ModelsMessages;
-using Artemis.App.Views.HomeMenu;
 
 public class NavigationService : INavigationService
 {

@@ -1,0 +1,6 @@
+namespace Artemis.Bussiness.Data
+{
+    public class ArtSearchResult<T>
+    {
+    }
+}

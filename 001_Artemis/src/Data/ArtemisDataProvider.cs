@@ -1,0 +1,62 @@
+using SQLite;
+
+namespace Artemis.Data
+{
+    /// <summary>
+    /// The program's local SQLite database (sqlite-net). The schema version of a database is kept
+    /// in its user_version.
+    /// </summary>
+    public class ArtemisDataProvider : IArtemisDataProvider
+    {
+        /// <summary>
+        /// Schema version this code works with; the same number BackupDataService writes into
+        /// backups. A database with a lower version must be migrated first.
+        /// </summary>
+        public const int DbSchemaVersion = 0;
+
+        private readonly string _databasePath;
+
+        public ArtemisDataProvider(string databasePath)
+        {
+            _databasePath = databasePath;
+        }
+
+        public async Task<bool> IsMigrationDatabaseRequired()
+        {
+            // No database yet means nothing to migrate.
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return false;
+
+            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            try
+            {
+                var version = await connection.ExecuteScalarAsync<int>("PRAGMA user_version;").ConfigureAwait(false);
+                return version < DbSchemaVersion;
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<ApplicationSettings> GetApplicationSettings()
+        {
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return new ApplicationSettings();
+
+            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            try
+            {
+                var exists = await connection.ExecuteScalarAsync<int>(
+                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", "ApplicationSettings").ConfigureAwait(false);
+                if (exists == 0)
+                    return new ApplicationSettings();
+                return await connection.Table<ApplicationSettings>().FirstOrDefaultAsync().ConfigureAwait(false) ?? new ApplicationSettings();
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+    }
+}

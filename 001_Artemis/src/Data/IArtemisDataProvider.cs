@@ -1,0 +1,18 @@
+namespace Artemis.Data
+{
+    /// <summary>
+    /// Access to the program's local database.
+    /// </summary>
+    public interface IArtemisDataProvider
+    {
+        /// <summary>
+        /// True when the database must be upgraded before the program may work with it.
+        /// </summary>
+        Task<bool> IsMigrationDatabaseRequired();
+
+        /// <summary>
+        /// The venue's settings; defaults when the database holds none yet.
+        /// </summary>
+        Task<ApplicationSettings> GetApplicationSettings();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Artemis.Data
+{
+    public class ProgressInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Artemis.MessagesModels
+{
+    public class EntityChangeMessage
+    {
+    }
+}

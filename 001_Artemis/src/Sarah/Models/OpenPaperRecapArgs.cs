@@ -1,0 +1,6 @@
+namespace Sarah.Models
+{
+    public class OpenPaperRecapArgs
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sarah
+{
+    public class SarahJob
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Artemis.Services
+{
+    public class Language
+    {
+    }
+}

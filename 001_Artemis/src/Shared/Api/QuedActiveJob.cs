@@ -1,0 +1,6 @@
+namespace Artemis.Shared.Api
+{
+    public class QuedActiveJob<T>
+    {
+    }
+}

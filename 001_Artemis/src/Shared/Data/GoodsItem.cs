@@ -1,0 +1,6 @@
+namespace Artemis.Shared.Data
+{
+    public class GoodsItem
+    {
+    }
+}

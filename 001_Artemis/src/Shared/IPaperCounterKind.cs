@@ -1,0 +1,6 @@
+namespace Artemis.Shared
+{
+    public interface IPaperCounterKind
+    {
+    }
+}

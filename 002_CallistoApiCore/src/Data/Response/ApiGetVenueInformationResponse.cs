@@ -1,0 +1,6 @@
+namespace Callisto.Api.Data.Response
+{
+  public class ApiGetVenueInformationResponse : ApiResponseBase
+  {
+  }
+}

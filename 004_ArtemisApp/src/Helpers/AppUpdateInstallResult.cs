@@ -1,0 +1,8 @@
+namespace Artemis.App.Helpers;
+
+public enum AppUpdateInstallResult
+{
+    Failed,
+    PendingRestart,
+    RestartRequired,
+}

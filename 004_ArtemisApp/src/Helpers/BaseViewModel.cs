@@ -1,0 +1,35 @@
+using System.Diagnostics;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+namespace Artemis.App.Helpers;
+
+/// <summary>
+/// Base of the app's view models: help and messages for the user shown by the page.
+/// </summary>
+public abstract partial class BaseViewModel : ObservableObject
+{
+    /// <summary>Help page of the view model; empty when it has none.</summary>
+    public virtual string HelpKeyRef => string.Empty;
+
+    public ICommand HelpCommand => _helpCommand ??= new AsyncRelayCommand(OpenHelpAsync);
+    private ICommand _helpCommand;
+
+    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : Browser.Default.OpenAsync(HelpKeyRef);
+
+    /// <summary>Raised for a message the page shows to the user.</summary>
+    public event EventHandler<DisplayMessageArgs> DisplayMessage;
+
+    public class DisplayMessageArgs : EventArgs
+    {
+        /// <summary>x:Name of the label that shows the message; empty shows a snackbar.</summary>
+        public string Key { get; set; }
+        public string KeyFocus { get; set; }
+        public string Message { get; set; }
+        public TraceEventType MessageType { get; set; } = TraceEventType.Information;
+        public TimeSpan? Timeout { get; set; }
+        public string? ActionButtonTitle { get; set; }
+        public Action? ActionButtonAction { get; set; }
+    }
+}

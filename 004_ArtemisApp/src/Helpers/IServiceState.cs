@@ -1,0 +1,13 @@
+using System.Collections.ObjectModel;
+
+namespace Artemis.App.Helpers;
+
+/// <summary>
+/// Platform services of the app: the sync-job scheduler and its job states.
+/// </summary>
+public interface IServiceState
+{
+    ServiceStateEnum SyncJobServiceState();
+    void SyncJobServiceAction(ServiceAction action);
+    ObservableCollection<JobDetailState> GetJobsDetailState(string filterGroup = null);
+}

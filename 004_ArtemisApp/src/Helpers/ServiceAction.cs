@@ -1,0 +1,7 @@
+namespace Artemis.App.Helpers;
+
+public enum ServiceAction
+{
+    Start,
+    Stop,
+}

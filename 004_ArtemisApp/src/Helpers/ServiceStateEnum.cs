@@ -1,0 +1,7 @@
+namespace Artemis.App.Helpers;
+
+public enum ServiceStateEnum
+{
+    Stoped,
+    Started,
+}

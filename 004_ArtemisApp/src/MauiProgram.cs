@@ -1,0 +1,31 @@
+using Artemis.App.Helpers;
+using Artemis.App.Platforms.Windows.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+
+namespace Artemis.App;
+
+public static class MauiProgram
+{
+    /// <summary>The app's service provider, set once the app is built.</summary>
+    public static IServiceProvider Services { get; private set; }
+
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder.UseMauiApp<App>();
+
+        var services = builder.Services;
+        services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
+        services.AddSingleton<AppShell>();
+        services.AddSingleton<Services.ApiServices>();
+        services.AddSingleton<Artemis.Services.IAnalyticsService, Services.AnalyticsService>();
+        services.AddSingleton<Services.INavigationService, Services.NavigationService>();
+        services.AddSingleton<ISyncJobService, SyncJobServiceWindows>();
+        services.AddSingleton<IServiceState, ServiceState>();
+
+        var app = builder.Build();
+        AppServices.ServiceProvider = Services = app.Services;
+        return app;
+    }
+}

@@ -1,0 +1,93 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using Artemis.App.Helpers;
+using Artemis.App.Jobs;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Quartz;
+using Quartz.Impl;
+
+namespace Artemis.App.Platforms.Windows.Services;
+
+/// <summary>
+/// Runs the sync jobs on a Quartz scheduler: registers each job from its static description,
+/// creates the jobs through the service provider and listens to their runs.
+/// </summary>
+internal class SyncJobServiceWindows : ISyncJobService
+{
+    private readonly IServiceProvider _serviceProvider;
+    private readonly ILogger<SyncJobServiceWindows> _logger;
+    private IScheduler _scheduler;
+
+    public SyncJobServiceWindows(IServiceProvider serviceProvider, ILogger<SyncJobServiceWindows> logger)
+    {
+        _serviceProvider = serviceProvider;
+        _logger = logger;
+    }
+
+    public ObservableCollection<JobDetailState> Jobs { get; } = new();
+
+    public IScheduler GetScheduler() => _scheduler;
+
+    public ServiceStateEnum GetServiceState()
+        => _scheduler is { IsStarted: true, IsShutdown: false } ? ServiceStateEnum.Started : ServiceStateEnum.Stoped;
+
+    public void ServiceAction(ServiceAction action)
+    {
+        // Quartz awaits without the caller's context, so waiting here on the UI thread is safe.
+        Task.Run(() => action == Artemis.App.Helpers.ServiceAction.Start ? StartAsync() : StopAsync()).GetAwaiter().GetResult();
+    }
+
+    private async Task StartAsync()
+    {
+        if (GetServiceState() == ServiceStateEnum.Started)
+            return;
+
+        var factory = new StdSchedulerFactory(new NameValueCollection
+        {
+            ["quartz.scheduler.instanceName"] = "ArtemisSyncJobs",
+            ["quartz.threadPool.maxConcurrency"] = "4",
+        });
+        var scheduler = await factory.GetScheduler();
+        scheduler.JobFactory = new ServiceProviderJobFactory(_serviceProvider);
+        scheduler.ListenerManager.AddJobListener(ActivatorUtilities.CreateInstance<JobEventsListener>(_serviceProvider));
+        scheduler.ListenerManager.AddTriggerListener(new InternetVetoTriggerListener());
+
+        Jobs.Clear();
+        await AddJobAsync(scheduler, TickTockJob.Key, typeof(TickTockJob), nameof(TickTockJob), false);
+
+        await scheduler.Start();
+        _scheduler = scheduler;
+        _logger.LogInformation("SyncJob sluzba spustena, jobov {Count}.", Jobs.Count);
+    }
+
+    private async Task StopAsync()
+    {
+        var scheduler = _scheduler;
+        _scheduler = null;
+        if (scheduler != null)
+            await scheduler.Shutdown(waitForJobsToComplete: false);
+        _logger.LogInformation("SyncJob sluzba zastavena.");
+    }
+
+    private Task AddJobAsync<TJob>(IScheduler scheduler) where TJob : IJob, IJobSyncBaseProperty
+        => AddJobAsync(scheduler, TJob.JobKey, typeof(TJob), TJob.JobDescription, TJob.JobIsInternetRequired, TJob.JobUseStoreDurably, TJob.SubscribeJobTag);
+
+    private async Task AddJobAsync(IScheduler scheduler, JobKey key, Type jobType, string description, bool requiresInternet,
+        bool storeDurably = true, Func<string, bool> subscribeJobTag = null)
+    {
+        var job = JobBuilder.Create(jobType)
+            .WithIdentity(key)
+            .WithDescription(description)
+            .StoreDurably(storeDurably)
+            .UsingJobData("requires_internet", requiresInternet)
+            .Build();
+        await scheduler.AddJob(job, replace: true, storeNonDurableWhileAwaitingScheduling: true);
+        Jobs.Add(new JobDetailState(key, description, subscribeJobTag));
+    }
+
+    /// <summary>
+    /// Sets the local backup trigger from the backup settings.
+    /// </summary>
+    internal static Task RescheduleLocalBackupAsync() => Task.CompletedTask;
+}
