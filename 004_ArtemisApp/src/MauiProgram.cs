@@ -18,7 +18,12 @@ public static class MauiProgram
         var services = builder.Services;
         services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
         services.AddSingleton<AppShell>();
+        services.AddSingleton<Artemis.Shared.Api.IAuthPerson, Artemis.Shared.Api.PersonService>();
         services.AddSingleton<Services.ApiServices>();
+        // The active venue's database; the venue changes only with a restart.
+        services.AddTransient<Artemis.Data.IArtemisDataProvider>(_ => new Artemis.Data.ArtemisDataProvider(
+            Path.Combine(TenantPaths.GetDbFolder(), TenantPaths.GetDataDbName(Settings.AppIdent))));
+        services.AddTransient<Artemis.Services.ISaleInitialService, Artemis.Services.SaleInitialService>();
         services.AddSingleton<Artemis.Services.IAnalyticsService, Services.AnalyticsService>();
         services.AddSingleton<Services.INavigationService, Services.NavigationService>();
         services.AddSingleton<ISyncJobService, SyncJobServiceWindows>();

@@ -1,4 +1,5 @@
 // Stand-in for the Windows head's application and window handlers: no platform views; the app's Quit() ends the head.
+using System.Reflection;
 using Microsoft.Maui.Handlers;
 
 namespace Head
@@ -17,5 +18,14 @@ namespace Head
     public sealed class HeadWindowHandler : WindowHandler
     {
         protected override object CreatePlatformElement() => new object();
+
+        // MAUI subscribes a window's alert manager only when its page gets a platform handler, which never
+        // happens here; like other hosts without page handlers, the head subscribes it when the window connects.
+        protected override void ConnectHandler(object platformView)
+        {
+            base.ConnectHandler(platformView);
+            var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(VirtualView);
+            alerts.GetType().GetMethod("Subscribe", Type.EmptyTypes).Invoke(alerts, null);
+        }
     }
 }

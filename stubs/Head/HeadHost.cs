@@ -24,6 +24,18 @@ namespace Head
 
         public void Start()
         {
+            try { StartApp(); }
+            catch (Exception e)
+            {
+                Console.WriteLine("[head] the app failed to start: " + e);
+                ExitCode = 1;
+                _ended = true;
+                _loop.Stop();
+            }
+        }
+
+        void StartApp()
+        {
             DispatcherProvider.SetCurrent(new HeadDispatcher(_loop));
             HeadEssentials.Install(_dataFolder, typeof(Artemis.App.MauiProgram).Assembly, () => _loop.IsUiThread, a => _loop.Post(a));
 
@@ -49,6 +61,7 @@ namespace Head
             // The Windows head raises these when its window first shows; Created is what runs Application.OnStart.
             ((IWindow)_window).Created();
             ((IWindow)_window).Activated();
+            _ = _screen.CurrentPage;
         }
 
         static void InitializeScopedServices(IMauiContext context) =>

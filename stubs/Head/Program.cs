@@ -3,11 +3,16 @@ namespace Head
 {
     public static class Program
     {
-        public static int Main(string[] args)
+        public static void Main(string[] args)
         {
             var at = Array.IndexOf(args, "--data");
             var data = Path.GetFullPath(at >= 0 && at + 1 < args.Length ? args[at + 1] : ".artemis-data");
             Directory.CreateDirectory(data);
+            // --set Key=Value writes a preference before the app starts (e.g. the server address).
+            var preferences = new HeadPreferences(data);
+            for (var i = 0; i + 1 < args.Length; i++)
+                if (args[i] == "--set" && args[i + 1].IndexOf('=') is var eq and > 0)
+                    preferences.Set(args[i + 1][..eq], args[i + 1][(eq + 1)..], null);
 
             var loop = new UiLoop();
             var host = new HeadHost(loop, data);
@@ -16,6 +21,7 @@ namespace Head
             var input = new Thread(() =>
             {
                 string line;
+                loop.WaitIdle();
                 while ((line = Console.In.ReadLine()) != null)
                 {
                     var command = line;
@@ -28,7 +34,8 @@ namespace Head
             input.Start();
 
             loop.Run(host.Render);
-            return host.ExitCode;
+            // Threads the app started (jobs, log sinks) must not keep the process alive once its window is gone.
+            Environment.Exit(host.ExitCode);
         }
     }
 }

@@ -1,13 +1,16 @@
 // Stand-in server for the maker's cloud: its state (users, devices, tokens, sessions, logs) kept in the data folder.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace Stubs.Server;
 
 public class CloudState
 {
-    private static readonly JsonSerializerOptions Json = new() { WriteIndented = true, PropertyNameCaseInsensitive = true };
+    private static readonly JsonSerializerOptions Json = new() { WriteIndented = true, PropertyNameCaseInsensitive = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+    /// <summary>Relaxed escaping for answers and log lines, so names with accents stay readable.</summary>
+    public static readonly JsonSerializerOptions Plain = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     private readonly string _usersPath;
     private readonly string _tokensPath;
     private readonly Dictionary<string, TokenRecord> _tokens;
@@ -175,7 +178,7 @@ public class CloudState
                 entry["DataFile"] = id + ".txt";
             }
             File.AppendAllText(Path.Combine(DataDir, "logs", $"events-{DateTime.UtcNow:yyyy-MM-dd}.jsonl"),
-                JsonSerializer.Serialize(entry) + Environment.NewLine);
+                JsonSerializer.Serialize(entry, Plain) + Environment.NewLine);
         }
         return id;
     }

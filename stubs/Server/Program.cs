@@ -204,11 +204,11 @@ IResult Answer(object body, string message)
     var node = body as JsonObject ?? JsonSerializer.SerializeToNode(body).AsObject();
     node["Success"] = true;
     node["Message"] = message;
-    return Results.Content(node.ToJsonString(), "application/json");
+    return Results.Content(node.ToJsonString(CloudState.Plain), "application/json");
 }
 
 IResult Fail(int status, string message) =>
-    Results.Content(new JsonObject { ["Success"] = false, ["Message"] = message }.ToJsonString(), "application/json", null, status);
+    Results.Content(new JsonObject { ["Success"] = false, ["Message"] = message }.ToJsonString(CloudState.Plain), "application/json", null, status);
 
 async Task<IFormCollection> Form(HttpRequest req) => req.HasFormContentType ? await req.ReadFormAsync() : FormCollection.Empty;
 

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Quartz;
 
 namespace Artemis.App.Helpers;
 
@@ -10,4 +11,5 @@ public interface IServiceState
     ServiceStateEnum SyncJobServiceState();
     void SyncJobServiceAction(ServiceAction action);
     ObservableCollection<JobDetailState> GetJobsDetailState(string filterGroup = null);
+    IScheduler GetScheduler();
 }

@@ -34,6 +34,7 @@ public static class PopupExtensions
         }
 
         popup.Host = host;
+        popup.HostNavigation = page.Navigation;
         await page.Navigation.PushModalAsync(host, false);
         await popup.Closed.Task;
     }

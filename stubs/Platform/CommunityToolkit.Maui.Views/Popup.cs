@@ -10,6 +10,8 @@ public class Popup : ContentView
 
     internal Page Host { get; set; }
 
+    internal INavigation HostNavigation { get; set; }
+
     /// <summary>Closes the modal page that shows this popup.</summary>
     public async Task CloseAsync()
     {
@@ -19,8 +21,8 @@ public class Popup : ContentView
         Host = null;
         try
         {
-            if (host.Navigation.ModalStack.Contains(host))
-                await host.Navigation.PopModalAsync(false);
+            if (HostNavigation.ModalStack.LastOrDefault() == host)
+                await HostNavigation.PopModalAsync(false);
         }
         finally
         {

@@ -1,0 +1,47 @@
+using Head;
+
+namespace Artemis.App.Tests;
+
+/// <summary>
+/// The app started once for the test run, as the head starts it, on its own UI thread.
+/// </summary>
+public sealed class AppFixture : IDisposable
+{
+    public string DataFolder { get; } = Directory.CreateTempSubdirectory("artemis-app-").FullName;
+    public UiLoop Loop { get; } = new();
+
+    public AppFixture()
+    {
+        // A dark theme preference and debug logging are set before the start.
+        var preferences = new HeadPreferences(DataFolder);
+        preferences.Set("AppThemePreference", 2, null);
+        preferences.Set("DebugMode", true, null);
+
+        var host = new HeadHost(Loop, DataFolder);
+        Loop.Post(host.Start);
+        new Thread(() => Loop.Run(() => { })) { IsBackground = true, Name = "ui" }.Start();
+        Loop.WaitIdle();
+    }
+
+    public string AppData => Path.Combine(DataFolder, "AppData");
+
+    public T Ui<T>(Func<T> func)
+    {
+        T result = default;
+        Loop.Send(_ => result = func(), null);
+        return result;
+    }
+
+    public static async Task<bool> WaitUntil(Func<bool> condition, int seconds = 20)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(100))
+            if (condition())
+                return true;
+        return condition();
+    }
+
+    public void Dispose() { }
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture> { }

@@ -1,0 +1,57 @@
+using Artemis.App.Helpers;
+using Artemis.App.Jobs;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Quartz;
+
+namespace Artemis.App.Tests;
+
+[Collection("app")]
+public class StartTests(AppFixture app)
+{
+    [Fact]
+    public async Task Start_runs_OnStart_jobs_and_starts_the_sync_service()
+    {
+        // OnStart tracked the start in the usage file and started the scheduler.
+        var usageDir = Path.Combine(app.AppData, "usage");
+        Assert.True(await AppFixture.WaitUntil(() => Directory.Exists(usageDir)
+            && Directory.EnumerateFiles(usageDir).Any(f => File.ReadAllText(f).Contains("app.start"))));
+        Assert.True(await AppFixture.WaitUntil(() => App.Services.SyncJobServiceState() == ServiceStateEnum.Started));
+
+        // Logging goes to the log folder.
+        LogTools.FlushLogs();
+        Assert.True(await AppFixture.WaitUntil(() => Directory.EnumerateFiles(LogTools.LogDir, "log_*.log").Any()));
+    }
+
+    [Fact]
+    public void Theme_preference_is_applied_at_start()
+    {
+        Assert.Equal(AppTheme.Dark, app.Ui(() => Application.Current.UserAppTheme));
+    }
+
+    [Fact]
+    public void Restart_is_required_only_for_another_tenant_than_the_boot_tenant()
+    {
+        App.BootTenantId = null;
+        Assert.False(App.RequiresRestartToActivate("a"));
+        App.BootTenantId = "ABC";
+        Assert.False(App.RequiresRestartToActivate("abc"));
+        Assert.True(App.RequiresRestartToActivate("xyz"));
+        Assert.True(App.RequiresRestartToActivate(null));
+        App.BootTenantId = null;
+    }
+
+    [Fact]
+    public async Task Triggered_job_runs_and_its_state_is_recorded()
+    {
+        Assert.True(await AppFixture.WaitUntil(() => App.Services.SyncJobServiceState() == ServiceStateEnum.Started));
+        var state = App.Services.GetJobsDetailState().Single(j => j.JobKey.Equals(TickTockJob.Key));
+
+        await App.Services.GetScheduler().TriggerJob(TickTockJob.Key);
+
+        Assert.True(await AppFixture.WaitUntil(() => state.JobSate == JobStateEnum.Running));
+        Assert.NotNull(state.StartRun);
+        Assert.True(await AppFixture.WaitUntil(() => state.JobSate == JobStateEnum.Completed, 30));
+        Assert.NotNull(state.Duration);
+    }
+}
