@@ -18,6 +18,7 @@ public static class MauiProgram
         var services = builder.Services;
         services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
         services.AddSingleton<AppShell>();
+        services.AddSingleton<Artemis.Services.ITenantContext>(_ => new Artemis.Services.TenantContext(TenantPaths.GetTenantsFilePath()));
         services.AddSingleton<Artemis.Shared.Api.IAuthPerson, Artemis.Shared.Api.PersonService>();
         services.AddSingleton<Services.ApiServices>();
         // The active venue's database; the venue changes only with a restart.
