@@ -1,0 +1,13 @@
+using Artemis.Shared.Data;
+
+namespace Artemis.Shared.Api
+{
+    /// <summary>
+    /// A successful login: the user and the credentials it got.
+    /// </summary>
+    public class LoginUserCredentials
+    {
+        public User User { get; set; }
+        public CredentialsTokenBase UserCredentials { get; set; }
+    }
+}
