@@ -144,25 +144,15 @@ public class CloudState
         }
     }
 
-    /// <summary>What the token answers carry (the names of the client's CredentialsTokenBase).</summary>
-    public object TokenAnswer(TokenRecord access)
+    /// <summary>What the token answers carry: the fields of the client's token response (and its CredentialsTokenBase).</summary>
+    public object TokenAnswer(TokenRecord access) => new
     {
-        var user = User(access.UserGuid);
-        return new
-        {
-            Guid = access.UserGuid ?? access.DeviceId,
-            Venue.AppIdent,
-            AccessToken = access.Token,
-            RefreshToken = access.Pair,
-            TokenType = "bearer",
-            ExpiresIn = (long)(access.ExpiresUtc - DateTime.UtcNow).TotalSeconds,
-            TokenExpiration = new DateTimeOffset(access.ExpiresUtc).ToUnixTimeSeconds(),
-            access.DeviceId,
-            user?.UserName,
-            user?.DisplayName,
-            user?.Role
-        };
-    }
+        Guid = access.UserGuid ?? access.DeviceId,
+        Venue.AppIdent,
+        AccessToken = access.Token,
+        RefreshToken = access.Pair,
+        TokenExpiration = new DateTimeOffset(access.ExpiresUtc).ToUnixTimeSeconds()
+    };
 
     /// <summary>Appends the event to logs/events-yyyy-MM-dd.jsonl; its data (crash report, support log part) goes to logs/{id}.txt.</summary>
     public string WriteLog(Dictionary<string, object> entry, string data)

@@ -98,16 +98,16 @@ app.MapPost("/api/RegisterDevice", async (HttpRequest req) =>
     var device = state.RegisterDevice(deviceId, Field(f, "device_name"), tok.UserGuid, req.Headers.UserAgent.ToString());
     var answer = JsonSerializer.SerializeToNode(state.TokenAnswer(state.Issue(null, deviceId))).AsObject();
     answer["DeviceName"] = device.Name;
-    answer["Registered"] = new DateTimeOffset(device.Registered).ToUnixTimeSeconds();
     return Answer(answer, "Device registered");
 });
 
+// A new name comes with the device's new User-Agent (it starts with the name), kept with it.
 app.MapPost("/api/UpdateDevice/SetName", async (HttpRequest req) =>
 {
     var (f, tok, err) = await Auth(req);
     var name = Field(f, "device_name");
     return err ?? (name == null ? Fail(400, "device_name is required")
-        : ForDevice(tok, f, d => d.Name = name, d => new { d.DeviceId, d.Name }, "Device name stored"));
+        : ForDevice(tok, f, d => { d.Name = name; d.UserAgent = req.Headers.UserAgent.ToString(); }, d => new { d.DeviceId, d.Name }, "Device name stored"));
 });
 
 app.MapPost("/api/UpdateDevice/SetDeviceConfiguration", async (HttpRequest req) =>

@@ -2,5 +2,6 @@ namespace Callisto.Api.Data.Response
 {
   public class ApiGetVenueInformationResponse : ApiResponseBase
   {
+    public string Name { get; set; }
   }
 }
