@@ -21,6 +21,8 @@ public static class MauiProgram
         services.AddSingleton<Artemis.Services.ITenantContext>(_ => new Artemis.Services.TenantContext(TenantPaths.GetTenantsFilePath()));
         services.AddSingleton<Artemis.Shared.Api.IAuthPerson, Artemis.Shared.Api.PersonService>();
         services.AddSingleton<Services.ApiServices>();
+        // The device's API credentials (device token), read by ApiServices.
+        services.AddSingleton<Artemis.Shared.Api.IApiConfigBaseProvider, DeviceSettings>();
         // The active venue's database; the venue changes only with a restart.
         services.AddTransient<Artemis.Data.IArtemisDataProvider>(_ => new Artemis.Data.ArtemisDataProvider(
             Path.Combine(TenantPaths.GetDbFolder(), TenantPaths.GetDataDbName(Settings.AppIdent))));

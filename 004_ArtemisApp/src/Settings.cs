@@ -48,4 +48,7 @@ public static class Settings
     public static double WindowHeight { get => Get(nameof(WindowHeight), 0d); set => Set(nameof(WindowHeight), value); }
     public static bool WindowIsMaximized { get => Get(nameof(WindowIsMaximized), false); set => Set(nameof(WindowIsMaximized), value); }
     public static bool DesktopShortcutCreated { get => Get(nameof(DesktopShortcutCreated), false); set => Set(nameof(DesktopShortcutCreated), value); }
+    public static string SarahUrlEndpoint { get => Get(nameof(SarahUrlEndpoint), string.Empty); set => Set(nameof(SarahUrlEndpoint), value); }
+    public static bool SarahLanDiscovery { get => Get(nameof(SarahLanDiscovery), false); set => Set(nameof(SarahLanDiscovery), value); }
+    public static string DbGuid { get => Get(nameof(DbGuid), string.Empty); set => Set(nameof(DbGuid), value); }
 }

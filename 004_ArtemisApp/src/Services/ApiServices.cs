@@ -29,6 +29,7 @@ public class ApiServices
 
     private readonly IAuthPerson _personService;
     private ApiRequest _coreRequest = null!;
+    private string? _coreRequestUrl;
     private static string? _screenInfoCache;
 
     /// <summary>Timeout dedicado para envio de log de suporte.</summary>
@@ -47,11 +48,11 @@ public class ApiServices
     {
         get
         {
-            // Built lazily on first use, so URL, app ident and device id are read then; later
-            // changes to them are not picked up unless the request is replaced.
-            if (_coreRequest == null)
+            // Built lazily on first use, so URL, app ident and device id are read then; it is
+            // rebuilt when the service URL changes, as LogRequest is.
+            if (_coreRequest == null || !string.Equals(_coreRequestUrl, URL, StringComparison.OrdinalIgnoreCase))
             {
-                _coreRequest = new ApiRequest(URL, AppIdent, DeviceID);
+                _coreRequest = new ApiRequest(_coreRequestUrl = URL, AppIdent, DeviceID);
                 SetUserAgent(_coreRequest);
             }
             return _coreRequest;
