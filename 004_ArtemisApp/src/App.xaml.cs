@@ -217,6 +217,7 @@ namespace Artemis.App
             base.OnStart();
 
             Trace.WriteLine("*****App Started*****");
+            BootTenantId = AppServices.ServiceProvider?.GetService<Artemis.Services.ITenantContext>()?.ActiveTenantId;
 
             AppServices.ServiceProvider?.GetService<Artemis.Services.IAnalyticsService>()?.TrackUsage("app.start");
             CrashReporter.SendPendingInBackground();

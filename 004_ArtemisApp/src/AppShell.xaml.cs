@@ -1,12 +1,31 @@
+using Artemis.App.Helpers;
 using Microsoft.Maui.Networking;
 
 namespace Artemis.App;
 
 public partial class AppShell : Shell
 {
+    /// <summary>Text keys of the menu items' titles, by route.</summary>
+    private static readonly Dictionary<string, string> MenuTitleKeys = new()
+    {
+        ["SetupHomePage"] = "TitleSetupHome",
+    };
+
     public AppShell()
     {
         InitializeComponent();
+        Routing.RegisterRoute(nameof(Views.Setup.SetupInitDbWizardPage), typeof(Views.Setup.SetupInitDbWizardPage));
+        UpdateMenuUI();
+    }
+
+    /// <summary>
+    /// Sets the menu items' titles in the current language; called again after the language changed.
+    /// </summary>
+    public void UpdateMenuUI()
+    {
+        foreach (var content in Items.SelectMany(i => i.Items).SelectMany(s => s.Items))
+            if (content.Route != null && MenuTitleKeys.TryGetValue(content.Route, out var key))
+                content.Title = Loc.Get(key);
     }
 
     /// <summary>

@@ -29,6 +29,15 @@ public static class MauiProgram
         services.AddSingleton<Services.INavigationService, Services.NavigationService>();
         services.AddSingleton<ISyncJobService, SyncJobServiceWindows>();
         services.AddSingleton<IServiceState, ServiceState>();
+        services.AddSingleton<Artemis.Services.ICultureTool, CultureTool>();
+        services.AddSingleton<Artemis.Services.IThemeService, Services.ThemeService>();
+        services.AddSingleton<Services.SarahWebApi>();
+        services.AddSingleton<Artemis.Services.ISarahLanDiscovery, Services.SarahLanDiscovery>();
+        services.AddTransient<Artemis.Services.ILocalTenantInitializer, Services.LocalTenantInitializer>();
+        services.AddTransient<ViewModels.Setup.SetupHomePageViewModel>();
+        services.AddTransient<Views.Setup.SetupHomePage>();
+        services.AddTransient<ViewModels.Setup.SetupInitDbWizardPageViewModel>();
+        services.AddTransient<Views.Setup.SetupInitDbWizardPage>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

@@ -48,4 +48,22 @@ public static class Settings
     public static double WindowHeight { get => Get(nameof(WindowHeight), 0d); set => Set(nameof(WindowHeight), value); }
     public static bool WindowIsMaximized { get => Get(nameof(WindowIsMaximized), false); set => Set(nameof(WindowIsMaximized), value); }
     public static bool DesktopShortcutCreated { get => Get(nameof(DesktopShortcutCreated), false); set => Set(nameof(DesktopShortcutCreated), value); }
+    /// <summary>Language code of the app (en, sk, cs).</summary>
+    public static string CultureInfo { get => Get(nameof(CultureInfo), "en"); set => Set(nameof(CultureInfo), value); }
+    public static bool ServicesIsInited { get => Get(nameof(ServicesIsInited), false); set => Set(nameof(ServicesIsInited), value); }
+    public static bool AllowCloudSync { get => Get(nameof(AllowCloudSync), true); set => Set(nameof(AllowCloudSync), value); }
+    public static bool PostInstallRegistrationDone { get => Get(nameof(PostInstallRegistrationDone), false); set => Set(nameof(PostInstallRegistrationDone), value); }
+    public static string LoginFormName { get => Get(nameof(LoginFormName), string.Empty); set => Set(nameof(LoginFormName), value); }
+    public static string WebCoreURL { get => Get(nameof(WebCoreURL), string.Empty); set => Set(nameof(WebCoreURL), value); }
+    public static string ApiBaseUrlOverride { get => Get(nameof(ApiBaseUrlOverride), string.Empty); set => Set(nameof(ApiBaseUrlOverride), value); }
+    public static string WebCoreProtocol { get => Get(nameof(WebCoreProtocol), "https://"); set => Set(nameof(WebCoreProtocol), value); }
+    public static string WebCoreDomain { get => Get(nameof(WebCoreDomain), string.Empty); set => Set(nameof(WebCoreDomain), value); }
+    public static string DbGuid { get => Get(nameof(DbGuid), string.Empty); set => Set(nameof(DbGuid), value); }
+    public static bool UseWebView { get => Get(nameof(UseWebView), false); set => Set(nameof(UseWebView), value); }
+    public static string ActiveTenantLastUserLogin { get => Get(nameof(ActiveTenantLastUserLogin), string.Empty); set => Set(nameof(ActiveTenantLastUserLogin), value); }
+    /// <summary>Address of the Sarah server set by hand (used while LAN discovery is off).</summary>
+    public static string SarahUrlEndpoint { get => Get(nameof(SarahUrlEndpoint), string.Empty); set => Set(nameof(SarahUrlEndpoint), value); }
+    public static bool SarahLanDiscovery { get => Get(nameof(SarahLanDiscovery), false); set => Set(nameof(SarahLanDiscovery), value); }
+    /// <summary>UDP port the Sarah servers answer LAN searches on.</summary>
+    public static int SarahLanDiscoveryPort { get => Get(nameof(SarahLanDiscoveryPort), 21209); set => Set(nameof(SarahLanDiscoveryPort), value); }
 }

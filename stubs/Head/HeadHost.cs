@@ -22,6 +22,9 @@ namespace Head
 
         public int ExitCode { get; private set; }
 
+        /// <summary>The dialogs the app has open.</summary>
+        public HeadDialogs Dialogs => _dialogs;
+
         public void Start()
         {
             try { StartApp(); }

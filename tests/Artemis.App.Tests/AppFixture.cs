@@ -17,13 +17,22 @@ public sealed class AppFixture : IDisposable
         preferences.Set("AppThemePreference", 2, null);
         preferences.Set("DebugMode", true, null);
 
-        var host = new HeadHost(Loop, DataFolder);
+        var host = Host = new HeadHost(Loop, DataFolder);
         Loop.Post(host.Start);
         new Thread(() => Loop.Run(() => { })) { IsBackground = true, Name = "ui" }.Start();
         Loop.WaitIdle();
     }
 
+    public HeadHost Host { get; }
+
     public string AppData => Path.Combine(DataFolder, "AppData");
+
+    /// <summary>Runs a head command (tap, type, go, accept, cancel) as typed on the head's input.</summary>
+    public void Command(string line)
+    {
+        Loop.Post(() => Host.Command(line));
+        Loop.WaitIdle();
+    }
 
     public T Ui<T>(Func<T> func)
     {

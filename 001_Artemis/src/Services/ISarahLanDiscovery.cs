@@ -14,5 +14,15 @@ namespace Artemis.Services
         /// Applies the current discovery mode.
         /// </summary>
         Task ApplyModeChangeAsync();
+
+        /// <summary>
+        /// The servers found so far; empty while the discovery mode is off.
+        /// </summary>
+        IReadOnlyList<SarahLanServer> Servers { get; }
+
+        /// <summary>
+        /// Raised after a search or a mode change changed <see cref="Servers"/>.
+        /// </summary>
+        event Action ServersChanged;
     }
 }

@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using System.Windows.Input;
+using Artemis.App.Services;
+using Artemis.Services;
+using Artemis.Shared.Api;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
@@ -10,13 +13,29 @@ namespace Artemis.App.Helpers;
 /// </summary>
 public abstract partial class BaseViewModel : ObservableObject
 {
-    /// <summary>Help page of the view model; empty when it has none.</summary>
+    private string _title;
+    public string Title
+    {
+        get => _title;
+        set => SetProperty(ref _title, value);
+    }
+
+    /// <summary>Key reference of the view model's help page on the web; empty when it has none.</summary>
     public virtual string HelpKeyRef => string.Empty;
 
     public ICommand HelpCommand => _helpCommand ??= new AsyncRelayCommand(OpenHelpAsync);
     private ICommand _helpCommand;
 
-    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : Browser.Default.OpenAsync(HelpKeyRef);
+    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : WebUrl.OpenURL(WebUrl.GetURL(HelpKeyRef)) as Task;
+
+    // The app's services, taken from the app's service provider; null while none is registered.
+    public INavigationService NavigationService => AppServices.GetService<INavigationService>();
+    public IServiceState Services => AppServices.GetService<IServiceState>();
+    /// <summary>The app's API service; it holds the device's API credentials.</summary>
+    public ApiServices AuthService => AppServices.GetService<ApiServices>();
+    public ICultureTool CultureTool => AppServices.GetService<ICultureTool>();
+    public IAuthPerson PersonService => AppServices.GetService<IAuthPerson>();
+    public ITenantContext TenantContext => AppServices.GetService<ITenantContext>();
 
     /// <summary>Raised for a message the page shows to the user.</summary>
     public event EventHandler<DisplayMessageArgs> DisplayMessage;

@@ -1,3 +1,4 @@
+using Artemis.Shared.Api;
 using Artemis.Shared.Data;
 using Artemis.Services;
 using System.Threading.Tasks;

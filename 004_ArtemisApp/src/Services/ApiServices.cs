@@ -27,6 +27,9 @@ public class ApiServices
         }
     }
 
+    /// <summary>The device's API configuration and credentials.</summary>
+    public IApiConfigBaseProvider? ConfigDeviceAuth => apiConfig;
+
     private readonly IAuthPerson _personService;
     private ApiRequest _coreRequest = null!;
     private static string? _screenInfoCache;

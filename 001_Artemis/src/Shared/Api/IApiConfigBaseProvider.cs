@@ -9,5 +9,8 @@ namespace Artemis.Shared.Api
     {
         string AccessToken { get; }
         CredentialsTokenBase Credentials { get; }
+
+        /// <summary>Forgets the device's credentials.</summary>
+        void ClearCredentials();
     }
 }

@@ -12,6 +12,21 @@ namespace Artemis.App.Views.Base;
 
 public class BaseContentPage : ContentPage, IQueryAttributable
 {
+    public BaseContentPage()
+    {
+    }
+
+    /// <summary>
+    /// A page bound to its view model that also applies the app theme the user picks on it.
+    /// </summary>
+    protected BaseContentPage(object viewModel, IThemeService themeService)
+    {
+        BindingContext = viewModel;
+        ThemeService = themeService;
+    }
+
+    protected IThemeService? ThemeService { get; }
+
     private INavigationService? _navigationService;
     /// <summary>
     /// The service is resolved lazily and cached. It stays null when no INavigationService is

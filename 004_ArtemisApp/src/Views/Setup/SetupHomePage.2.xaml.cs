@@ -1,5 +1,6 @@
 namespace Artemis.App.Views.Setup;
 
+using Artemis.App.Properties;
 using Artemis.App.ViewModels.Setup;
 using Artemis.App.Views.Base;
 
@@ -8,18 +9,21 @@ using Artemis.App.Views.Base;
 /// </summary>
 public partial class SetupHomePage : BaseContentPage
 {
-	public SetupHomePage(SetupHomePageViewModel viewModel)
+	/// <summary>
+	/// Loads the XAML layout and adds the folder section built in code, bound to the view model
+	/// itself, so it works whether or not the page's BindingContext is set yet.
+	/// </summary>
+	private void InitializeComponent(SetupHomePageViewModel viewModel)
 	{
-		// InitializeComponent here takes the view model, so the page's own setup is assumed to run
-		// before BindingContext is assigned below.
-		this.InitializeComponent(viewModel);
-
-		this.BindingContext = viewModel;
+		InitializeComponent();
+		var folderSection = CreateFolderSection();
+		folderSection.BindingContext = viewModel;
+		FolderSection.Content = folderSection;
 	}
 
 	private View CreateFolderSection()
 	{
-		var openDataFolderButton = new Button();
+		var openDataFolderButton = new Button { Text = AppResources.SetupOpenDataFolderBtn };
 		openDataFolderButton.SetBinding(Button.CommandProperty, new Binding(nameof(SetupHomePageViewModel.OpenDataFolderCommand)));
 
 		var logFolderLayout = new VerticalStackLayout();
@@ -32,7 +36,7 @@ public partial class SetupHomePage : BaseContentPage
 		// in full.
 		logFolderLabel.SetBinding(ToolTipProperties.TextProperty, new Binding(nameof(SetupHomePageViewModel.LogFolderPath)));
 
-		var openLogFolderButton = new Button();
+		var openLogFolderButton = new Button { Text = AppResources.SetupOpenLogFolderBtn };
 		openLogFolderButton.SetBinding(Button.CommandProperty, new Binding(nameof(SetupHomePageViewModel.OpenLogFolderCommand)));
 
 		logFolderLayout.Children.Add(logFolderLabel);
@@ -43,7 +47,7 @@ public partial class SetupHomePage : BaseContentPage
 		// and the spinner stay in step in both directions.
 		busyIndicator.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(SetupHomePageViewModel.IsBusy), BindingMode.TwoWay));
 
-		var deleteTenantDbButton = new Button();
+		var deleteTenantDbButton = new Button { Text = AppResources.SetupDeleteTenantBtn };
 		deleteTenantDbButton.SetBinding(Button.CommandProperty, new Binding(nameof(SetupHomePageViewModel.DeleteTenantDbCommand)));
 
 		var layout = new VerticalStackLayout();

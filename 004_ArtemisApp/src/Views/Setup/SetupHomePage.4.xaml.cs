@@ -1,5 +1,4 @@
 using System;
-using Artemis.App.Services.UI;
 using Artemis.App.ViewModels.Base;
 using Artemis.App.Views.Base;
 
@@ -47,11 +46,4 @@ public partial class SetupHomePage : BaseContentPage
     /// unreachable.
     /// </summary>
     private const string DeviceExecutionSettingsStorageKey = "Sarah.Device.ExecutionSettings.v1";
-    
-    public SetupHomePage()
-    {
-        // This must run before any XAML-named element is accessed, because those fields are still
-        // null until it does.
-        InitializeComponent();
-    }
 }

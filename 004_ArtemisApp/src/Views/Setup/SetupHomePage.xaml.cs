@@ -1,6 +1,7 @@
 using Artemis.App.Services;
 using Artemis.App.ViewModels.Setup;
 using Artemis.App.Views.Base;
+using Artemis.Services;
 
 namespace Artemis.App.Views.Setup;
 
@@ -12,6 +13,12 @@ public partial class SetupHomePage : BaseContentPage
     public SetupHomePage(SetupHomePageViewModel viewModel, IThemeService themeService) : base(viewModel, themeService)
     {
         // Loads the XAML layout, which must happen before any of the page's controls are used.
-        InitializeComponent();
+        InitializeComponent(viewModel);
+        DisplayVersion();
     }
+
+    // The theme buttons: the choice is applied and kept for the next start.
+    private void OnLight(object sender, EventArgs e) => ThemeService?.ApplyTheme(1);
+    private void OnDark(object sender, EventArgs e) => ThemeService?.ApplyTheme(2);
+    private void OnSystem(object sender, EventArgs e) => ThemeService?.ApplyTheme(0);
 }
