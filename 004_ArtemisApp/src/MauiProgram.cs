@@ -12,6 +12,12 @@ public static class MauiProgram
 
     public static MauiApp CreateMauiApp()
     {
+        // An unhandled exception leaves a crash file, sent at a later start; the wrapper names the hook.
+        AppDomain.CurrentDomain.UnhandledException += (_, e) => LogTools.LogUnhandledException(new Exception("AppDomain.CurrentDomain.UnhandledException", e.ExceptionObject as Exception));
+        TaskScheduler.UnobservedTaskException += (_, e) => LogTools.LogUnhandledException(new Exception("TaskScheduler.UnobservedTaskException", e.Exception));
+        // Shared files may be written in Windows-1250.
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
 
@@ -29,6 +35,14 @@ public static class MauiProgram
         services.AddSingleton<Services.INavigationService, Services.NavigationService>();
         services.AddSingleton<ISyncJobService, SyncJobServiceWindows>();
         services.AddSingleton<IServiceState, ServiceState>();
+        services.AddSingleton<Artemis.Shared.Api.IApiConfigBaseProvider, DeviceSettings>();
+        services.AddSingleton<Services.ISupportTraceService, Services.SupportTraceService>();
+        services.AddSingleton<Services.IUsageAdvisorService, Services.UsageAdvisorService>();
+        services.AddSingleton<Services.INativeMessageService, Services.NativeMessageService>();
+        services.AddSingleton<Services.NativeService>();
+        services.AddSingleton<IToastMessage, ToastMessageWindows>();
+        services.AddSingleton<Artemis.Services.ICultureTool, CultureTool>();
+        services.AddSingleton<Artemis.Services.IShareFileService, ShareFileService>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

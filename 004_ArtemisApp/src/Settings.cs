@@ -48,4 +48,23 @@ public static class Settings
     public static double WindowHeight { get => Get(nameof(WindowHeight), 0d); set => Set(nameof(WindowHeight), value); }
     public static bool WindowIsMaximized { get => Get(nameof(WindowIsMaximized), false); set => Set(nameof(WindowIsMaximized), value); }
     public static bool DesktopShortcutCreated { get => Get(nameof(DesktopShortcutCreated), false); set => Set(nameof(DesktopShortcutCreated), value); }
+
+    public static string SarahUrlEndpoint { get => Get(nameof(SarahUrlEndpoint), string.Empty); set => Set(nameof(SarahUrlEndpoint), value); }
+    public static bool SarahLanDiscovery { get => Get(nameof(SarahLanDiscovery), false); set => Set(nameof(SarahLanDiscovery), value); }
+    public static string DbGuid { get => Get(nameof(DbGuid), string.Empty); set => Set(nameof(DbGuid), value); }
+    public static string WebCoreURL { get => Get(nameof(WebCoreURL), string.Empty); set => Set(nameof(WebCoreURL), value); }
+    public static string WebCoreProtocol { get => Get(nameof(WebCoreProtocol), string.Empty); set => Set(nameof(WebCoreProtocol), value); }
+    public static string WebCoreDomain { get => Get(nameof(WebCoreDomain), string.Empty); set => Set(nameof(WebCoreDomain), value); }
+    public static string ApiBaseUrlOverride { get => Get(nameof(ApiBaseUrlOverride), string.Empty); set => Set(nameof(ApiBaseUrlOverride), value); }
+    public static string CultureInfo { get => Get(nameof(CultureInfo), string.Empty); set => Set(nameof(CultureInfo), value); }
+    public static bool UseWebView { get => Get(nameof(UseWebView), false); set => Set(nameof(UseWebView), value); }
+    public static string ActiveTenantLastUserLogin { get => Get(nameof(ActiveTenantLastUserLogin), string.Empty); set => Set(nameof(ActiveTenantLastUserLogin), value); }
+    public static string SupportEmail { get => Get(nameof(SupportEmail), string.Empty); set => Set(nameof(SupportEmail), value); }
+    public static string UpdateAvailableVersion { get => Get(nameof(UpdateAvailableVersion), string.Empty); set => Set(nameof(UpdateAvailableVersion), value); }
+    public static string UpdateAvailableDownloadUrl { get => Get(nameof(UpdateAvailableDownloadUrl), string.Empty); set => Set(nameof(UpdateAvailableDownloadUrl), value); }
+    public static string UpdateAvailablePageUrl { get => Get(nameof(UpdateAvailablePageUrl), string.Empty); set => Set(nameof(UpdateAvailablePageUrl), value); }
+    public static bool UpdatePendingRestart { get => Get(nameof(UpdatePendingRestart), false); set => Set(nameof(UpdatePendingRestart), value); }
+    public static DateTime UpdatePromptPostponedTo { get => Get(nameof(UpdatePromptPostponedTo), DateTime.MinValue); set => Set(nameof(UpdatePromptPostponedTo), value); }
+    public static DateTime LastBackupAt { get => Get(nameof(LastBackupAt), DateTime.MinValue); set => Set(nameof(LastBackupAt), value); }
+    public static string UsageAdvisorTipsState { get => Get(nameof(UsageAdvisorTipsState), string.Empty); set => Set(nameof(UsageAdvisorTipsState), value); }
 }

@@ -24,6 +24,11 @@ namespace Head
             Set(typeof(Launcher), "SetDefault", new HeadLauncher());
             Set(typeof(Browser), "SetDefault", new HeadBrowser());
             Set(typeof(Email), "SetDefault", new HeadEmail());
+            Set(typeof(HapticFeedback), "SetDefault", new HeadHapticFeedback());
+            Set(typeof(Flashlight), "SetDefault", new HeadFlashlight());
+            Set(typeof(Share), "SetDefault", new HeadShare());
+            Set(typeof(Map), "SetDefault", new HeadMap());
+            Set(typeof(PhoneDialer), "SetDefault", new HeadPhoneDialer());
             typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 .Invoke(null, new object[] { isMainThread, beginInvokeOnMainThread });
         }

@@ -43,7 +43,12 @@ namespace Head
             {
                 _busy = true;
                 try { action(); }
-                catch (Exception e) { Console.WriteLine("[head] unhandled exception on the UI thread: " + e); }
+                catch (Exception e)
+                {
+                    // On Windows such an exception ends the app; here the app's unhandled-exception hook sees it and the loop goes on.
+                    Console.WriteLine("[head] unhandled exception on the UI thread: " + e);
+                    ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
+                }
                 if (_stopped) break;
                 if (_queue.Count == 0)
                 {

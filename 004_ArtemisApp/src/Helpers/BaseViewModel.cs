@@ -16,7 +16,8 @@ public abstract partial class BaseViewModel : ObservableObject
     public ICommand HelpCommand => _helpCommand ??= new AsyncRelayCommand(OpenHelpAsync);
     private ICommand _helpCommand;
 
-    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : Browser.Default.OpenAsync(HelpKeyRef);
+    /// <summary>The key is a web help key (e.g. from HelpKeys), opened through the web's /go address.</summary>
+    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : WebUrl.OpenURL(WebUrl.GetURL(HelpKeyRef));
 
     /// <summary>Raised for a message the page shows to the user.</summary>
     public event EventHandler<DisplayMessageArgs> DisplayMessage;

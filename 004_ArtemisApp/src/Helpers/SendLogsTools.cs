@@ -1,5 +1,4 @@
 using Artemis.App.Models;
-using Artemis.App.Pages;
 
 namespace Artemis.App.Helpers;
 

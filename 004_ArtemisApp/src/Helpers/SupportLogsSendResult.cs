@@ -15,4 +15,7 @@ public class SupportLogsSendResult
     public int Total { get; set; }
 
     public bool IsSuccess => !NotAvailable && Total > 0 && Sent == Total;
+
+    /// <summary>Outcome as recorded in the usage log: unavailable, ok, partial or failed.</summary>
+    public string UsageResult => NotAvailable ? "unavailable" : IsSuccess ? "ok" : Sent > 0 ? "partial" : "failed";
 }

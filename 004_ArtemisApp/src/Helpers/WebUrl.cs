@@ -181,7 +181,7 @@ namespace Artemis.App.Helpers
                     }
 
                     string nameMap = default;
-                    MapLaunchOptions options = default;
+                    MapLaunchOptions options = new();
 
                     if (locParam != null && locParam.Count > 0)
                     {

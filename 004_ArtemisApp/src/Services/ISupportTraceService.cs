@@ -1,3 +1,5 @@
+using Artemis.App.Helpers;
+
 namespace Artemis.App.Services;
 
 /// <summary>
@@ -11,4 +13,6 @@ public interface ISupportTraceService
     event EventHandler? StateChanged;
     event EventHandler? Tick;
     Task ToggleAsync();
+    /// <summary>Keeps the result of the last logs sent to support (also those sent outside a trace).</summary>
+    void SetLastResult(SupportLogsSendResult? result);
 }

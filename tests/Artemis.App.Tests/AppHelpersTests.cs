@@ -1,0 +1,208 @@
+using System.Diagnostics;
+using System.Globalization;
+using Artemis.App.Helpers;
+using Artemis.App.Properties;
+using Artemis.App.Services;
+using Artemis.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.Controls;
+
+namespace Artemis.App.Tests;
+
+/// <summary>
+/// Logging, culture, links, app update, messages and device features of the running app.
+/// </summary>
+[Collection("app")]
+public class AppHelpersTests(AppFixture app)
+{
+    static T Service<T>() => AppServices.ServiceProvider.GetRequiredService<T>();
+
+    [Fact]
+    public void Log_goes_to_the_day_file_at_the_chosen_level()
+    {
+        var id = Guid.NewGuid().ToString("N");
+        try
+        {
+            LogTools.SetLoggingMinimumLevel(LogLevel.Warning);
+            LogTools.LogInfo("test", "hidden " + id);
+            LogTools.SetLoggingMinimumLevel(LogLevel.Information);
+            LogTools.LogInfo("test", "shown " + id);
+            LogTools.FlushLogs();
+
+            var today = string.Concat(Directory.GetFiles(LogTools.LogDir, $"log_{DateTime.Now:yyyyMMdd}*.log").Select(SupportLogsSender.ReadShared));
+            Assert.Contains("shown " + id, today);
+            Assert.DoesNotContain("hidden " + id, today);
+        }
+        finally
+        {
+            LogTools.SetLoggingMinimumLevel(LogLevel.Information);
+        }
+    }
+
+    [Fact]
+    public async Task Culture_switch_refreshes_bound_texts_on_the_main_thread()
+    {
+        var culture = Service<ICultureTool>();
+        var original = CultureInfo.CurrentUICulture;
+        var label = app.Ui(() =>
+        {
+            var l = new Label();
+            l.SetBinding(Label.TextProperty, new TranslateExtension { Key = "SupportLogsTitle" }.ProvideValue(null));
+            return l;
+        });
+        var refreshed = 0;
+        LocProxy.For("SupportLogsTitle").PropertyChanged += (_, _) => { if (MainThread.IsMainThread) refreshed++; };
+        try
+        {
+            Assert.Equal("Send logs", app.Ui(() => label.Text));
+            Assert.True(culture.SetCultureInfo("cs"));
+
+            Assert.True(await AppFixture.WaitUntil(() => refreshed > 0));
+            Assert.Equal("cs-CZ", AppResources.Culture.Name);
+            Assert.Equal("cs-CZ", CultureInfo.DefaultThreadCurrentUICulture.Name);
+            Assert.Equal("Send logs", app.Ui(() => label.Text));
+            Assert.False(culture.SetCultureInfo("no culture!"));
+            Assert.Equal("cs-CZ", AppResources.Culture.Name);
+        }
+        finally
+        {
+            Loc.SetCulture(original.Name);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
+            AppResources.Culture = null;
+        }
+    }
+
+    [Fact]
+    public async Task Support_logs_cannot_be_sent_without_an_active_cloud_company()
+    {
+        await using var screen = await TestScreen.ShowAsync(app);
+        _ = app.Ui(Artemis.App.Views.Base.SupportLogsPopup.ShowAsync);
+        Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => Shell.Current.Navigation.ModalStack.Count) == 1));
+        var popup = app.Ui(() => (VisualElement)Shell.Current.Navigation.ModalStack[0]);
+
+        Assert.True(app.Ui(() => ((Label)TestScreen.Find<Artemis.App.Views.Base.SupportLogsPopup>((IVisualTreeElement)popup, null).FindByName("NotAvailableLabel")).IsVisible));
+        Assert.False(app.Ui(() => TestScreen.Find<Button>((IVisualTreeElement)popup, "Send").IsEnabled));
+    }
+
+    [Fact]
+    public void Converters_give_the_job_state_and_duration_texts()
+    {
+        var state = new IntToRunningTextConverter();
+        var duration = new DurationToMinSecConverter();
+
+        Assert.Equal("Running", state.Convert(2, typeof(string), null, CultureInfo.InvariantCulture));
+        Assert.Equal("Error", state.Convert(7, typeof(string), null, CultureInfo.InvariantCulture));
+        Assert.Equal("002:05", duration.Convert(TimeSpan.FromSeconds(125), typeof(string), null, CultureInfo.InvariantCulture));
+        Assert.Equal("-2:05", duration.Convert(TimeSpan.FromSeconds(-125), typeof(string), "1", CultureInfo.InvariantCulture));
+    }
+
+    [Fact]
+    public async Task Each_link_kind_reaches_the_heads_launchers()
+    {
+        var webCore = Settings.WebCoreURL;
+        Settings.WebCoreURL = "https://web.test";
+        try
+        {
+            using var console = new ConsoleCapture();
+            await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)new HelpViewModel().HelpCommand).ExecuteAsync(null);
+            Assert.True(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("mailto:info@shop.test?subject=Order%2012&body=Hello")));
+            Assert.True(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("tel:+421900123456")));
+            Assert.True(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("gps:48.1486,17.1077?name=Shop")));
+            Assert.True(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("gps:48.1486,17.1077")));
+            Assert.True(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("gps:0,0?thoroughfare=Main%201&locality=Town")));
+            Assert.False(await WebUrl.OpenIfUriIsMailtoOrPhoneNumber(new Uri("https://web.test")));
+
+            Assert.True(await AppFixture.WaitUntil(() => console.Text.Contains("[email]")));
+            Assert.Contains("[browser] would open https://web.test/go?key=pokladna2.setup-backup&aver=", console.Text);
+            Assert.Contains("[email] would compose to info@shop.test subject \"Order 12\"", console.Text);
+            Assert.Contains("[phone] would dial +421900123456", console.Text);
+            Assert.Contains("[map] would open 48.1486,17.1077 \"Shop\"", console.Text);
+            Assert.Contains("[map] would open 48.1486,17.1077" + Environment.NewLine, console.Text);
+            Assert.Contains("[map] would open Main 1, Town", console.Text);
+        }
+        finally
+        {
+            Settings.WebCoreURL = webCore;
+        }
+    }
+
+    sealed class HelpViewModel : BaseViewModel
+    {
+        public override string HelpKeyRef => HelpKeys.ForSlug("setup-backup");
+    }
+
+    [Fact]
+    public async Task Logs_by_mail_go_to_the_support_address()
+    {
+        using var console = new ConsoleCapture();
+
+        var result = await SendLogsTools.SendLogsToEmail("the log", "Logs", email: "support@vendor.test");
+
+        Assert.True(result.Response);
+        Assert.Contains("[email] would compose to support@vendor.test subject \"Logs\"", console.Text);
+        Assert.Contains("Idiom: Desktop", console.Text);
+    }
+
+    [Fact]
+    public async Task Update_is_offered_until_postponed_and_its_install_waits_for_a_restart()
+    {
+        try
+        {
+            AppUpdateState.Store("99.0.0", "https://web.test/releases", "https://web.test/app.msix");
+            Assert.True(AppUpdateState.IsAvailable);
+            Assert.True(AppUpdateState.ShouldPrompt);
+            AppUpdateState.Postpone();
+            Assert.False(AppUpdateState.ShouldPrompt);
+            AppUpdateState.Store("99.0.1", "https://web.test/releases", "https://web.test/app.msix");
+            Assert.True(AppUpdateState.ShouldPrompt);
+
+            var services = (ServiceState)App.Services;
+            // Deferred registration needs Windows 10 2004 or newer, which this machine is not.
+            Assert.Equal(AppUpdateInstallResult.RestartRequired, await services.InstallAppUpdateAsync(AppUpdateState.DownloadUrl));
+            Assert.Equal(AppUpdateInstallResult.Failed, await services.InstallAppUpdateAsync("app.msix"));
+
+            AppUpdateState.Store("0.0.1", "", "");
+            AppUpdateState.CleanupIfInstalled();
+            Assert.Equal(string.Empty, AppUpdateState.Version);
+        }
+        finally
+        {
+            AppUpdateState.Clear();
+        }
+    }
+
+    [Fact]
+    public async Task Snackbar_toast_haptics_and_flashlight_reach_the_screen_and_device()
+    {
+        await using var screen = await TestScreen.ShowAsync(app);
+        using var console = new ConsoleCapture();
+        var messages = Service<INativeMessageService>();
+        var device = Service<NativeService>();
+
+        Assert.True(app.Ui(() => messages.IsAvailable));
+        Assert.True(app.Ui(() => messages.ShowSnackbar("Saved", TraceEventType.Information)));
+        ToastMessage.MakeText("Toasted", longAlert: true);
+        device.TriggerHapticFeedback();
+        await device.ToggleFlashlightAsync(true);
+        await device.ToggleFlashlightAsync(false);
+
+        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Saved") && console.Text.Contains("[toast]")));
+        Assert.Contains("[toast] (Long) Toasted", console.Text);
+        Assert.Contains("[haptic] Click", console.Text);
+        Assert.Contains("[flashlight] on", console.Text);
+        Assert.Contains("[flashlight] off", console.Text);
+    }
+
+    [Fact]
+    public async Task Shared_text_file_is_written_in_the_chosen_encoding_and_handed_to_share()
+    {
+        using var console = new ConsoleCapture();
+
+        Assert.True(await Service<IShareFileService>().ShareTextFileAsync("export.csv", "čaj;žena", ShareFileEncoding.Win1250));
+
+        var file = Path.Combine(FileSystem.CacheDirectory, "share", "export.csv");
+        Assert.Equal(new byte[] { 0xE8, 0x61, 0x6A, 0x3B, 0x9E, 0x65, 0x6E, 0x61 }, File.ReadAllBytes(file));
+        Assert.Contains("[share] \"export.csv\" file " + file, console.Text);
+    }
+}
