@@ -78,11 +78,9 @@ public class AppHelpersTests(AppFixture app)
     {
         await using var screen = await TestScreen.ShowAsync(app);
         _ = app.Ui(Artemis.App.Views.Base.SupportLogsPopup.ShowAsync);
-        Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => Shell.Current.Navigation.ModalStack.Count) == 1));
-        var popup = app.Ui(() => (VisualElement)Shell.Current.Navigation.ModalStack[0]);
 
-        Assert.True(app.Ui(() => ((Label)TestScreen.Find<Artemis.App.Views.Base.SupportLogsPopup>((IVisualTreeElement)popup, null).FindByName("NotAvailableLabel")).IsVisible));
-        Assert.False(app.Ui(() => TestScreen.Find<Button>((IVisualTreeElement)popup, "Send").IsEnabled));
+        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Logs can be sent only from an active cloud company.")));
+        Assert.False(app.Ui(() => ((Button)screen.Find<Artemis.App.Views.Base.SupportLogsPopup>().FindByName("BtnSend")).IsEnabled));
     }
 
     [Fact]

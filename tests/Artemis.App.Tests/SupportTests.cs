@@ -23,13 +23,12 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         await using var screen = await TestScreen.ShowAsync(app);
         var trace = AppServices.ServiceProvider.GetRequiredService<ISupportTraceService>();
         Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => screen.Page.ToolbarItems.Any(t => t.Text == "Start trace"))));
-        var item = app.Ui(() => screen.Page.ToolbarItems.Single(t => t.Text == "Start trace"));
 
-        app.Ui(() => { ((IMenuItemController)item).Activate(); return 0; });
-        Assert.True(await AppFixture.WaitUntil(() => trace.IsRunning && app.Ui(() => item.Text) == "Stop trace (15 min)"));
+        screen.Tap("Start trace");
+        Assert.True(await AppFixture.WaitUntil(() => trace.IsRunning && app.Ui(() => screen.Page.ToolbarItems.Any(t => t.Text == "Stop trace (15 min)"))));
         LogTools.LogDebug("test", "debug line for the trace");
 
-        app.Ui(() => { ((IMenuItemController)item).Activate(); return 0; });
+        screen.Tap("Stop trace (15 min)");
 
         // The report code is shown with a button that copies it.
         Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Any(t => t.StartsWith("Trace sent ("))));
@@ -39,9 +38,8 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         Assert.Equal(code, await Clipboard.Default.GetTextAsync());
 
         // The trace file of this run went to the cloud under that code, with the debug line.
-        var sent = Server.Logs().Where(l => l.Message.Contains(code)).ToList();
-        Assert.Contains(sent, l => l.Message.Contains("TRACE") && l.Data.Contains("debug line for the trace"));
-        Assert.Equal("Start trace", app.Ui(() => item.Text));
+        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("TRACE " + code) && l.Data.Contains("debug line for the trace"));
+        Assert.Contains(app.Ui(() => screen.Page.ToolbarItems.ToList()), t => t.Text == "Start trace");
     }
 
     [Fact]
@@ -54,7 +52,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
 
         Assert.False(trace.IsRunning);
         Assert.True(result.IsSuccess);
-        Assert.Contains(Server.Logs(), l => l.Message.Contains("TRACE") && l.Message.Contains(result.Code) && l.Data.Contains("Trace stop (timeout)"));
+        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("TRACE " + result.Code) && l.Data.Contains("Trace stop (timeout)"));
     }
 
     [Fact]
@@ -62,23 +60,21 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
     {
         await using var screen = await TestScreen.ShowAsync(app);
         _ = app.Ui(SupportLogsPopup.ShowAsync);
-        Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => Shell.Current.Navigation.ModalStack.Count) == 1));
-        var popup = app.Ui(() => TestScreen.Find<SupportLogsPopup>((IVisualTreeElement)Shell.Current.Navigation.ModalStack[0], null));
-        var picker = app.Ui(() => TestScreen.Find<Picker>(popup, null));
-        Assert.StartsWith(DateTime.Today.ToString("d. M. yyyy", System.Globalization.CultureInfo.InvariantCulture), app.Ui(() => (string)picker.SelectedItem));
+        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Send logs")));
+        var popup = screen.Find<SupportLogsPopup>();
+        Assert.Contains(screen.Texts(), t => t.StartsWith("<" + DateTime.Today.ToString("d. M. yyyy", System.Globalization.CultureInfo.InvariantCulture) + " ("));
 
-        app.Ui(() => { TestScreen.Find<Button>(popup, "Send").SendClicked(); return 0; });
+        screen.Tap("Send");
 
-        var status = app.Ui(() => (Label)popup.FindByName("StatusLabel"));
-        Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => status.Text)?.StartsWith("Logs sent") == true, 60), app.Ui(() => status.Text));
+        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Any(t => t.StartsWith("Logs sent (")), 60), string.Join(" | ", screen.Texts()));
         var code = app.Ui(() => ((Label)popup.FindByName("CodeLabel")).Text);
-        Assert.Contains(Server.Logs(), l => l.Message.Contains("LOG") && l.Message.Contains(code) && l.Data.Contains("file: log_"));
+        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("LOG " + code) && l.Data.Contains("file: log_"));
 
-        app.Ui(() => { TestScreen.Find<Button>(popup, "Copy code").SendClicked(); return 0; });
-        Assert.True(await AppFixture.WaitUntil(() => Clipboard.Default.GetTextAsync().Result == code));
-        Assert.Equal("Copied", app.Ui(() => ((Button)popup.FindByName("BtnCopy")).Text));
-        app.Ui(() => { TestScreen.Find<Button>(popup, "Close").SendClicked(); return 0; });
-        Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => Shell.Current.Navigation.ModalStack.Count) == 0));
+        screen.Tap("Copy code");
+        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("[Copied]")));
+        Assert.Equal(code, await Clipboard.Default.GetTextAsync());
+        screen.Tap("Close");
+        Assert.True(await AppFixture.WaitUntil(() => screen.Front == screen.Page));
     }
 
     [Fact]

@@ -1,17 +1,19 @@
 using Artemis.App.Views.Base;
+using Head;
 using Microsoft.Maui.Controls;
 
 namespace Artemis.App.Tests;
 
 /// <summary>
 /// A plain page of the app's page type shown as the shell's current page (as any screen of the
-/// program would be), removed again at the end.
+/// program would be), tapped through the head's screen, and removed again at the end.
 /// </summary>
 public sealed class TestScreen : IAsyncDisposable
 {
     readonly AppFixture _app;
-    readonly ShellContent _content;
     readonly string _route = "test-" + Guid.NewGuid().ToString("N");
+    readonly ShellContent _content;
+    readonly HeadScreen _head;
 
     public BaseContentPage Page { get; }
 
@@ -20,6 +22,7 @@ public sealed class TestScreen : IAsyncDisposable
         _app = app;
         Page = app.Ui(() => new BaseContentPage { Title = "Test", Content = new VerticalStackLayout { new Label { Text = "test page" } } });
         _content = app.Ui(() => new ShellContent { Route = _route, Content = Page });
+        _head = app.Ui(() => new HeadScreen(Application.Current.Windows[0], new HeadDialogs()));
     }
 
     public static async Task<TestScreen> ShowAsync(AppFixture app)
@@ -34,29 +37,28 @@ public sealed class TestScreen : IAsyncDisposable
         return screen;
     }
 
-    /// <summary>The texts of the visible labels and buttons of the page.</summary>
-    public IReadOnlyList<string> Texts() => _app.Ui(() => Visible(Page.Content).ToList());
+    /// <summary>The page in front: this page or a popup over it.</summary>
+    public Page Front => _app.Ui(() => _head.CurrentPage);
+
+    /// <summary>The texts of the visible labels and buttons in front.</summary>
+    public IReadOnlyList<string> Texts() => _app.Ui(() => Visible(_head.CurrentPage).ToList());
 
     static IEnumerable<string> Visible(IVisualTreeElement e)
     {
         if (e is VisualElement { IsVisible: false }) yield break;
         if (e is Label { Text: { } text }) yield return text;
         if (e is Button { Text: { } button }) yield return "[" + button + "]";
+        if (e is Picker { SelectedItem: { } item }) yield return "<" + item + ">";
         foreach (var child in e.GetVisualChildren())
             foreach (var t in Visible(child))
                 yield return t;
     }
 
-    public void Tap(string buttonText) => _app.Ui(() =>
-    {
-        var button = Find<Button>(Page.Content, buttonText);
-        button.SendClicked();
-        return button;
-    });
+    /// <summary>The first element of the type in front (e.g. a popup).</summary>
+    public T Find<T>() => _app.Ui(() => _head.CurrentPage.GetVisualTreeDescendants().OfType<T>().First());
 
-    public static T Find<T>(IVisualTreeElement e, string text) where T : VisualElement
-        => e is T found && (text == null || (found as Button)?.Text == text) ? found
-            : e.GetVisualChildren().Select(c => Find<T>(c, text)).FirstOrDefault(f => f != null);
+    /// <summary>What the head's "tap" command does: a toolbar item or a visible element by name or text.</summary>
+    public void Tap(string target) => _app.Ui(() => { _head.Tap(target); return 0; });
 
     public async ValueTask DisposeAsync()
     {
