@@ -66,4 +66,12 @@ public static class Settings
     public static bool SarahLanDiscovery { get => Get(nameof(SarahLanDiscovery), false); set => Set(nameof(SarahLanDiscovery), value); }
     /// <summary>UDP port the Sarah servers answer LAN searches on.</summary>
     public static int SarahLanDiscoveryPort { get => Get(nameof(SarahLanDiscoveryPort), 21209); set => Set(nameof(SarahLanDiscoveryPort), value); }
+    public static string SupportEmail { get => Get(nameof(SupportEmail), string.Empty); set => Set(nameof(SupportEmail), value); }
+    public static string UpdateAvailableVersion { get => Get(nameof(UpdateAvailableVersion), string.Empty); set => Set(nameof(UpdateAvailableVersion), value); }
+    public static string UpdateAvailableDownloadUrl { get => Get(nameof(UpdateAvailableDownloadUrl), string.Empty); set => Set(nameof(UpdateAvailableDownloadUrl), value); }
+    public static string UpdateAvailablePageUrl { get => Get(nameof(UpdateAvailablePageUrl), string.Empty); set => Set(nameof(UpdateAvailablePageUrl), value); }
+    public static bool UpdatePendingRestart { get => Get(nameof(UpdatePendingRestart), false); set => Set(nameof(UpdatePendingRestart), value); }
+    public static DateTime UpdatePromptPostponedTo { get => Get(nameof(UpdatePromptPostponedTo), DateTime.MinValue); set => Set(nameof(UpdatePromptPostponedTo), value); }
+    public static DateTime LastBackupAt { get => Get(nameof(LastBackupAt), DateTime.MinValue); set => Set(nameof(LastBackupAt), value); }
+    public static string UsageAdvisorTipsState { get => Get(nameof(UsageAdvisorTipsState), string.Empty); set => Set(nameof(UsageAdvisorTipsState), value); }
 }

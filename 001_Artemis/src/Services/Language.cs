@@ -1,7 +1,7 @@
 namespace Artemis.Services
 {
     /// <summary>
-    /// A language the program offers: its own name and its culture code.
+    /// A language the app offers: its name and its code (e.g. "en").
     /// </summary>
     public class Language
     {
@@ -11,7 +11,7 @@ namespace Artemis.Services
             Code = code;
         }
 
-        public string Name { get; }
-        public string Code { get; }
+        public string Name { get; set; }
+        public string Code { get; set; }
     }
 }

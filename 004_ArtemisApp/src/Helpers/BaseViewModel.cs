@@ -26,7 +26,8 @@ public abstract partial class BaseViewModel : ObservableObject
     public ICommand HelpCommand => _helpCommand ??= new AsyncRelayCommand(OpenHelpAsync);
     private ICommand _helpCommand;
 
-    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : WebUrl.OpenURL(WebUrl.GetURL(HelpKeyRef)) as Task;
+    /// <summary>The key is a web help key (e.g. from HelpKeys), opened through the web's /go address.</summary>
+    private Task OpenHelpAsync() => string.IsNullOrEmpty(HelpKeyRef) ? Task.CompletedTask : WebUrl.OpenURL(WebUrl.GetURL(HelpKeyRef));
 
     // The app's services, taken from the app's service provider; null while none is registered.
     public INavigationService NavigationService => AppServices.GetService<INavigationService>();
