@@ -29,6 +29,12 @@ public static class MauiProgram
         services.AddSingleton<Services.INavigationService, Services.NavigationService>();
         services.AddSingleton<ISyncJobService, SyncJobServiceWindows>();
         services.AddSingleton<IServiceState, ServiceState>();
+        services.AddSingleton<ProgressSink>();
+        services.AddSingleton<Artemis.Shared.Api.IApiConfigBaseProvider, DeviceSettings>();
+        // Stand-ins (stubs/Platform) for the cloud backup API and Google Drive: folders in the app data.
+        services.AddSingleton<Artemis.Shared.Api.IApiBackupService>(_ => new Platform.Cloud.FolderBackupService(Path.Combine(FileSystem.AppDataDirectory, "CloudBackups")));
+        services.AddSingleton<Artemis.Shared.Api.IApiGoogleDriveService>(_ => new Platform.Cloud.FolderGoogleDriveService(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive")));
+        services.AddTransient<Services.IBackupDataService, Services.BackupDataService>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

@@ -48,4 +48,34 @@ public static class Settings
     public static double WindowHeight { get => Get(nameof(WindowHeight), 0d); set => Set(nameof(WindowHeight), value); }
     public static bool WindowIsMaximized { get => Get(nameof(WindowIsMaximized), false); set => Set(nameof(WindowIsMaximized), value); }
     public static bool DesktopShortcutCreated { get => Get(nameof(DesktopShortcutCreated), false); set => Set(nameof(DesktopShortcutCreated), value); }
+
+    public static DateTime LastBackupAt { get => Get(nameof(LastBackupAt), DateTime.MinValue); set => Set(nameof(LastBackupAt), value); }
+    public static int LocalBackupKeepCount { get => Get(nameof(LocalBackupKeepCount), 7); set => Set(nameof(LocalBackupKeepCount), value); }
+    public static bool BackupIncludeLogs { get => Get(nameof(BackupIncludeLogs), false); set => Set(nameof(BackupIncludeLogs), value); }
+    public static bool LocalBackupAutoEnabled { get => Get(nameof(LocalBackupAutoEnabled), false); set => Set(nameof(LocalBackupAutoEnabled), value); }
+    public static int LocalBackupMode { get => Get(nameof(LocalBackupMode), 0); set => Set(nameof(LocalBackupMode), value); }
+    public static int LocalBackupIntervalDays { get => Get(nameof(LocalBackupIntervalDays), 1); set => Set(nameof(LocalBackupIntervalDays), value); }
+    public static int LocalBackupHour { get => Get(nameof(LocalBackupHour), 22); set => Set(nameof(LocalBackupHour), value); }
+    public static string LocalBackupFolder { get => Get(nameof(LocalBackupFolder), string.Empty); set => Set(nameof(LocalBackupFolder), value); }
+    public static DateTime LastBackupAttemptAt { get => Get(nameof(LastBackupAttemptAt), DateTime.MinValue); set => Set(nameof(LastBackupAttemptAt), value); }
+    public static bool LastBackupSucceeded { get => Get(nameof(LastBackupSucceeded), false); set => Set(nameof(LastBackupSucceeded), value); }
+    public static int LastBackupAttemptMode { get => Get(nameof(LastBackupAttemptMode), 0); set => Set(nameof(LastBackupAttemptMode), value); }
+    public static int LastBackupErrorKind { get => Get(nameof(LastBackupErrorKind), 0); set => Set(nameof(LastBackupErrorKind), value); }
+    public static bool LocalGoogleDriveConnected { get => Get(nameof(LocalGoogleDriveConnected), false); set => Set(nameof(LocalGoogleDriveConnected), value); }
+    public static string WebCoreDomain { get => Get(nameof(WebCoreDomain), string.Empty); set => Set(nameof(WebCoreDomain), value); }
+    /// <summary>The app's culture, kept under the key its readers use (Settings.CultureInfo).</summary>
+    public static string GlobalCultureInfo { get => Get("CultureInfo", string.Empty); set => Set("CultureInfo", value); }
+    public static string SupportEmail { get => Get(nameof(SupportEmail), string.Empty); set => Set(nameof(SupportEmail), value); }
+    public static string SarahUrlEndpoint { get => Get(nameof(SarahUrlEndpoint), string.Empty); set => Set(nameof(SarahUrlEndpoint), value); }
+    public static bool SarahLanDiscovery { get => Get(nameof(SarahLanDiscovery), false); set => Set(nameof(SarahLanDiscovery), value); }
+    public static string DbGuid { get => Get(nameof(DbGuid), string.Empty); set => Set(nameof(DbGuid), value); }
+    public static bool AutoStart { get => Get(nameof(AutoStart), false); set => Set(nameof(AutoStart), value); }
+    public static bool CheckUpdate { get => Get(nameof(CheckUpdate), true); set => Set(nameof(CheckUpdate), value); }
+    public static bool UseWebView { get => Get(nameof(UseWebView), false); set => Set(nameof(UseWebView), value); }
+    public static bool IsWebBrowserAvailable { get => Get(nameof(IsWebBrowserAvailable), true); set => Set(nameof(IsWebBrowserAvailable), value); }
+    public static int AnalyticsMode { get => Get(nameof(AnalyticsMode), 0); set => Set(nameof(AnalyticsMode), value); }
+    public static bool UsePhoneBroadcast { get => Get(nameof(UsePhoneBroadcast), false); set => Set(nameof(UsePhoneBroadcast), value); }
+    public static bool UseNFCReader { get => Get(nameof(UseNFCReader), false); set => Set(nameof(UseNFCReader), value); }
+    public static bool UnattendMode { get => Get(nameof(UnattendMode), false); set => Set(nameof(UnattendMode), value); }
+    public static bool HomeStatsCollapsed { get => Get(nameof(HomeStatsCollapsed), false); set => Set(nameof(HomeStatsCollapsed), value); }
 }

@@ -58,5 +58,12 @@ namespace Artemis.Data
                 await connection.CloseAsync().ConfigureAwait(false);
             }
         }
+
+        public Task CloseDatabaseConnections(CancellationToken ct)
+        {
+            // sqlite-net keeps its async connections in a shared pool; emptying it closes them all.
+            SQLiteAsyncConnection.ResetPool();
+            return Task.CompletedTask;
+        }
     }
 }

@@ -14,5 +14,10 @@ namespace Artemis.Data
         /// The venue's settings; defaults when the database holds none yet.
         /// </summary>
         Task<ApplicationSettings> GetApplicationSettings();
+
+        /// <summary>
+        /// Closes every open connection to the database, so its file can be replaced.
+        /// </summary>
+        Task CloseDatabaseConnections(CancellationToken ct);
     }
 }

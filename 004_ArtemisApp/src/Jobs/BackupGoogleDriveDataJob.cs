@@ -1,4 +1,5 @@
 using Artemis.App.Services;
+using Artemis.Data;
 using Artemis.App.ViewModels.Setup;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -10,7 +11,7 @@ namespace Artemis.App.Jobs;
 /// Prevents two uploads at once when a run outlasts its trigger interval.
 /// </summary>
 [DisallowConcurrentExecution]
-internal class BackupGoogleDriveDataJob : BackupJobBase<BackupGoogleDriveDataJob>
+internal class BackupGoogleDriveDataJob : BackupJobBase<BackupGoogleDriveDataJob>, IJobSyncBaseProperty
 {
     private readonly IBackupDataService _backupDataService;
 

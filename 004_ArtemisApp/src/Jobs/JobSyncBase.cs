@@ -38,8 +38,12 @@ namespace Artemis.App.Jobs
 
         public virtual async Task Execute(IJobExecutionContext ctx)
         {
+            // The reporter registered in ProgressSink under the run's "progress_id", if any.
+            IProgress<ProgressInfo> progress = null;
+            if (ctx.MergedJobDataMap.TryGetValue(ProgressIdKey, out var id) && Guid.TryParse(id?.ToString(), out var guid))
+                ProgressSink?.TryGet(guid, out progress);
             // Cancellation is passed through, but any exception propagates to Quartz unwrapped.
-            await JobWork(ctx.CancellationToken, ProgressSink)
+            await JobWork(ctx.CancellationToken, progress)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 

@@ -5,11 +5,9 @@ using Artemis.Shared.Api;
 using Artemis.Shared.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Sarah;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json;
-using Artemis.App.Services.Services;
 
 namespace Artemis.App.Services;
 
@@ -51,7 +49,7 @@ internal sealed class BackupDataService : IBackupDataService
     /// Aktuálna verzia schémy DB pouzívaná pri backupe. Po každej migrácii ju zvýš
     /// (manifest sa pri restore porovnáva s touto konštantou).
     /// </summary>
-    private const int DbSchemaVersion = 0;
+    private const int DbSchemaVersion = ArtemisDataProvider.DbSchemaVersion;
 
     private readonly ILogger<BackupDataService> _logger;
     private readonly IApiBackupService _backupApi;
@@ -776,7 +774,7 @@ internal sealed class BackupDataService : IBackupDataService
                 skip: skip,
                 ct).ConfigureAwait(false);
 
-            var list = resp?.Response?.AsReadOnly();
+            IReadOnlyList<Artemis.Shared.Data.BackupMetadataDto>? list = resp?.Response?.AsReadOnly();
             return list ?? Array.Empty<Artemis.Shared.Data.BackupMetadataDto>();
         }
         catch (Exception ex)

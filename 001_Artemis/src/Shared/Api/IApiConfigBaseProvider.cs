@@ -9,5 +9,7 @@ namespace Artemis.Shared.Api
     {
         string AccessToken { get; }
         CredentialsTokenBase Credentials { get; }
+        string DeviceId { get; }
+        string AppIdent { get; }
     }
 }

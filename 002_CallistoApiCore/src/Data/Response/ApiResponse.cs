@@ -23,6 +23,11 @@ namespace Callisto.Api.Data.Response
 
     public string Message => _exception?.Message;
 
+    /// <summary>
+    /// True when the call failed without any answer from the server (no connection).
+    /// </summary>
+    public bool IsOffline => _exception is WebException { Response: null } or HttpRequestException { StatusCode: null } or System.Net.Sockets.SocketException;
+
     public void SetException(Exception ex)
     {
       _exception = ex;

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Artemis.App.Helpers;
 using Artemis.App.Jobs;
+using Artemis.App.ViewModels.Setup;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Quartz;
@@ -55,9 +56,16 @@ internal class SyncJobServiceWindows : ISyncJobService
 
         Jobs.Clear();
         await AddJobAsync(scheduler, TickTockJob.Key, typeof(TickTockJob), nameof(TickTockJob), false);
+        await AddJobAsync<BackupLocalDataJob>(scheduler);
+        await AddJobAsync<BackupCloudDataJob>(scheduler);
+        await AddJobAsync<BackupGoogleDriveDataJob>(scheduler);
+        await AddJobAsync<RestoreLocalDataJob>(scheduler);
+        await AddJobAsync<RestoreCloudDataJob>(scheduler);
+        await AddJobAsync<RestoreGoogleDriveDataJob>(scheduler);
 
         await scheduler.Start();
         _scheduler = scheduler;
+        await RescheduleLocalBackupAsync();
         _logger.LogInformation("SyncJob sluzba spustena, jobov {Count}.", Jobs.Count);
     }
 
@@ -86,8 +94,40 @@ internal class SyncJobServiceWindows : ISyncJobService
         Jobs.Add(new JobDetailState(key, description, subscribeJobTag));
     }
 
+    private static readonly TriggerKey LocalBackupTriggerKey = new("LocalBackupTrigger", "backup");
+
     /// <summary>
-    /// Sets the local backup trigger from the backup settings.
+    /// Sets the local backup trigger from the backup settings: the job of Settings.LocalBackupMode
+    /// every LocalBackupIntervalDays at LocalBackupHour, first when the last backup is that old;
+    /// none while automatic backup is off.
     /// </summary>
-    internal static Task RescheduleLocalBackupAsync() => Task.CompletedTask;
+    internal static async Task RescheduleLocalBackupAsync()
+    {
+        var scheduler = AppServices.GetService<ISyncJobService>()?.GetScheduler();
+        if (scheduler == null)
+            return;
+        await scheduler.UnscheduleJob(LocalBackupTriggerKey);
+
+        var job = (BackupMode)Settings.LocalBackupMode switch
+        {
+            BackupMode.Local => BackupLocalDataJob.JobKey,
+            BackupMode.Server => BackupCloudDataJob.JobKey,
+            BackupMode.GoogleDrive => BackupGoogleDriveDataJob.JobKey,
+            _ => null,
+        };
+        if (!Settings.LocalBackupAutoEnabled || job == null)
+            return;
+
+        var days = Math.Max(1, Settings.LocalBackupIntervalDays);
+        var last = Settings.LastBackupAt;
+        var due = (last == DateTime.MinValue ? DateTime.Today : last.ToLocalTime().Date.AddDays(days)).AddHours(Settings.LocalBackupHour);
+        var trigger = TriggerBuilder.Create()
+            .WithIdentity(LocalBackupTriggerKey)
+            .ForJob(job)
+            // A start that has passed counts as missed: it fires once at once, then keeps the hour.
+            .StartAt(due)
+            .WithCalendarIntervalSchedule(s => s.WithIntervalInDays(days).WithMisfireHandlingInstructionFireAndProceed())
+            .Build();
+        await scheduler.ScheduleJob(trigger);
+    }
 }

@@ -1,0 +1,7 @@
+namespace Artemis.Shared.Data
+{
+    public class BackupUploadResponseDto
+    {
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Artemis.Shared.Services
+{
+    public static class GuidService
+    {
+        public static Guid NewGuid() => Guid.NewGuid();
+    }
+}
