@@ -17,13 +17,16 @@ public sealed class AppFixture : IDisposable
         preferences.Set("AppThemePreference", 2, null);
         preferences.Set("DebugMode", true, null);
 
-        var host = new HeadHost(Loop, DataFolder);
+        var host = Host = new HeadHost(Loop, DataFolder);
         Loop.Post(host.Start);
         new Thread(() => Loop.Run(() => { })) { IsBackground = true, Name = "ui" }.Start();
         Loop.WaitIdle();
     }
 
     public string AppData => Path.Combine(DataFolder, "AppData");
+
+    /// <summary>The head: its commands answer the app's dialogs ("accept", "cancel").</summary>
+    public HeadHost Host { get; }
 
     public T Ui<T>(Func<T> func)
     {
