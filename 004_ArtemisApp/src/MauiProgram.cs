@@ -52,6 +52,11 @@ public static class MauiProgram
         services.AddSingleton<Services.NativeService>();
         services.AddSingleton<IToastMessage, ToastMessageWindows>();
         services.AddSingleton<Artemis.Services.IShareFileService, ShareFileService>();
+        services.AddSingleton<ProgressSink>();
+        // Stand-ins (stubs/Platform) for the cloud backup API and Google Drive: folders in the app data.
+        services.AddSingleton<Artemis.Shared.Api.IApiBackupService>(_ => new Platform.Cloud.FolderBackupService(Path.Combine(FileSystem.AppDataDirectory, "CloudBackups")));
+        services.AddSingleton<Artemis.Shared.Api.IApiGoogleDriveService>(_ => new Platform.Cloud.FolderGoogleDriveService(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive")));
+        services.AddTransient<Services.IBackupDataService, Services.BackupDataService>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

@@ -12,5 +12,7 @@ namespace Artemis.Shared.Api
 
         /// <summary>Forgets the device's credentials.</summary>
         void ClearCredentials();
+        string DeviceId { get; }
+        string AppIdent { get; }
     }
 }
