@@ -1,3 +1,5 @@
+using Artemis.Bussiness.Data;
+using Artemis.Shared.Data;
 using SQLite;
 
 namespace Artemis.Data
@@ -52,6 +54,31 @@ namespace Artemis.Data
                 if (exists == 0)
                     return new ApplicationSettings();
                 return await connection.Table<ApplicationSettings>().FirstOrDefaultAsync().ConfigureAwait(false) ?? new ApplicationSettings();
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default)
+        {
+            var result = new ArtSearchResult<User>();
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return result;
+
+            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            try
+            {
+                var exists = await connection.ExecuteScalarAsync<int>(
+                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", "User").ConfigureAwait(false);
+                if (exists == 0)
+                    return result;
+                var users = connection.Table<User>();
+                if (args?.ShowOnlyActive == true)
+                    users = users.Where(u => u.Active);
+                result.Items = await users.OrderBy(u => u.DisplayName).ToListAsync().ConfigureAwait(false);
+                return result;
             }
             finally
             {

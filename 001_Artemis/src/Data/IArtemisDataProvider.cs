@@ -1,3 +1,6 @@
+using Artemis.Bussiness.Data;
+using Artemis.Shared.Data;
+
 namespace Artemis.Data
 {
     /// <summary>
@@ -14,5 +17,10 @@ namespace Artemis.Data
         /// The venue's settings; defaults when the database holds none yet.
         /// </summary>
         Task<ApplicationSettings> GetApplicationSettings();
+
+        /// <summary>
+        /// The venue's users by display name; none when the database holds none yet.
+        /// </summary>
+        Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default);
     }
 }

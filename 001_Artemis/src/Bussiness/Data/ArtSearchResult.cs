@@ -2,5 +2,6 @@ namespace Artemis.Bussiness.Data
 {
     public class ArtSearchResult<T>
     {
+        public List<T> Items { get; set; } = new();
     }
 }

@@ -1,6 +1,4 @@
-using Artemis.Shared.Data;
-
-namespace Artemis.Shared.Api
+namespace Artemis.Shared.Data
 {
     /// <summary>
     /// A successful login: the user and the credentials it got.

@@ -1,0 +1,11 @@
+namespace Artemis.Identity
+{
+    /// <summary>
+    /// The signed-in person of the program, as sign-out sees it.
+    /// </summary>
+    public interface IPersonService
+    {
+        /// <summary>Nobody is signed in afterwards.</summary>
+        void ClearUser();
+    }
+}
