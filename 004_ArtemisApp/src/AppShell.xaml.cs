@@ -1,3 +1,5 @@
+using Artemis.App.Helpers;
+using Artemis.App.Services;
 using Microsoft.Maui.Networking;
 
 namespace Artemis.App;
@@ -14,4 +16,8 @@ public partial class AppShell : Shell
     /// </summary>
     public static bool IsHelpAvailable()
         => Connectivity.Current.NetworkAccess == NetworkAccess.Internet;
+
+    /// <summary>The flyout's sign-out.</summary>
+    private async void OnLogoutClicked(object sender, EventArgs e)
+        => await AppServices.GetService<IAppSessionService>().LogoutAsync();
 }

@@ -19,7 +19,15 @@ public static class MauiProgram
         services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
         services.AddSingleton<AppShell>();
         services.AddSingleton<Artemis.Services.ITenantContext>(_ => new Artemis.Services.TenantContext(TenantPaths.GetTenantsFilePath()));
-        services.AddSingleton<Artemis.Shared.Api.IAuthPerson, Artemis.Shared.Api.PersonService>();
+        // One signed-in person: sign-in sets it as IAuthPerson, sign-out clears it as IPersonService.
+        services.AddSingleton<Artemis.Shared.Api.PersonService>();
+        services.AddSingleton<Artemis.Shared.Api.IAuthPerson>(s => s.GetRequiredService<Artemis.Shared.Api.PersonService>());
+        services.AddSingleton<Artemis.Identity.IPersonService>(s => s.GetRequiredService<Artemis.Shared.Api.PersonService>());
+        services.AddTransient<Artemis.Shared.Api.ILocalAuthService, Services.Auth.LocalAuthService>();
+        services.AddSingleton<Services.IAppSessionService, Services.AppSessionService>();
+        // Shell makes its pages through the services, so a page gets its view model here.
+        services.AddTransient<Views.Base.SignInPage>();
+        services.AddTransient<ViewModels.Base.SignInViewModel>();
         services.AddSingleton<Services.ApiServices>();
         // The active venue's database; the venue changes only with a restart.
         services.AddTransient<Artemis.Data.IArtemisDataProvider>(_ => new Artemis.Data.ArtemisDataProvider(

@@ -48,4 +48,10 @@ public static class Settings
     public static double WindowHeight { get => Get(nameof(WindowHeight), 0d); set => Set(nameof(WindowHeight), value); }
     public static bool WindowIsMaximized { get => Get(nameof(WindowIsMaximized), false); set => Set(nameof(WindowIsMaximized), value); }
     public static bool DesktopShortcutCreated { get => Get(nameof(DesktopShortcutCreated), false); set => Set(nameof(DesktopShortcutCreated), value); }
+
+    /// <summary>User kept signed in for the next start; empty after sign-out.</summary>
+    public static string AlwaysLoginUserGuid { get => Get(nameof(AlwaysLoginUserGuid), string.Empty); set => Set(nameof(AlwaysLoginUserGuid), value); }
+    /// <summary>The login last signed in with.</summary>
+    public static string LoginFormName { get => Get(nameof(LoginFormName), string.Empty); set => Set(nameof(LoginFormName), value); }
+    public static void ClearActiveTenantScreenLock() => ActiveTenantScreenLocked = false;
 }

@@ -10,6 +10,9 @@ public static class AppServices
 {
     public static IServiceProvider ServiceProvider {get;set;}
 
+    /// <summary>The app's client of the cloud API.</summary>
+    public static Services.ApiServices HttpClient => GetService<Services.ApiServices>();
+
     public static T? GetService<T>() where T : class
     {
         // Returns null while ServiceProvider is unset instead of throwing.

@@ -11,9 +11,9 @@ public static class LocalTenantAuthHelper
 
   public static async Task<bool> SignInToLocalTenantAsync(Artemis.Shared.Api.ILocalAuthService authService,
     Artemis.Shared.Api.IAuthPerson personService, ITenantContext tenantContext, string login, string password,
-    TenantProfile profile)
+    TenantProfile profile, bool isPin = false)
   {
-    LoginUserCredentials? userLoginCredential = await authService.LoginUser(login, password, false, profile.TenantId, Settings.DeviceID).ConfigureAwait(false);
+    LoginUserCredentials? userLoginCredential = await authService.LoginUser(login, password, isPin, profile.TenantId, Settings.DeviceID).ConfigureAwait(false);
     // A null result, user or user Guid all count as a failed login.
     if (userLoginCredential?.User?.Guid == null)
     {

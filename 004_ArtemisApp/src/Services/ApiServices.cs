@@ -174,6 +174,13 @@ public class ApiServices
         get => !String.IsNullOrEmpty(TokenUser) && TokenUserExpiration >= DateTime.Now;
     }
 
+    public bool IsAuthenticated => IsActiveUser;
+    public bool HasBaseUri => Uri.IsWellFormedUriString(URL, UriKind.Absolute);
+    public bool HasAuthenticatedUser => _personService?.UserCredentials != null;
+    public bool HasAccessToken => !string.IsNullOrEmpty(TokenUser);
+    /// <summary>A signed-in user whose calls can reach the API.</summary>
+    public bool IsAuthenticatedClientAvailable => IsActiveUser && HasBaseUri;
+
     public bool IsActiveDevice
     {
         get => !String.IsNullOrEmpty(TokenDevice) && TokenDeviceExpiration >= DateTime.Now;

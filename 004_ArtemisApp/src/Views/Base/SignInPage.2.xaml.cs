@@ -1,27 +1,19 @@
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Platform;
 using CommunityToolkit.Mvvm.Input;
+using Artemis.App.Helpers;
 using Artemis.App.ViewModels.Base;
 
 namespace Artemis.App.Views.Base;
 
 public partial class SignInPage : BaseContentPage
 {
-    public SignInPage()
-    {
-        // Must run first: UserTilesCollection and BackgroundImage are created here.
-        InitializeComponent();
-        LoadUserTiles();
-        SetupBackground();
-    }
-
     private void LoadUserTiles()
     {
-        var viewModel = BindingContext as SignInPageViewModel;
-        // If BindingContext is not a SignInPageViewModel yet, the tile list stays empty.
+        var viewModel = BindingContext as SignInViewModel;
+        // If BindingContext is not a SignInViewModel yet, the tile list stays empty.
         if (viewModel == null) return;
 
         UserTilesCollection.ItemsSource = viewModel.UserTiles;
+        LoadWorker.Run(this, viewModel.LoadUserTilesAsync);
     }
 
     private void SetupBackground()

@@ -1,18 +1,14 @@
 using System.Diagnostics;
+using Artemis.App.Helpers;
 using Artemis.App.Services.Auth;
 using Artemis.App.ViewModels.Base;
-using Sarah.Auth;
 
 namespace Artemis.App.Views.Base;
 
 public partial class SignInPage : BaseContentPage
 {
-    public SignInPage()
+    public SignInPage() : this(null)
     {
-        InitializeComponent();
-        BindingContext = this.AddTransient<SignInViewModel>();
-
-        this.Loaded += OnPageLoaded;
     }
 
     private bool _metricsLoaded;

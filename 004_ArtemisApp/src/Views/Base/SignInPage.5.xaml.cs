@@ -1,10 +1,7 @@
 using System.Runtime.CompilerServices;
 using Artemis.App.Services;
 using Callisto.Api.Core;
-using Callisto.Controls;
-using Callisto.Pages.Base;
 using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Core;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using Console = System.Console;
 

@@ -1,19 +1,25 @@
+using Artemis.App.Helpers;
 using Artemis.App.ViewModels.Base;
-using Artemis.App.Views.Ucty;
+using Microsoft.AspNetCore.Components.WebView.Maui;
 
 namespace Artemis.App.Views.Base;
 
 public partial class SignInPage : BaseContentPage
 {
   private int SetMyWebViewBindingContextCounter = 0;
-  public SignInPage(WebViewPageViewModel viewModel)
+  public SignInPage(SignInViewModel viewModel)
 	{
+		// Must run first: UserTilesCollection and BackgroundImage are created here.
 		InitializeComponent();
+		BindingContext = viewModel ?? this.AddTransient<SignInViewModel>();
+		LoadUserTiles();
+		SetupBackground();
+		this.Loaded += OnPageLoaded;
   }
 
  
 
-  protected override void AddMyWebView(BlazorWebView webView)
+  protected void AddMyWebView(BlazorWebView webView)
   {
     webView.HostPage = "wwwroot/index.html";
     // Clearing first leaves exactly one root component in the web view.
