@@ -25,7 +25,16 @@ public static class MauiProgram
         services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
         services.AddSingleton<AppShell>();
         services.AddSingleton<Artemis.Services.ITenantContext>(_ => new Artemis.Services.TenantContext(TenantPaths.GetTenantsFilePath()));
-        services.AddSingleton<Artemis.Shared.Api.IAuthPerson, Artemis.Shared.Api.PersonService>();
+        // One signed-in person: sign-in sets it as IAuthPerson, sign-out clears it as IPersonService.
+        services.AddSingleton<Artemis.Shared.Api.PersonService>();
+        services.AddSingleton<Artemis.Shared.Api.IAuthPerson>(s => s.GetRequiredService<Artemis.Shared.Api.PersonService>());
+        services.AddSingleton<Artemis.Identity.IPersonService>(s => s.GetRequiredService<Artemis.Shared.Api.PersonService>());
+        services.AddTransient<Artemis.Shared.Api.ILocalAuthService, Services.Auth.LocalAuthService>();
+        services.AddSingleton<Services.IAppSessionService, Services.AppSessionService>();
+        services.AddSingleton<Services.INavigationAppService, Services.NavigationAppServiceForRazor>();
+        // Shell makes its pages through the services, so a page gets its view model here.
+        services.AddTransient<Views.Base.SignInPage>();
+        services.AddTransient<ViewModels.Base.SignInViewModel>();
         services.AddSingleton<Services.ApiServices>();
         // The device's API credentials (device token), read by ApiServices.
         services.AddSingleton<Artemis.Shared.Api.IApiConfigBaseProvider, DeviceSettings>();

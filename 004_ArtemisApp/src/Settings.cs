@@ -96,4 +96,7 @@ public static class Settings
     public static bool UseNFCReader { get => Get(nameof(UseNFCReader), false); set => Set(nameof(UseNFCReader), value); }
     public static bool UnattendMode { get => Get(nameof(UnattendMode), false); set => Set(nameof(UnattendMode), value); }
     public static bool HomeStatsCollapsed { get => Get(nameof(HomeStatsCollapsed), false); set => Set(nameof(HomeStatsCollapsed), value); }
+    /// <summary>User kept signed in for the next start; empty after sign-out.</summary>
+    public static string AlwaysLoginUserGuid { get => Get(nameof(AlwaysLoginUserGuid), string.Empty); set => Set(nameof(AlwaysLoginUserGuid), value); }
+    public static void ClearActiveTenantScreenLock() => ActiveTenantScreenLocked = false;
 }

@@ -1,3 +1,6 @@
+using Artemis.Bussiness.Data;
+using Artemis.Shared.Data;
+
 namespace Artemis.Data
 {
     /// <summary>
@@ -19,5 +22,10 @@ namespace Artemis.Data
         /// Closes every open connection to the database, so its file can be replaced.
         /// </summary>
         Task CloseDatabaseConnections(CancellationToken ct);
+
+        /// <summary>
+        /// The venue's users by display name; none when the database holds none yet.
+        /// </summary>
+        Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default);
     }
 }

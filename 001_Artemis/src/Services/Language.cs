@@ -11,7 +11,7 @@ namespace Artemis.Services
             Code = code;
         }
 
-        public string Name { get; set; }
-        public string Code { get; set; }
+        public string Name { get; }
+        public string Code { get; }
     }
 }
