@@ -26,12 +26,15 @@ public class HeadProcessTests
     }
 
     [Fact]
-    public void Quit_closes_the_app_through_CloseApp()
+    public void Start_shows_the_first_page_takes_a_command_and_quit_closes_the_app_through_CloseApp()
     {
         var data = Directory.CreateTempSubdirectory("artemis-head-").FullName;
-        var (exitCode, output) = RunHead(data, "quit\n");
+        var (exitCode, output) = RunHead(data, "tap Other\nquit\n");
 
         Assert.True(exitCode == 0, output);
+        // The sign-in page is the first page; the tap on its "Other" tile opened the login fields.
+        Assert.Contains("== SignInPage at //SignInPage ==", output);
+        Assert.Contains("LoginEnt:", output);
         Assert.Contains("> quit", output);
         // CloseApp saved the window state and flushed the logs before the app quit.
         var preferences = File.ReadAllText(Path.Combine(data, "preferences.json"));
