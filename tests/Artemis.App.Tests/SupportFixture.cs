@@ -12,7 +12,7 @@ public sealed class SupportFixture : IDisposable
 {
     readonly string _previousTenant, _previousUrl, _previousIdent;
 
-    public CloudServer Server { get; } = new();
+    public Artemis.Tests.StandInServer Server { get; } = new();
 
     public SupportFixture()
     {

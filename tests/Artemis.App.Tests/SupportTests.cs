@@ -15,7 +15,7 @@ namespace Artemis.App.Tests;
 [Collection("app")]
 public class SupportTests(AppFixture app, SupportFixture support) : IClassFixture<SupportFixture>
 {
-    CloudServer Server => support.Server;
+    Artemis.Tests.StandInServer Server => support.Server;
 
     [Fact]
     public async Task Trace_started_from_the_page_toolbar_is_sent_on_stop_and_its_code_shown()
@@ -38,7 +38,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         Assert.Equal(code, await Clipboard.Default.GetTextAsync());
 
         // The trace file of this run went to the cloud under that code, with the debug line.
-        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("TRACE " + code) && l.Data.Contains("debug line for the trace"));
+        Assert.Contains(Server.LogEvents(), l => l.Message.StartsWith("TRACE " + code) && l.Data.Contains("debug line for the trace"));
         Assert.Contains(app.Ui(() => screen.Page.ToolbarItems.ToList()), t => t.Text == "Start trace");
     }
 
@@ -52,7 +52,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
 
         Assert.False(trace.IsRunning);
         Assert.True(result.IsSuccess);
-        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("TRACE " + result.Code) && l.Data.Contains("Trace stop (timeout)"));
+        Assert.Contains(Server.LogEvents(), l => l.Message.StartsWith("TRACE " + result.Code) && l.Data.Contains("Trace stop (timeout)"));
     }
 
     [Fact]
@@ -68,7 +68,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
 
         Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Any(t => t.StartsWith("Logs sent (")), 60), string.Join(" | ", screen.Texts()));
         var code = app.Ui(() => ((Label)popup.FindByName("CodeLabel")).Text);
-        Assert.Contains(Server.Logs(), l => l.Message.StartsWith("LOG " + code) && l.Data.Contains("file: log_"));
+        Assert.Contains(Server.LogEvents(), l => l.Message.StartsWith("LOG " + code) && l.Data.Contains("file: log_"));
 
         screen.Tap("Copy code");
         Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("[Copied]")));
@@ -106,9 +106,9 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
             ErrorReportSink.Instance.PersistPendingOnExit();
             await CrashReporter.SendPendingAsync();
 
-            Assert.True(await AppFixture.WaitUntil(() => Server.Logs().Any(l => l.Message.StartsWith("ERR") && l.Message.EndsWith(marker))));
+            Assert.True(await AppFixture.WaitUntil(() => Server.LogEvents().Any(l => l.Message.StartsWith("ERR") && l.Message.EndsWith(marker))));
             Assert.DoesNotContain(Directory.GetFiles(CrashReporter.CrashDir, "err_*"), f => File.ReadAllText(f).Contains(marker));
-            Assert.DoesNotContain(Server.Logs(), l => l.Message.Contains(marker + " off"));
+            Assert.DoesNotContain(Server.LogEvents(), l => l.Message.Contains(marker + " off"));
         }
         finally
         {
@@ -132,7 +132,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
             Settings.SendCrashAutomatic = true;
             await CrashReporter.SendPendingAsync();
             Assert.True(await AppFixture.WaitUntil(() => !File.Exists(crash)));
-            Assert.Contains(Server.Logs(), l => l.Message.Contains("CRASH") && l.Message.Contains("InvalidOperationException") && l.Data.Contains(marker));
+            Assert.Contains(Server.LogEvents(), l => l.Message.Contains("CRASH") && l.Message.Contains("InvalidOperationException") && l.Data.Contains(marker));
         }
         finally
         {
@@ -146,7 +146,7 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         var result = await SendLogsTools.SendLogsToWeb("line one\r\nline two", "Logs from the test");
 
         Assert.True(result.Response, result.Message);
-        var sent = Server.Logs().Single(l => l.Message == "Logs from the test");
+        var sent = Server.LogEvents().Single(l => l.Message == "Logs from the test");
         Assert.Contains("line two", sent.Data);
         Assert.Contains("Screen: 1920x1080 px panel | Landscape", sent.Data);
         Assert.Contains("Idiom: Desktop", sent.Data);

@@ -70,6 +70,18 @@ public sealed class StandInServer : IDisposable
     public string Logs() =>
         string.Concat(Directory.EnumerateFiles(Path.Combine(DataFolder, "logs")).Order().Select(File.ReadAllText));
 
+    /// <summary>The log events the server stored: their message and stored data.</summary>
+    public IReadOnlyList<(string Message, string Data)> LogEvents()
+    {
+        var dir = Path.Combine(DataFolder, "logs");
+        if (!Directory.Exists(dir)) return Array.Empty<(string, string)>();
+        return Directory.EnumerateFiles(dir, "events-*.jsonl")
+            .SelectMany(File.ReadAllLines)
+            .Select(line => JsonNode.Parse(line))
+            .Select(e => ((string)e["Message"], e["DataFile"] is { } f ? File.ReadAllText(Path.Combine(dir, (string)f)) : null))
+            .ToList();
+    }
+
     public void Dispose()
     {
         _process.Kill(entireProcessTree: true);
