@@ -1,4 +1,3 @@
-using ArtemisEvents = Artemis.App.Helpers.Events;
 using Artemis.App.Helpers;
 using Microsoft.Maui.Controls;
 using Artemis.App.ViewModels.Setup;

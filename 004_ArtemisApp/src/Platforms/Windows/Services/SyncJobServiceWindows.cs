@@ -56,6 +56,7 @@ internal class SyncJobServiceWindows : ISyncJobService
 
         Jobs.Clear();
         await AddJobAsync(scheduler, TickTockJob.Key, typeof(TickTockJob), nameof(TickTockJob), false);
+        await AddJobAsync<JobTestWorkSimul>(scheduler);
         await AddJobAsync<BackupLocalDataJob>(scheduler);
         await AddJobAsync<BackupCloudDataJob>(scheduler);
         await AddJobAsync<BackupGoogleDriveDataJob>(scheduler);
