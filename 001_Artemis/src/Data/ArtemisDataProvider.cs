@@ -68,6 +68,17 @@ namespace Artemis.Data
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Opens the database for writing; creates the file and the tables it lacks.
+        /// </summary>
+        protected async Task<SQLiteAsyncConnection> OpenWritableAsync()
+        {
+            var connection = new SQLiteAsyncConnection(_databasePath);
+            await connection.CreateTablesAsync(CreateFlags.None, typeof(ApplicationSettings), typeof(User),
+                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem)).ConfigureAwait(false);
+            return connection;
+        }
+
         public async Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default)
         {
             var result = new ArtSearchResult<User>();
