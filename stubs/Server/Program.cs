@@ -194,6 +194,8 @@ app.MapGet("/api/OpenApp", (HttpRequest req) => Page(req, "Cloud web"));
 app.MapGet("/api/OpenDisplay/CustomerDisplay", (HttpRequest req) => Page(req, "Customer display"));
 
 app.MapFallback(() => Fail(404, "Unknown call"));
+// The SignalR 2 hub PosHub on /signalr and POST /test/push (PosHub.cs).
+PosHub.Map(app, state);
 
 Console.WriteLine($"Stand-in cloud on http://127.0.0.1:{port}, data in {dataDir}");
 app.Run();
