@@ -1,9 +1,9 @@
-// Stand-in of the maker's SignalR 2 hub PosHub on /signalr (and /signalr/signalr): the protocol Microsoft.AspNet.SignalR.Client 2.4.2 speaks over
-// server-sent events and long polling (negotiate, connect, reconnect, poll, start, send, abort, keep-alive), for device tokens
-// this server issued; hub methods AddTo<X>Group / RemoveFrom<X>Group join or leave group "<X>:<args>";
-// POST /test/push {"event":..., "args":[...], "group" or "device" (optional)} pushes a hub event to the connections.
+// Stand-in of the maker's SignalR 2 hub PosHub on /signalr (and /signalr/signalr): the protocol that
+// Microsoft.AspNet.SignalR.Client 2.4.2 speaks over server-sent events and long polling (negotiate, connect, reconnect,
+// poll, start, send, abort, keep-alive), for tokens this server issued; hub methods AddTo<X>Group / RemoveFrom<X>Group
+// join or leave the group "<X>:<args>"; POST /test/push {"event", "args", optional "group" or "device"} pushes a hub
+// event to the connections.
 using System.Collections.Concurrent;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.WebUtilities;
