@@ -66,6 +66,12 @@ public static class MauiProgram
         services.AddSingleton<Artemis.Shared.Api.IApiBackupService>(_ => new Platform.Cloud.FolderBackupService(Path.Combine(FileSystem.AppDataDirectory, "CloudBackups")));
         services.AddSingleton<Artemis.Shared.Api.IApiGoogleDriveService>(_ => new Platform.Cloud.FolderGoogleDriveService(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive")));
         services.AddTransient<Services.IBackupDataService, Services.BackupDataService>();
+        // Automatic reports from the local sales; their e-mails go to a stand-in (stubs/Platform) that keeps them in a folder.
+        services.AddTransient<Artemis.Services.IIntervalReportService, Artemis.Services.IntervalReportService>();
+        services.AddTransient<Artemis.Services.IPluReportService, Artemis.Services.PluReportService>();
+        services.AddTransient<Artemis.Services.IReportEmailDispatcher, Artemis.Services.ReportEmailDispatcher>();
+        services.AddTransient<Artemis.Services.IPaperEmailDispatcher, Artemis.Services.PaperEmailDispatcher>();
+        services.AddSingleton<Artemis.Services.IMailSender>(_ => new Platform.Mail.FolderMailSender(Path.Combine(FileSystem.AppDataDirectory, "Mail")));
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

@@ -1,5 +1,6 @@
 using Artemis.Bussiness.Data;
 using Artemis.Shared.Data;
+using Newtonsoft.Json;
 using SQLite;
 
 namespace Artemis.Data
@@ -75,7 +76,8 @@ namespace Artemis.Data
         {
             var connection = new SQLiteAsyncConnection(_databasePath);
             await connection.CreateTablesAsync(CreateFlags.None, typeof(ApplicationSettings), typeof(User),
-                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem)).ConfigureAwait(false);
+                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem),
+                typeof(GlobalSettingsRow), typeof(ArtIntervalReport), typeof(ArtPluReport), typeof(ArtPluReportItem), typeof(EmailOutboxItem)).ConfigureAwait(false);
             return connection;
         }
 
@@ -97,6 +99,84 @@ namespace Artemis.Data
                     users = users.Where(u => u.Active);
                 result.Items = await users.OrderBy(u => u.DisplayName).ToListAsync().ConfigureAwait(false);
                 return result;
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<GlobalSettingsRow> GetGlobalSettings(CancellationToken token = default)
+        {
+            var row = await ReadAsync("GlobalSettings", c => c.Table<GlobalSettingsRow>().FirstOrDefaultAsync(), null).ConfigureAwait(false);
+            if (row != null)
+                row.RawSettings = string.IsNullOrEmpty(row.Json) ? new GlobalSettings() : JsonConvert.DeserializeObject<GlobalSettings>(row.Json);
+            return row;
+        }
+
+        public Task<ArtPluReport> GetLastPluReport(CancellationToken token = default)
+            => ReadAsync("ArtPluReport", c => c.Table<ArtPluReport>().OrderByDescending(r => r.CreateDate).FirstOrDefaultAsync(), null);
+
+        public Task<List<int>> GetIntervalReportPeriods(CancellationToken token = default)
+            => ReadAsync("ArtIntervalReport", c => c.QueryScalarsAsync<int>("SELECT Period FROM ArtIntervalReport"), new List<int>());
+
+        public Task<List<ArtReceipt>> GetReceipts(DateTime from, DateTime to, CancellationToken token = default)
+            => ReadAsync("ArtReceipt", c => c.Table<ArtReceipt>().Where(r => r.CreateDate >= from && r.CreateDate < to).ToListAsync(), new List<ArtReceipt>());
+
+        public Task<List<ArtReceiptRecordItem>> GetReceiptItems(DateTime from, DateTime to, CancellationToken token = default)
+            => ReadAsync("ArtReceiptRecordItem", c => c.QueryAsync<ArtReceiptRecordItem>(
+                "SELECT i.* FROM ArtReceiptRecordItem i JOIN ArtReceipt r ON r.Guid = i.ReceiptGuid WHERE r.CreateDate >= ? AND r.CreateDate < ?", from, to),
+                new List<ArtReceiptRecordItem>());
+
+        public async Task InsertRows(IEnumerable<object> rows, CancellationToken token = default)
+        {
+            var connection = await OpenWritableAsync().ConfigureAwait(false);
+            try
+            {
+                await connection.RunInTransactionAsync(db =>
+                {
+                    foreach (var row in rows)
+                        db.Insert(row);
+                }).ConfigureAwait(false);
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public async Task UpdateRow(object row, CancellationToken token = default)
+        {
+            var connection = await OpenWritableAsync().ConfigureAwait(false);
+            try
+            {
+                await connection.UpdateAsync(row).ConfigureAwait(false);
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public Task<List<EmailOutboxItem>> GetPendingEmails(string[] kinds, int max, CancellationToken token = default)
+            => ReadAsync("EmailOutbox", c => c.Table<EmailOutboxItem>().Where(e => e.SentAt == null && kinds.Contains(e.Kind))
+                .OrderBy(e => e.Id).Take(max).ToListAsync(), new List<EmailOutboxItem>());
+
+        /// <summary>
+        /// Reads with <paramref name="read"/>; <paramref name="none"/> when the database or its table
+        /// <paramref name="table"/> does not exist yet.
+        /// </summary>
+        private async Task<T> ReadAsync<T>(string table, Func<SQLiteAsyncConnection, Task<T>> read, T none)
+        {
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return none;
+
+            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            try
+            {
+                var exists = await connection.ExecuteScalarAsync<int>(
+                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table).ConfigureAwait(false);
+                return exists == 0 ? none : await read(connection).ConfigureAwait(false);
             }
             finally
             {

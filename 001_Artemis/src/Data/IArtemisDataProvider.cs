@@ -27,5 +27,45 @@ namespace Artemis.Data
         /// The venue's users by display name; none when the database holds none yet.
         /// </summary>
         Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default);
+
+        /// <summary>
+        /// The venue's global settings; null when the database holds none.
+        /// </summary>
+        Task<GlobalSettingsRow> GetGlobalSettings(CancellationToken token = default);
+
+        /// <summary>
+        /// The newest PLU report; null when none was made yet.
+        /// </summary>
+        Task<ArtPluReport> GetLastPluReport(CancellationToken token = default);
+
+        /// <summary>
+        /// The months (yyyyMM) that have an interval report.
+        /// </summary>
+        Task<List<int>> GetIntervalReportPeriods(CancellationToken token = default);
+
+        /// <summary>
+        /// The receipts made in [from, to).
+        /// </summary>
+        Task<List<ArtReceipt>> GetReceipts(DateTime from, DateTime to, CancellationToken token = default);
+
+        /// <summary>
+        /// The lines of the receipts made in [from, to).
+        /// </summary>
+        Task<List<ArtReceiptRecordItem>> GetReceiptItems(DateTime from, DateTime to, CancellationToken token = default);
+
+        /// <summary>
+        /// Stores new rows (reports, their lines, e-mails), all or none.
+        /// </summary>
+        Task InsertRows(IEnumerable<object> rows, CancellationToken token = default);
+
+        /// <summary>
+        /// Stores the changes of a row.
+        /// </summary>
+        Task UpdateRow(object row, CancellationToken token = default);
+
+        /// <summary>
+        /// The oldest e-mails of the given kinds not yet sent, at most <paramref name="max"/>.
+        /// </summary>
+        Task<List<EmailOutboxItem>> GetPendingEmails(string[] kinds, int max, CancellationToken token = default);
     }
 }

@@ -18,7 +18,7 @@ namespace Artemis.App.Jobs;
 /// - potom odoslanie nezaslanych uzavierok/tlaci emailom.
 /// </summary>
 [DisallowConcurrentExecution]
-internal class AutoReportsJob : JobSyncBase<AutoReportsJob>
+internal class AutoReportsJob : JobSyncBase<AutoReportsJob>, IJobSyncBaseProperty
 {
     public static JobKey JobKey { get; } = new JobKey(typeof(AutoReportsJob).Name, "reports");
 

@@ -63,6 +63,10 @@ internal class SyncJobServiceWindows : ISyncJobService
         await AddJobAsync<RestoreLocalDataJob>(scheduler);
         await AddJobAsync<RestoreCloudDataJob>(scheduler);
         await AddJobAsync<RestoreGoogleDriveDataJob>(scheduler);
+        await AddJobAsync<AutoReportsJob>(scheduler);
+        await scheduler.ScheduleJob(TriggerBuilder.Create().ForJob(AutoReportsJob.JobKey)
+            .StartAt(DateTimeOffset.Now.AddSeconds(AutoReportsJob.FirstRunDelaySeconds))
+            .WithSimpleSchedule(s => s.WithIntervalInMinutes(AutoReportsJob.RunIntervalMinutes).RepeatForever()).Build());
 
         await scheduler.Start();
         _scheduler = scheduler;
