@@ -159,8 +159,12 @@ namespace Artemis.Data
         }
 
         public Task<List<EmailOutboxItem>> GetPendingEmails(string[] kinds, int max, CancellationToken token = default)
-            => ReadAsync("EmailOutbox", c => c.Table<EmailOutboxItem>().Where(e => e.SentAt == null && kinds.Contains(e.Kind))
+        {
+            // A list, not the array: the array's Contains would bind to a span, which sqlite-net can't translate.
+            var kindList = kinds.ToList();
+            return ReadAsync("EmailOutbox", c => c.Table<EmailOutboxItem>().Where(e => e.SentAt == null && kindList.Contains(e.Kind))
                 .OrderBy(e => e.Id).Take(max).ToListAsync(), new List<EmailOutboxItem>());
+        }
 
         /// <summary>
         /// Reads with <paramref name="read"/>; <paramref name="none"/> when the database or its table
