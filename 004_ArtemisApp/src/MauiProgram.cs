@@ -66,6 +66,11 @@ public static class MauiProgram
         services.AddSingleton<Artemis.Shared.Api.IApiBackupService>(_ => new Platform.Cloud.FolderBackupService(Path.Combine(FileSystem.AppDataDirectory, "CloudBackups")));
         services.AddSingleton<Artemis.Shared.Api.IApiGoogleDriveService>(_ => new Platform.Cloud.FolderGoogleDriveService(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive")));
         services.AddTransient<Services.IBackupDataService, Services.BackupDataService>();
+        // Cloud sync: the REST calls, hybrid orders, job requests by message and the push channel.
+        services.AddSingleton<Artemis.Shared.Api.IApiSyncService, Services.ApiSyncService>();
+        services.AddTransient<Artemis.Services.IHybridOrdersService, Artemis.Services.HybridOrdersService>();
+        services.AddSingleton<Artemis.Services.INotifyService, Services.NofityService>();
+        services.AddSingleton<Services.HybridOrdersPushClient>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

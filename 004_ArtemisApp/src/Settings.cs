@@ -99,4 +99,7 @@ public static class Settings
     /// <summary>User kept signed in for the next start; empty after sign-out.</summary>
     public static string AlwaysLoginUserGuid { get => Get(nameof(AlwaysLoginUserGuid), string.Empty); set => Set(nameof(AlwaysLoginUserGuid), value); }
     public static void ClearActiveTenantScreenLock() => ActiveTenantScreenLocked = false;
+    /// <summary>The last remote support command and its result (JSON).</summary>
+    public static string SupportLastRemoteCommandJson { get => Get(nameof(SupportLastRemoteCommandJson), string.Empty); set => Set(nameof(SupportLastRemoteCommandJson), value); }
+    public static DateTime LastCloudContactUtc { get => Get(nameof(LastCloudContactUtc), DateTime.MinValue); set => Set(nameof(LastCloudContactUtc), value); }
 }

@@ -193,6 +193,8 @@ app.MapPost("/api/Position/SetGPS", async (HttpRequest req) =>
 app.MapGet("/api/OpenApp", (HttpRequest req) => Page(req, "Cloud web"));
 app.MapGet("/api/OpenDisplay/CustomerDisplay", (HttpRequest req) => Page(req, "Customer display"));
 
+app.MapSync(state);
+
 app.MapFallback(() => Fail(404, "Unknown call"));
 
 Console.WriteLine($"Stand-in cloud on http://127.0.0.1:{port}, data in {dataDir}");

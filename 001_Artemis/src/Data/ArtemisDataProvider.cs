@@ -68,14 +68,18 @@ namespace Artemis.Data
             return Task.CompletedTask;
         }
 
+        /// <summary>The tables the program writes to.</summary>
+        private static readonly Type[] Tables = { typeof(ApplicationSettings), typeof(User),
+                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem),
+                typeof(SyncKindVersion), typeof(HybridOrdersSettings), typeof(ArtOrderState), typeof(SaleRoomTable) };
+
         /// <summary>
         /// Opens the database for writing; creates the file and the tables it lacks.
         /// </summary>
         protected async Task<SQLiteAsyncConnection> OpenWritableAsync()
         {
             var connection = new SQLiteAsyncConnection(_databasePath);
-            await connection.CreateTablesAsync(CreateFlags.None, typeof(ApplicationSettings), typeof(User),
-                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem)).ConfigureAwait(false);
+            await connection.CreateTablesAsync(CreateFlags.None, Tables).ConfigureAwait(false);
             return connection;
         }
 
@@ -103,5 +107,109 @@ namespace Artemis.Data
                 await connection.CloseAsync().ConfigureAwait(false);
             }
         }
+        /// <summary>
+        /// Runs a read on its own connection (jobs run in parallel, and a pooled connection closed
+        /// by one would fail the other); <paramref name="empty"/> when the file or the table (if
+        /// named) is missing.
+        /// </summary>
+        private Task<T> ReadAsync<T>(string table, Func<SQLiteConnection, T> read, T empty) => Task.Run(() =>
+        {
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return empty;
+            using var connection = new SQLiteConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            var exists = table == null || connection.ExecuteScalar<int>(
+                "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table) > 0;
+            return exists ? read(connection) : empty;
+        });
+
+        /// <summary>Runs a write in a transaction on its own connection; creates the tables it lacks.</summary>
+        private Task WriteAsync(Action<SQLiteConnection> write) => Task.Run(() =>
+        {
+            using var connection = new SQLiteConnection(_databasePath);
+            connection.CreateTables(CreateFlags.None, Tables);
+            connection.RunInTransaction(() => write(connection));
+        });
+
+        public Task<List<SyncOutboxPendingCount>> GetSyncOutboxPendingCounts(CancellationToken token = default) =>
+            ReadAsync("SyncOutbox", c => c.Query<SyncOutboxPendingCount>(
+                "SELECT EntityType, count(*) AS Count, min(CreatedTicks) AS OldestTicks FROM SyncOutbox WHERE SentAt IS NULL GROUP BY EntityType"),
+                new List<SyncOutboxPendingCount>());
+
+        public Task<List<SyncOutboxItem>> GetSyncOutboxPending(bool orderTasks, CancellationToken token = default) =>
+            ReadAsync("SyncOutbox", c => c.Query<SyncOutboxItem>(
+                $"SELECT * FROM SyncOutbox WHERE SentAt IS NULL AND EntityType {(orderTasks ? "=" : "<>")} ? ORDER BY CreatedTicks, Id",
+                (int)RecordType.JobOrderTask), new List<SyncOutboxItem>());
+
+        public Task SaveSyncOutboxItem(SyncOutboxItem item, CancellationToken token = default) =>
+            WriteAsync(c =>
+            {
+                if (item.Id == 0)
+                    c.Insert(item);
+                else
+                    c.Update(item);
+            });
+
+        public async Task<SyncVersionsState> GetSyncVersions(CancellationToken token = default)
+        {
+            var rows = await ReadAsync("SyncKindVersion", c => c.Table<SyncKindVersion>().ToList(), new List<SyncKindVersion>()).ConfigureAwait(false);
+            var last = rows.OrderByDescending(r => r.CheckedAt).FirstOrDefault();
+            return new SyncVersionsState
+            {
+                Status = rows.ToDictionary(r => r.Kind, r => r.Version),
+                LastVersionsCheck = last?.CheckedAt,
+                LastError = last?.LastError,
+            };
+        }
+
+        public Task SetSyncVersion(string kind, string error, CancellationToken token = default) =>
+            WriteAsync(c =>
+            {
+                var row = c.Find<SyncKindVersion>(kind) ?? new SyncKindVersion { Kind = kind };
+                row.CheckedAt = DateTime.UtcNow;
+                row.LastError = error;
+                if (error == null)
+                    row.Version = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                c.InsertOrReplace(row);
+            });
+
+        public Task<int> GetDatabaseVersion(CancellationToken token = default) =>
+            ReadAsync(null, c => c.ExecuteScalar<int>("PRAGMA user_version;"), DbSchemaVersion);
+
+        public async Task<LocalRooms> GetLocalRooms(CancellationToken token = default)
+        {
+            var all = await ReadAsync("SaleRoomTable", c => c.Table<SaleRoomTable>().ToList(), new List<SaleRoomTable>()).ConfigureAwait(false);
+            var rooms = all.Where(r => string.IsNullOrEmpty(r.ParentGuid)).ToList();
+            foreach (var room in rooms)
+                room.Tables = all.Where(t => t.ParentGuid == room.Guid).ToList();
+            return new LocalRooms { Rooms = rooms };
+        }
+
+        public async Task<HybridOrdersSettings> GetHybridOrdersSettings(CancellationToken token = default) =>
+            await ReadAsync("HybridOrdersSettings", c => c.Table<HybridOrdersSettings>().FirstOrDefault(), null).ConfigureAwait(false)
+            ?? new HybridOrdersSettings();
+
+        public Task SaveHybridOrdersSettings(HybridOrdersSettings settings, CancellationToken token = default) =>
+            WriteAsync(c => c.InsertOrReplace(settings));
+
+        public Task SaveUsers(List<User> users, CancellationToken token = default) =>
+            WriteAsync(c =>
+            {
+                c.DeleteAll<User>();
+                c.InsertAll(users, runInTransaction: false);
+            });
+
+        public Task SaveOrderStates(List<ArtOrderState> states, CancellationToken token = default) =>
+            WriteAsync(c =>
+            {
+                c.DeleteAll<ArtOrderState>();
+                c.InsertAll(states, runInTransaction: false);
+            });
+
+        public Task SaveOrders(List<ArtOrder> orders, CancellationToken token = default) =>
+            WriteAsync(c =>
+            {
+                foreach (var order in orders)
+                    c.InsertOrReplace(order);
+            });
     }
 }

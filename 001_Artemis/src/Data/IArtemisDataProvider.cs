@@ -27,5 +27,39 @@ namespace Artemis.Data
         /// The venue's users by display name; none when the database holds none yet.
         /// </summary>
         Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default);
+        /// <summary>Waiting outbox entries counted by record type, with the oldest of each.</summary>
+        Task<List<SyncOutboxPendingCount>> GetSyncOutboxPendingCounts(CancellationToken token = default);
+
+        /// <summary>Waiting outbox entries, oldest first: the order tasks or all the other documents.</summary>
+        Task<List<SyncOutboxItem>> GetSyncOutboxPending(bool orderTasks, CancellationToken token = default);
+
+        /// <summary>Stores an outbox entry (a new one is queued).</summary>
+        Task SaveSyncOutboxItem(SyncOutboxItem item, CancellationToken token = default);
+
+        /// <summary>The local data versions by kind, the last reload and its last error.</summary>
+        Task<SyncVersionsState> GetSyncVersions(CancellationToken token = default);
+
+        /// <summary>Notes a reload of a kind of data: its new version, or its error (the version stays).</summary>
+        Task SetSyncVersion(string kind, string error, CancellationToken token = default);
+
+        /// <summary>The schema version of the database (its user_version).</summary>
+        Task<int> GetDatabaseVersion(CancellationToken token = default);
+
+        /// <summary>The rooms with their tables.</summary>
+        Task<LocalRooms> GetLocalRooms(CancellationToken token = default);
+
+        /// <summary>The hybrid orders settings last given by the cloud; defaults when none.</summary>
+        Task<HybridOrdersSettings> GetHybridOrdersSettings(CancellationToken token = default);
+
+        Task SaveHybridOrdersSettings(HybridOrdersSettings settings, CancellationToken token = default);
+
+        /// <summary>Replaces the users with the given ones.</summary>
+        Task SaveUsers(List<User> users, CancellationToken token = default);
+
+        /// <summary>Replaces the order states with the given ones.</summary>
+        Task SaveOrderStates(List<ArtOrderState> states, CancellationToken token = default);
+
+        /// <summary>Adds the orders or updates them.</summary>
+        Task SaveOrders(List<ArtOrder> orders, CancellationToken token = default);
     }
 }

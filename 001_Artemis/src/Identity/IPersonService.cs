@@ -7,5 +7,8 @@ namespace Artemis.Identity
     {
         /// <summary>Nobody is signed in afterwards.</summary>
         void ClearUser();
+
+        /// <summary>Somebody is signed in.</summary>
+        bool IsPersonLogin { get; }
     }
 }

@@ -61,10 +61,8 @@ internal class BackupCloudDataJob : BackupJobBase<BackupCloudDataJob>, IJobSyncB
         }
         finally
         {
-            // The remote command waiting for this run (RemoteSupportCommands.CompleteBackupRun) is
-            // told its result here once that class is in the build; until then it is logged.
-            if (!string.IsNullOrEmpty(runId))
-                Logger.LogInformation("Remote backup run {RunId} finished: {Result}", runId, error?.Message ?? "OK");
+            // The remote command waiting for this run is told its result.
+            RemoteSupportCommands.CompleteBackupRun(runId, error);
         }
     }
 }

@@ -19,6 +19,11 @@ namespace Artemis.App.ModelsMessages
             JobData = jobData;
         }
 
+        /// <summary>The form the notify service sends: a forced run with its job data.</summary>
+        public JobRunMessage(string jobName, bool force, JobDataMap data = null) : this(jobName, force, null, data)
+        {
+        }
+
         public IProgress<ProgressInfo> ProgressInfo { get; }
         public bool ForceRun { get; }
         public JobDataMap JobData { get; }

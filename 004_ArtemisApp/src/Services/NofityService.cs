@@ -32,10 +32,12 @@ internal class NofityService : INotifyService
             return Task.FromResult(true);
         }
 
-        // Job types not listed here are ignored without error.
+        // Job types not listed here are ignored without error; the push channel's Artemis… types
+        // run the job of the type they stand beside.
         switch (entityChangeMessage.RunJobType)
         {
             case RunJobTypeEnum.SyncData:
+            case RunJobTypeEnum.ArtemisOutboxSync:
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncDataOutbox", force: entityChangeMessage.Force));
                 break;
             // Hybridne objednavky
@@ -47,11 +49,13 @@ internal class NofityService : INotifyService
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridSync));
                 break;
             case RunJobTypeEnum.HybridOrdersSyncFull:
+            case RunJobTypeEnum.ArtemisHybridOrdersSync:
                 var dataMapHybridFull = new JobDataMap();
                 dataMapHybridFull.Add("quiet_log", true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridFull));
                 break;
             case RunJobTypeEnum.HybridOrdersPreparesRefresh:
+            case RunJobTypeEnum.ArtemisHybridOrdersPreparesRefresh:
                 var dataMapHybridPreparesRefresh = new JobDataMap();
                 dataMapHybridPreparesRefresh.Add("preparesRefresh", true);
                 dataMapHybridPreparesRefresh.Add("quiet_log", true);
@@ -63,9 +67,12 @@ internal class NofityService : INotifyService
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("PrintQueueDispatchJob", force: true, data: dataMapPrintQueueDispatch));
                 break;
             case RunJobTypeEnum.SyncVersionsCheck:
+            case RunJobTypeEnum.ArtemisApplyPersistedSettings:
+            case RunJobTypeEnum.ArtemisOuterAppSync:
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: entityChangeMessage.Force));
                 break;
             case RunJobTypeEnum.SyncVersionsCheckFull:
+            case RunJobTypeEnum.ArtemisFullSettingsSync:
                 var dataMap = new JobDataMap();
                 dataMap.Add("full", true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: true, data: dataMap));
@@ -75,7 +82,8 @@ internal class NofityService : INotifyService
     }
 
     private static bool IsHybridOrdersJob(RunJobTypeEnum type) =>
-        type is RunJobTypeEnum.HybridOrdersSync or RunJobTypeEnum.HybridOrdersSyncFull or RunJobTypeEnum.HybridOrdersPreparesRefresh;
+        type is RunJobTypeEnum.HybridOrdersSync or RunJobTypeEnum.HybridOrdersSyncFull or RunJobTypeEnum.HybridOrdersPreparesRefresh
+            or RunJobTypeEnum.ArtemisHybridOrdersSync or RunJobTypeEnum.ArtemisHybridOrdersPreparesRefresh;
 
     /// <summary>
     /// False when no service provider or tenant context is registered, so hybrid jobs are then

@@ -177,8 +177,9 @@ internal static class RemoteSupportCommands
         _backupRuns[runId] = tcs;
 
         // Beh sa môže preskočiť veto podmienkou (bez internetu) – vtedy cakajúci
-        // nemá cakať.
-        var vetoRecipient = new object();
+        // nemá cakať. The messenger keeps recipients weakly: the wait's own source, held in
+        // _backupRuns while it is waited for, is the recipient, so a collection can't drop it.
+        var vetoRecipient = tcs;
         // Registered before the trigger so a veto raised at once is not missed.
         WeakReferenceMessenger.Default.Register<JobVetoedMessage>(vetoRecipient, (_, m) =>
         {

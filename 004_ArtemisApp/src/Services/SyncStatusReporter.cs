@@ -12,6 +12,9 @@ using Microsoft.Maui.ApplicationModel;
 
 namespace Artemis.App.Services;
 
+// The outbox record types, not Artemis.RecordType of the enclosing namespace.
+using RecordType = Artemis.Data.RecordType;
+
 /// <summary>
 /// Hlasi lokalny stav synchronizacie do cloudu — lokalne verzie + outbox + posledny pokus.
 /// </summary>

@@ -11,5 +11,7 @@ namespace Artemis.Shared.Api
         public CredentialsTokenBase UserCredentials { get; set; }
 
         public void ClearUser() => UserCredentials = null;
+
+        public bool IsPersonLogin => UserCredentials != null;
     }
 }

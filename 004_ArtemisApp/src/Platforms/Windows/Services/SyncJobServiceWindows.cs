@@ -2,7 +2,10 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Artemis.App.Helpers;
 using Artemis.App.Jobs;
+using Artemis.App.ModelsMessages;
+using CommunityToolkit.Mvvm.Messaging;
 using Artemis.App.ViewModels.Setup;
+using HybridOrdersPushClient = Artemis.App.Services.HybridOrdersPushClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Quartz;
@@ -63,10 +66,17 @@ internal class SyncJobServiceWindows : ISyncJobService
         await AddJobAsync<RestoreLocalDataJob>(scheduler);
         await AddJobAsync<RestoreCloudDataJob>(scheduler);
         await AddJobAsync<RestoreGoogleDriveDataJob>(scheduler);
+        await AddJobAsync<SyncDataOutbox>(scheduler);
+        await AddJobAsync<ReloadStatesSettings>(scheduler);
+        await AddJobAsync<ReloadUsersSettings>(scheduler);
+        await AddJobAsync<HybridOrdersSyncJob>(scheduler);
 
+        // Registered before the state shows Started, so a run asked for then is not missed.
+        WeakReferenceMessenger.Default.Register<JobRunMessage>(this, (_, m) => _ = RunJobAsync(scheduler, m));
         await scheduler.Start();
         _scheduler = scheduler;
         await RescheduleLocalBackupAsync();
+        await ScheduleSyncAsync(scheduler);
         _logger.LogInformation("SyncJob sluzba spustena, jobov {Count}.", Jobs.Count);
     }
 
@@ -74,6 +84,8 @@ internal class SyncJobServiceWindows : ISyncJobService
     {
         var scheduler = _scheduler;
         _scheduler = null;
+        WeakReferenceMessenger.Default.UnregisterAll(this);
+        _serviceProvider.GetService<HybridOrdersPushClient>()?.Stop();
         if (scheduler != null)
             await scheduler.Shutdown(waitForJobsToComplete: false);
         _logger.LogInformation("SyncJob sluzba zastavena.");
@@ -130,5 +142,43 @@ internal class SyncJobServiceWindows : ISyncJobService
             .WithCalendarIntervalSchedule(s => s.WithIntervalInDays(days).WithMisfireHandlingInstructionFireAndProceed())
             .Build();
         await scheduler.ScheduleJob(trigger);
+    }
+
+    /// <summary>Sends the outbox every this many seconds.</summary>
+    internal const int OutboxIntervalSeconds = 60;
+
+    /// <summary>
+    /// The outbox every minute and the hybrid orders tick at the interval of their settings
+    /// (the push channel changes it while connected).
+    /// </summary>
+    private async Task ScheduleSyncAsync(IScheduler scheduler)
+    {
+        await HybridOrdersSyncJob.ApplyIntervalsAsync(_serviceProvider);
+        await scheduler.ScheduleJob(HybridOrdersSyncJob.BuildTrigger());
+        await scheduler.ScheduleJob(TriggerBuilder.Create()
+            .WithIdentity(SyncDataOutbox.JobKey.Name + "-trigger", SyncDataOutbox.JobKey.Group)
+            .ForJob(SyncDataOutbox.JobKey)
+            .StartAt(DateBuilder.FutureDate(HybridOrdersSyncJob.FirstRunDelaySeconds, IntervalUnit.Second))
+            .WithSimpleSchedule(x => x.WithIntervalInSeconds(OutboxIntervalSeconds).RepeatForever().WithMisfireHandlingInstructionNextWithRemainingCount())
+            .Build());
+    }
+
+    /// <summary>
+    /// Runs the job a JobRunMessage names (its key's name) with the message's data; with a
+    /// reporter, its progress reaches it through ProgressSink and "progress_id" while it runs.
+    /// </summary>
+    private async Task RunJobAsync(IScheduler scheduler, JobRunMessage message)
+    {
+        var key = Jobs.FirstOrDefault(j => j.JobKey.Name == message.Value)?.JobKey;
+        if (key == null)
+        {
+            _logger.LogWarning("Job {Job} nie je registrovany - poziadavka sa zahadzuje.", message.Value);
+            return;
+        }
+        var data = message.JobData ?? new JobDataMap();
+        if (message.ProgressInfo == null)
+            await scheduler.TriggerJob(key, data);
+        else
+            await JobRunner.RunAsync(key, data, message.ProgressInfo);
     }
 }
