@@ -80,8 +80,7 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
         WeakReferenceMessenger.Default.Send(new JobRunMessage(nameof(ReloadUsersSettings), forceRun: true));
 
         var db = AppServices.GetService<IArtemisDataProvider>();
-        var ok = await AppFixture.WaitUntil(() => db.GetSyncVersions().Result.Status.Count == 2);
-        Assert.True(ok, LogTools.LogDir + " " + string.Join(",", db.GetSyncVersions().Result.Status.Keys) + db.GetSyncVersions().Result.LastError);
+        Assert.True(await AppFixture.WaitUntil(() => db.GetSyncVersions().Result.Status.Count == 2));
         using var sqlite = Db();
         Assert.Equal(new[] { "New", "In preparation", "To pay", "Done" }, sqlite.Table<ArtOrderState>().OrderBy(s => s.Position).Select(s => s.Name));
         Assert.Equal(new[] { "Olivia Owner", "Walter Waiter" }, (await db.SearchUsers(new LoadUsersArgs())).Items.Select(u => u.DisplayName));

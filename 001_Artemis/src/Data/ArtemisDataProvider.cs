@@ -116,18 +116,32 @@ namespace Artemis.Data
         {
             if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
                 return empty;
-            using var connection = new SQLiteConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            using var connection = new SQLiteConnection(_databasePath, SQLiteOpenFlags.ReadOnly) { BusyTimeout = TimeSpan.FromSeconds(10) };
             var exists = table == null || connection.ExecuteScalar<int>(
                 "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table) > 0;
             return exists ? read(connection) : empty;
         });
 
-        /// <summary>Runs a write in a transaction on its own connection; creates the tables it lacks.</summary>
+        /// <summary>
+        /// Runs a write in a transaction on its own connection; creates the tables it lacks. The
+        /// transaction takes the write lock at once: one that read first could not get it while
+        /// another writer waits, and would fail at once.
+        /// </summary>
         private Task WriteAsync(Action<SQLiteConnection> write) => Task.Run(() =>
         {
-            using var connection = new SQLiteConnection(_databasePath);
+            using var connection = new SQLiteConnection(_databasePath) { BusyTimeout = TimeSpan.FromSeconds(10) };
             connection.CreateTables(CreateFlags.None, Tables);
-            connection.RunInTransaction(() => write(connection));
+            connection.Execute("BEGIN IMMEDIATE");
+            try
+            {
+                write(connection);
+                connection.Execute("COMMIT");
+            }
+            catch
+            {
+                connection.Execute("ROLLBACK");
+                throw;
+            }
         });
 
         public Task<List<SyncOutboxPendingCount>> GetSyncOutboxPendingCounts(CancellationToken token = default) =>
