@@ -196,6 +196,8 @@ app.MapGet("/api/OpenDisplay/CustomerDisplay", (HttpRequest req) => Page(req, "C
 app.MapSync(state);
 
 app.MapFallback(() => Fail(404, "Unknown call"));
+// The SignalR 2 hub PosHub on /signalr and POST /test/push (PosHub.cs).
+PosHub.Map(app, state);
 
 Console.WriteLine($"Stand-in cloud on http://127.0.0.1:{port}, data in {dataDir}");
 app.Run();
