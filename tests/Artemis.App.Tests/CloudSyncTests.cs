@@ -134,4 +134,35 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
         Assert.True(await AppFixture.WaitUntil(() => status.Result != 0, 120));
         Assert.True(status.Result == 1, status.Error);
     }
+    [Fact]
+    public async Task Push_channel_joins_the_table_groups_runs_the_outbox_asked_for_and_slows_the_orders_job_while_connected()
+    {
+        using (var db = Db())
+        {
+            db.CreateTable<SaleRoomTable>();
+            db.InsertOrReplace(new SaleRoomTable { Guid = "room", Name = "Hall" });
+            db.InsertOrReplace(new SaleRoomTable { Guid = "t7", ParentGuid = "room", Name = "7", GroupId = 7 });
+        }
+        Queue(RecordType.StockInChequeHeader, "receipt-push");
+        var push = AppServices.GetService<HybridOrdersPushClient>();
+        var trigger = new TriggerKey(HybridOrdersSyncJob.JobKey.Name + "-trigger", HybridOrdersSyncJob.JobKey.Group);
+        using var http = new HttpClient();
+        try
+        {
+            push.EnsureStarted();
+
+            // Pushed to the table's group: it reaches the app only once the group is joined.
+            Assert.True(await AppFixture.WaitUntil(() => (int)JsonNode.Parse(http.PostAsync(_server.Url + "/test/push", new StringContent(
+                "{\"event\":\"notifyArtemisSyncRequest\",\"args\":[\"outbox\"],\"group\":\"PaperAndTable:7\"}")).Result.Content.ReadAsStringAsync().Result)["Connections"] == 1));
+            Assert.True(await AppFixture.WaitUntil(() => File.Exists(Path.Combine(_server.DataFolder, "sync.json"))
+                && Cloud()["Documents"].AsArray().Any(d => (string)d["EntityGuid"] == "receipt-push")));
+            Assert.True(await AppFixture.WaitUntil(() => ((ISimpleTrigger)App.Services.GetScheduler().GetTrigger(trigger).Result).RepeatInterval == TimeSpan.FromSeconds(300)));
+        }
+        finally
+        {
+            push.Stop();
+        }
+        Assert.Equal(RemoteChannelState.Stopped, push.State);
+        Assert.True(await AppFixture.WaitUntil(() => ((ISimpleTrigger)App.Services.GetScheduler().GetTrigger(trigger).Result).RepeatInterval == TimeSpan.FromSeconds(3)));
+    }
 }
