@@ -20,7 +20,7 @@ namespace Artemis.Services
 
         public bool IsEnabled => _enabled;
 
-        /// <summary>Out of reach, the settings last kept in the database stand.</summary>
+        /// <summary>Out of reach or refused (a local company has no cloud), the settings last kept in the database stand.</summary>
         public async Task RefreshEnabledAsync(CancellationToken token)
         {
             HybridOrdersSettings settings;
@@ -29,7 +29,7 @@ namespace Artemis.Services
                 settings = await _api.GetHybridOrdersSettingsAsync(token).ConfigureAwait(false);
                 await _db.SaveHybridOrdersSettings(settings, token).ConfigureAwait(false);
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 settings = await _db.GetHybridOrdersSettings(token).ConfigureAwait(false);
             }
