@@ -72,6 +72,11 @@ public static class MauiProgram
         services.AddTransient<Artemis.Services.IReportEmailDispatcher, Artemis.Services.ReportEmailDispatcher>();
         services.AddTransient<Artemis.Services.IPaperEmailDispatcher, Artemis.Services.PaperEmailDispatcher>();
         services.AddSingleton<Artemis.Services.IMailSender>(_ => new Platform.Mail.FolderMailSender(Path.Combine(FileSystem.AppDataDirectory, "Mail")));
+        // Cloud sync: the REST calls, hybrid orders, job requests by message and the push channel.
+        services.AddSingleton<Artemis.Shared.Api.IApiSyncService, Services.ApiSyncService>();
+        services.AddTransient<Artemis.Services.IHybridOrdersService, Artemis.Services.HybridOrdersService>();
+        services.AddSingleton<Artemis.Services.INotifyService, Services.NofityService>();
+        services.AddSingleton<Services.HybridOrdersPushClient>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

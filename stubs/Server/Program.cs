@@ -193,6 +193,8 @@ app.MapPost("/api/Position/SetGPS", async (HttpRequest req) =>
 app.MapGet("/api/OpenApp", (HttpRequest req) => Page(req, "Cloud web"));
 app.MapGet("/api/OpenDisplay/CustomerDisplay", (HttpRequest req) => Page(req, "Customer display"));
 
+app.MapSync(state);
+
 app.MapFallback(() => Fail(404, "Unknown call"));
 // The SignalR 2 hub PosHub on /signalr and POST /test/push (PosHub.cs).
 PosHub.Map(app, state);
