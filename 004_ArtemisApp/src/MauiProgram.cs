@@ -66,6 +66,8 @@ public static class MauiProgram
         services.AddSingleton<Artemis.Shared.Api.IApiBackupService>(_ => new Platform.Cloud.FolderBackupService(Path.Combine(FileSystem.AppDataDirectory, "CloudBackups")));
         services.AddSingleton<Artemis.Shared.Api.IApiGoogleDriveService>(_ => new Platform.Cloud.FolderGoogleDriveService(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive")));
         services.AddTransient<Services.IBackupDataService, Services.BackupDataService>();
+        services.AddTransient<ViewModels.HomePageViewModel>();
+        services.AddTransient<Views.HomePage>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

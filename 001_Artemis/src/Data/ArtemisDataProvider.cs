@@ -75,7 +75,7 @@ namespace Artemis.Data
         {
             var connection = new SQLiteAsyncConnection(_databasePath);
             await connection.CreateTablesAsync(CreateFlags.None, typeof(ApplicationSettings), typeof(User),
-                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem)).ConfigureAwait(false);
+                typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem), typeof(PrintQueueItem)).ConfigureAwait(false);
             return connection;
         }
 
@@ -97,6 +97,39 @@ namespace Artemis.Data
                     users = users.Where(u => u.Active);
                 result.Items = await users.OrderBy(u => u.DisplayName).ToListAsync().ConfigureAwait(false);
                 return result;
+            }
+            finally
+            {
+                await connection.CloseAsync().ConfigureAwait(false);
+            }
+        }
+
+        public Task<List<ArtReceipt>> GetReceiptsSince(DateTime from)
+            => ReadAsync<ArtReceipt>(nameof(ArtReceipt), t => t.Where(r => r.CreateDate >= from));
+
+        public async Task<int> CountOpenOrders()
+            => (await ReadAsync<ArtOrder>(nameof(ArtOrder), t => t.Where(o => !o.IsClosed)).ConfigureAwait(false)).Count;
+
+        public Task<List<PrintQueueItem>> GetUnprintedPrintTasks()
+            => ReadAsync<PrintQueueItem>("PrintQueue", t => t.Where(p => p.State != PrintQueueState.Done && p.State != PrintQueueState.Cancelled).OrderBy(p => p.CreatedAt));
+
+        /// <summary>
+        /// The rows of <paramref name="table"/> the query picks; none when the database or the table
+        /// does not exist yet.
+        /// </summary>
+        private async Task<List<T>> ReadAsync<T>(string table, Func<AsyncTableQuery<T>, AsyncTableQuery<T>> query) where T : new()
+        {
+            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
+                return new List<T>();
+
+            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+            try
+            {
+                var exists = await connection.ExecuteScalarAsync<int>(
+                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table).ConfigureAwait(false);
+                if (exists == 0)
+                    return new List<T>();
+                return await query(connection.Table<T>()).ToListAsync().ConfigureAwait(false);
             }
             finally
             {

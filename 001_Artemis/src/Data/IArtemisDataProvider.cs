@@ -27,5 +27,20 @@ namespace Artemis.Data
         /// The venue's users by display name; none when the database holds none yet.
         /// </summary>
         Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default);
+
+        /// <summary>
+        /// The receipts (sales and refunds) made since <paramref name="from"/>.
+        /// </summary>
+        Task<List<ArtReceipt>> GetReceiptsSince(DateTime from);
+
+        /// <summary>
+        /// The number of orders not yet closed.
+        /// </summary>
+        Task<int> CountOpenOrders();
+
+        /// <summary>
+        /// The print tasks not yet printed (neither done nor cancelled), oldest first.
+        /// </summary>
+        Task<List<PrintQueueItem>> GetUnprintedPrintTasks();
     }
 }

@@ -77,7 +77,15 @@ public enum BackupHomeStatus
     /// <summary>Naposledy OK.</summary>
     BackedUp,
     /// <summary>Naposledy FAILED.</summary>
-    NotBackedUp
+    NotBackedUp,
+    /// <summary>Automatic backup is off or has no target.</summary>
+    NotConfigured,
+    /// <summary>The last attempt failed.</summary>
+    Failed,
+    /// <summary>The last backup is within the interval.</summary>
+    Ok,
+    /// <summary>The last backup is older than the interval allows.</summary>
+    Stale
 }
 
 /// <summary>Stav pre home widget.</summary>

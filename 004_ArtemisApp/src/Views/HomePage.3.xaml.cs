@@ -1,4 +1,5 @@
-using Artemis.App.Exstensions;
+using Artemis.App.Helpers;
+using Artemis.App.Services;
 using Artemis.App.ViewModels;
 using Artemis.App.Views.Base;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,9 +15,34 @@ namespace Artemis.App.Views;
 
 public partial class HomePage : BaseContentPage
 {
-    public HomePage()
+    private HomePageViewModel? _vm => BindingContext as HomePageViewModel;
+
+    /// <summary>Labels and receipts are printed by the Sarah server, so printing needs its address.</summary>
+    private bool IsLabelPrinted { get; set; }
+
+    private void RefreshPrintButtonState()
     {
-        InitializeComponent();
+        IsLabelPrinted = !string.IsNullOrWhiteSpace(Settings.SarahUrlEndpoint);
+    }
+
+    /// <summary>Lets the Sarah server test its printers and shows the result.</summary>
+    private async Task CheckPrinterStatusAsync()
+    {
+        string message;
+        bool ok;
+        try
+        {
+            var results = await AppServices.GetService<SarahWebApi>().TestDevicesAsync(Settings.SarahUrlEndpoint);
+            ok = results.All(r => r.MessageType != System.Diagnostics.TraceEventType.Error);
+            message = string.Join(Environment.NewLine, results.Select(r => $"{r.DeviceName}: {r.Message}"));
+        }
+        catch (Exception ex)
+        {
+            ok = false;
+            message = ex.Message;
+        }
+        await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.DisplayAlert(
+            Helpers.Loc.Get(ok ? "HomePrinterOk" : "HomePrinterError"), message, "OK"));
     }
 
     protected override async Task<HomePageViewModel?> GetViewModel()

@@ -5,11 +5,6 @@ namespace Artemis.App.Views;
 
 public partial class HomePage : Base.BaseContentPage
 {
-    public HomePage()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds the statistics tiles; each tile binds its tap command, its enabled state and one or
     /// more text values by property name against the page's binding context, so a renamed
@@ -75,7 +70,7 @@ public partial class HomePage : Base.BaseContentPage
 
         foreach (var menuItem in menuItems)
         {
-            var item = new Button { CommandParameter = menuItem };
+            var item = new Button { CommandParameter = menuItem, Text = Helpers.Loc.Get("HomeNav" + menuItem) };
             item.SetBinding(Button.CommandProperty, nameof(HomePageViewModel.NavMenuItemCommand));
             nav.Children.Add(item);
         }
@@ -87,7 +82,7 @@ public partial class HomePage : Base.BaseContentPage
     {
         var footer = new VerticalStackLayout();
 
-        var registration = new Button();
+        var registration = new Button { Text = Helpers.Loc.Get("HomeRegister") };
         registration.SetBinding(IsVisibleProperty, nameof(HomePageViewModel.IsLicenceVisible));
         registration.SetBinding(Button.CommandProperty, nameof(HomePageViewModel.OpenRegistrationCommand));
         footer.Children.Add(registration);
@@ -115,7 +110,7 @@ public partial class HomePage : Base.BaseContentPage
         var updateTap = new TapGestureRecognizer();
         updateTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(HomePageViewModel.InstallUpdateCommand));
         update.GestureRecognizers.Add(updateTap);
-        var installUpdate = new Button();
+        var installUpdate = new Button { Text = Helpers.Loc.Get("HomeUpdateInstall") };
         installUpdate.SetBinding(Button.CommandProperty, nameof(HomePageViewModel.InstallUpdateCommand));
         update.Content = installUpdate;
         footer.Children.Add(update);
@@ -126,7 +121,7 @@ public partial class HomePage : Base.BaseContentPage
         var backupNagText = new Label();
         backupNagText.SetBinding(Label.TextProperty, nameof(HomePageViewModel.BackupNagText));
         backupNagContent.Children.Add(backupNagText);
-        var backupNagLater = new Button();
+        var backupNagLater = new Button { Text = Helpers.Loc.Get("HomeBackupNagLater") };
         backupNagLater.SetBinding(Button.CommandProperty, nameof(HomePageViewModel.BackupNagLaterCommand));
         backupNagContent.Children.Add(backupNagLater);
         backupNag.Content = backupNagContent;

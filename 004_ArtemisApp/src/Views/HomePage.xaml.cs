@@ -105,6 +105,8 @@ namespace Artemis.App.Views
             SetProgressActivity(true);
             AttachTapAnimations();
             ApplyCanvasBackground();
+            statsCompactHost.Content = CreateStatsSection();
+            footerHost.Content = CreateFooterSection();
         }
 
         private void OnBackupTilePropertyChanged(object? sender, PropertyChangedEventArgs e)

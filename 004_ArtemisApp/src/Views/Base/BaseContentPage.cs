@@ -27,6 +27,9 @@ public class BaseContentPage : ContentPage, IQueryAttributable
 
     protected IThemeService? ThemeService { get; }
 
+    /// <summary>The home page's view model from the app's services; other pages have none.</summary>
+    protected virtual Task<ViewModels.HomePageViewModel?> GetViewModel() => Task.FromResult<ViewModels.HomePageViewModel?>(null);
+
     private INavigationService? _navigationService;
     /// <summary>
     /// The service is resolved lazily and cached. It stays null when no INavigationService is
