@@ -31,13 +31,6 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
     {
         _profile = LocalTenant.Create(DbPath(LocalTenant.Id), Tenants);
         Settings.AppIdent = LocalTenant.Id;
-        // Sign-in goes to //HomePage; where the program has no home page yet, a plain page stands in for it.
-        app.Ui(() =>
-        {
-            if (!Shell.Current.Items.SelectMany(i => i.Items).SelectMany(s => s.Items).Any(c => c.Route == "HomePage"))
-                Shell.Current.Items.Add(new ShellContent { Route = "HomePage", Content = new ContentPage() });
-            return 0;
-        });
         return Task.CompletedTask;
     }
 

@@ -61,7 +61,7 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
     /// <summary>A local venue is not registered at the cloud yet.</summary>
     public bool IsLicenceVisible => TenantContext?.ActiveTenant?.Type == TenantType.Local;
     public bool IsUpdate => AppUpdateState.ShouldPrompt;
-    public string UpdateStatusText => string.Format(Loc.Get("HomeUpdateAvailable"), AppUpdateState.Version);
+    public string UpdateStatusText => !IsUpdate ? string.Empty : string.Format(Loc.Get("HomeUpdateAvailable"), AppUpdateState.Version);
     public string VerziaApp => AppInfo.Current.VersionString;
 
     public string StatsCard { get => _statsCard; private set => SetProperty(ref _statsCard, value); }
