@@ -57,6 +57,8 @@ namespace Head
             text.AppendLine(" ==");
             if (page.ToolbarItems.Count > 0)
                 text.AppendLine("  toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => Label(t, "[" + t.Text + "]"))));
+            if (FlyoutItems().Any())
+                text.AppendLine("  flyout: " + string.Join(" ", FlyoutItems().Select(m => Label(m, "[" + m.Text + "]"))));
             foreach (var element in Visible(page))
             {
                 var shown = Text(element);
@@ -68,6 +70,10 @@ namespace Head
             _shown = screen;
             Console.Write(screen);
         }
+
+        /// <summary>The menu items of the shell's flyout while it is open.</summary>
+        static IEnumerable<MenuItem> FlyoutItems() => Shell.Current is { FlyoutIsPresented: true } shell
+            ? shell.Items.Select(i => i.GetType().GetProperty("MenuItem")?.GetValue(i)).OfType<MenuItem>() : Enumerable.Empty<MenuItem>();
 
         static string Label(Element e, string text) => string.IsNullOrEmpty(e.StyleId) ? text : e.StyleId + ": " + text;
 
@@ -141,7 +147,7 @@ namespace Head
         {
             var page = CurrentPage;
             if (page == null) return null;
-            var all = page.ToolbarItems.Cast<Element>().Concat(Visible(page)).ToList();
+            var all = page.ToolbarItems.Cast<Element>().Concat(FlyoutItems()).Concat(Visible(page)).ToList();
             return all.FirstOrDefault(e => e.StyleId == target)
                 ?? all.FirstOrDefault(e => string.Equals(Plain(e), target, StringComparison.OrdinalIgnoreCase))
                 ?? all.FirstOrDefault(e => Plain(e)?.Contains(target, StringComparison.OrdinalIgnoreCase) == true);

@@ -131,12 +131,15 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.Equal(2, Settings.AppThemePreference);
 
         Assert.True(_app.Ui(() => page.SendBackButtonPressed()));
-        _app.Command("tap menuButton");
-        Assert.True(_app.Ui(() => Shell.Current.FlyoutIsPresented));
-        _app.Ui(() => Shell.Current.FlyoutIsPresented = false);
-
         _app.Command("tap navSettings");
         Assert.True(await AppFixture.WaitUntil(() => Location == "//SetupHomePage"));
+        await _app.Ui(() => Shell.Current.GoToAsync("//HomePage"));
+
+        // The flyout's sign-out, as the head shows the open flyout.
+        _app.Command("tap menuButton");
+        Assert.True(_app.Ui(() => Shell.Current.FlyoutIsPresented));
+        _app.Command("tap LogoutMenuItem");
+        Assert.True(await AppFixture.WaitUntil(() => Location == "//SignInPage"));
     }
 
     [Fact]

@@ -115,26 +115,19 @@ namespace Artemis.Data
 
         /// <summary>
         /// The rows of <paramref name="table"/> the query picks; none when the database or the table
-        /// does not exist yet.
+        /// does not exist yet. A connection of its own (not the shared pool of the async ones), so
+        /// reads running side by side do not close each other's connection.
         /// </summary>
-        private async Task<List<T>> ReadAsync<T>(string table, Func<AsyncTableQuery<T>, AsyncTableQuery<T>> query) where T : new()
-        {
-            if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
-                return new List<T>();
-
-            var connection = new SQLiteAsyncConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
-            try
+        private Task<List<T>> ReadAsync<T>(string table, Func<TableQuery<T>, TableQuery<T>> query) where T : new()
+            => Task.Run(() =>
             {
-                var exists = await connection.ExecuteScalarAsync<int>(
-                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table).ConfigureAwait(false);
-                if (exists == 0)
+                if (string.IsNullOrEmpty(_databasePath) || !File.Exists(_databasePath))
                     return new List<T>();
-                return await query(connection.Table<T>()).ToListAsync().ConfigureAwait(false);
-            }
-            finally
-            {
-                await connection.CloseAsync().ConfigureAwait(false);
-            }
-        }
+
+                using var connection = new SQLiteConnection(_databasePath, SQLiteOpenFlags.ReadOnly);
+                var exists = connection.ExecuteScalar<int>(
+                    "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table);
+                return exists == 0 ? new List<T>() : query(connection.Table<T>()).ToList();
+            });
     }
 }
