@@ -77,6 +77,8 @@ public static class MauiProgram
         services.AddTransient<Artemis.Services.IHybridOrdersService, Artemis.Services.HybridOrdersService>();
         services.AddSingleton<Artemis.Services.INotifyService, Services.NofityService>();
         services.AddSingleton<Services.HybridOrdersPushClient>();
+        services.AddTransient<ViewModels.HomePageViewModel>();
+        services.AddTransient<Views.HomePage>();
 
         var app = builder.Build();
         AppServices.ServiceProvider = Services = app.Services;

@@ -43,7 +43,8 @@ namespace Artemis.Data
         private static readonly Type[] Tables = { typeof(ApplicationSettings), typeof(User),
                 typeof(ArtReceipt), typeof(ArtReceiptRecordItem), typeof(ArtOrder), typeof(SyncOutboxItem),
                 typeof(SyncKindVersion), typeof(HybridOrdersSettings), typeof(ArtOrderState), typeof(SaleRoomTable),
-                typeof(GlobalSettingsRow), typeof(ArtIntervalReport), typeof(ArtPluReport), typeof(ArtPluReportItem), typeof(EmailOutboxItem) };
+                typeof(GlobalSettingsRow), typeof(ArtIntervalReport), typeof(ArtPluReport), typeof(ArtPluReportItem), typeof(EmailOutboxItem),
+                typeof(PrintQueueItem) };
 
         public async Task<ArtSearchResult<User>> SearchUsers(LoadUsersArgs args, CancellationToken token = default)
         {
@@ -215,5 +216,15 @@ namespace Artemis.Data
                 foreach (var order in orders)
                     c.InsertOrReplace(order);
             });
+
+        public Task<List<ArtReceipt>> GetReceiptsSince(DateTime from)
+            => ReadAsync(nameof(ArtReceipt), c => c.Table<ArtReceipt>().Where(r => r.CreateDate >= from).ToList(), new List<ArtReceipt>());
+
+        public Task<int> CountOpenOrders()
+            => ReadAsync(nameof(ArtOrder), c => c.Table<ArtOrder>().Count(o => !o.IsClosed), 0);
+
+        public Task<List<PrintQueueItem>> GetUnprintedPrintTasks()
+            => ReadAsync("PrintQueue", c => c.Table<PrintQueueItem>().Where(p => p.State != PrintQueueState.Done && p.State != PrintQueueState.Cancelled)
+                .OrderBy(p => p.CreatedAt).ToList(), new List<PrintQueueItem>());
     }
 }

@@ -102,5 +102,20 @@ namespace Artemis.Data
 
         /// <summary>Adds the orders or updates them.</summary>
         Task SaveOrders(List<ArtOrder> orders, CancellationToken token = default);
+
+        /// <summary>
+        /// The receipts (sales and refunds) made since <paramref name="from"/>.
+        /// </summary>
+        Task<List<ArtReceipt>> GetReceiptsSince(DateTime from);
+
+        /// <summary>
+        /// The number of orders not yet closed.
+        /// </summary>
+        Task<int> CountOpenOrders();
+
+        /// <summary>
+        /// The print tasks not yet printed (neither done nor cancelled), oldest first.
+        /// </summary>
+        Task<List<PrintQueueItem>> GetUnprintedPrintTasks();
     }
 }
