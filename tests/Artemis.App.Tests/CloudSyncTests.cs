@@ -95,6 +95,8 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
         Assert.True(other.CreateCustomApiRequest<Newtonsoft.Json.Linq.JObject>("/api/Sync/Outbox", ApiRequest.HttpMethod.POST,
             $"{{\"access_token\":\"{token}\",\"EntityType\":4,\"EntityGuid\":\"o-2\",\"Payload\":\"{{\\\"Guid\\\":\\\"o-2\\\",\\\"TableName\\\":\\\"T2\\\",\\\"TotalValue\\\":7.5}}\"}}", "application/json").IsSuccessStatusCode);
         Queue(RecordType.JobOrderTask, "o-1", "{\"Guid\":\"o-1\",\"TableName\":\"T1\",\"TotalValue\":12}");
+        // The job asks the cloud whether hybrid is on at most every 30 s; a tick of an earlier test may have found it off.
+        await AppServices.GetService<IHybridOrdersService>().RefreshEnabledAsync(default);
 
         Assert.Null(await JobRunner.RunAsync(HybridOrdersSyncJob.JobKey, new JobDataMap(), null));
 
