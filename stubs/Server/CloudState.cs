@@ -173,7 +173,12 @@ public class CloudState
         return id;
     }
 
-    private void SaveUsers() => File.WriteAllText(_usersPath, JsonSerializer.Serialize(Data, Json));
+    private void SaveUsers()
+    {
+        // Written aside and moved over, so a reader of the file never finds it half written.
+        File.WriteAllText(_usersPath + ".tmp", JsonSerializer.Serialize(Data, Json));
+        File.Move(_usersPath + ".tmp", _usersPath, true);
+    }
 
     private void SaveTokens()
     {

@@ -63,7 +63,11 @@ public class SyncState
         {
             var result = use(_data);
             if (save)
-                File.WriteAllText(_path, JsonSerializer.Serialize(_data, Json));
+            {
+                // Written aside and moved over, so a reader of the file never finds it half written.
+                File.WriteAllText(_path + ".tmp", JsonSerializer.Serialize(_data, Json));
+                File.Move(_path + ".tmp", _path, true);
+            }
             return result;
         }
     }

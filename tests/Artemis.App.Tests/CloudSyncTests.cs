@@ -46,6 +46,8 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     {
         ((PersonService)AppServices.GetService<IAuthPerson>()).ClearUser();
         AppServices.GetService<IApiConfigBaseProvider>().ClearCredentials();
+        // The orders job's ticks start the push channel while the user is signed in.
+        AppServices.GetService<HybridOrdersPushClient>().Stop();
     }
 
     static SQLiteConnection Db() => new(Path.Combine(TenantPaths.GetDbFolder(), TenantPaths.GetDataDbName("demo")));
@@ -151,6 +153,9 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
         using var http = new HttpClient();
         try
         {
+            // A channel a background tick started before the table existed joined no group for it
+            // (while connected the orders job tops up its groups only every 300 s): a fresh one joins them all.
+            push.Stop();
             push.EnsureStarted();
 
             // Pushed to the table's group: it reaches the app only once the group is joined.

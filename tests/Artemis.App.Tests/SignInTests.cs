@@ -164,6 +164,19 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
         Assert.Equal("g-jana", (await auth.LoginUser("jana", "1234", true, LocalTenant.Id, Settings.DeviceID)).User.Guid);
     }
 
+    /// <summary>The logout call; the sync jobs of the signed-in user may call the same address meanwhile, and are refused.</summary>
+    static async Task<HttpListenerContext> LogoutCall(HttpListener server)
+    {
+        while (true)
+        {
+            var context = await server.GetContextAsync();
+            if (context.Request.Url.AbsolutePath == "/api/Logout")
+                return context;
+            context.Response.StatusCode = 503;
+            context.Response.Close();
+        }
+    }
+
     [Fact]
     public async Task Sign_out_logs_out_at_the_server_forgets_the_user_and_goes_back_to_sign_in()
     {
@@ -173,7 +186,7 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
         free.Stop();
         using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
         server.Start();
-        var call = server.GetContextAsync();
+        var call = LogoutCall(server);
         App.ApiService.URL = $"http://127.0.0.1:{port}";
         try
         {
@@ -187,7 +200,6 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
             app.Ui(() => { ((IMenuItemController)Shell.Current.FindByName<MenuItem>("LogoutMenuItem")).Activate(); return 0; });
 
             var context = await call.WaitAsync(TimeSpan.FromSeconds(20));
-            Assert.Equal("/api/Logout", context.Request.Url.AbsolutePath);
             Assert.Contains("access_token=local", new StreamReader(context.Request.InputStream).ReadToEnd());
             context.Response.Close();
             Assert.True(await AppFixture.WaitUntil(() => Location == "//SignInPage"));
