@@ -16,6 +16,8 @@ public partial class AppShell : Shell
     {
         InitializeComponent();
         Routing.RegisterRoute(nameof(Views.Setup.SetupInitDbWizardPage), typeof(Views.Setup.SetupInitDbWizardPage));
+        // The web part opened over the home page (//HomePage/web-open).
+        Routing.RegisterRoute("web-open", typeof(Views.Base.WebViewPage));
         UpdateMenuUI();
     }
 

@@ -54,4 +54,25 @@ public class StartTests(AppFixture app)
         Assert.True(await AppFixture.WaitUntil(() => state.JobSate == JobStateEnum.Completed, 30));
         Assert.NotNull(state.Duration);
     }
+
+    [Fact]
+    public async Task Cloud_web_opens_over_the_home_page_with_the_users_token()
+    {
+        var person = (Artemis.Shared.Api.PersonService)AppServices.GetService<Artemis.Shared.Api.IAuthPerson>();
+        person.UserCredentials = new Artemis.Shared.Data.CredentialsTokenBase { AccessToken = "user-token" };
+        try
+        {
+            await app.Ui(() => AppServices.GetService<Services.INavigationAppService>().OpenCloudWebAsync("/reports?day=1"));
+
+            Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => Shell.Current.Navigation.NavigationStack.LastOrDefault()) is Views.Base.WebViewPage));
+            Assert.Equal("//HomePage/web-open", app.Ui(() => Shell.Current.CurrentState.Location.ToString()));
+            var url = app.Ui(() => ((UrlWebViewSource)((WebView)((ContentPage)Shell.Current.Navigation.NavigationStack.Last()).Content).Source).Url);
+            Assert.Contains("/api/OpenApp?access_token=user-token&ReturnUrl=%2Freports%3Fday%3D1&myMenu=true", url);
+        }
+        finally
+        {
+            person.ClearUser();
+            await app.Ui(() => Shell.Current.GoToAsync("//SignInPage"));
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using Artemis.App.Helpers;
+using Artemis.App.ViewModels.Base;
 
 namespace Artemis.App.Views.Base;
 
@@ -12,6 +13,8 @@ public class WebViewPage : BaseContentPage
     public WebViewPage()
     {
         _browser.ViewPage = this;
+        BindingContext = new WebViewPageViewModel();
+        _browser.SetBinding(WebView.SourceProperty, nameof(WebViewPageViewModel.Url));
         Content = _browser;
     }
 
