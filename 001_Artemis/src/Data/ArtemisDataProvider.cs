@@ -217,9 +217,6 @@ namespace Artemis.Data
                     c.InsertOrReplace(order);
             });
 
-        public Task<List<ArtReceipt>> GetReceiptsSince(DateTime from)
-            => ReadAsync(nameof(ArtReceipt), c => c.Table<ArtReceipt>().Where(r => r.CreateDate >= from).ToList(), new List<ArtReceipt>());
-
         public Task<int> CountOpenOrders()
             => ReadAsync(nameof(ArtOrder), c => c.Table<ArtOrder>().Count(o => !o.IsClosed), 0);
 

@@ -104,11 +104,6 @@ namespace Artemis.Data
         Task SaveOrders(List<ArtOrder> orders, CancellationToken token = default);
 
         /// <summary>
-        /// The receipts (sales and refunds) made since <paramref name="from"/>.
-        /// </summary>
-        Task<List<ArtReceipt>> GetReceiptsSince(DateTime from);
-
-        /// <summary>
         /// The number of orders not yet closed.
         /// </summary>
         Task<int> CountOpenOrders();

@@ -110,7 +110,7 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
     {
         var db = TenantDb();
         var me = PersonService?.UserCredentials?.Guid;
-        var receipts = await db.GetReceiptsSince(DateTime.Today);
+        var receipts = await db.GetReceipts(DateTime.Today, DateTime.MaxValue);
         var sales = receipts.Where(r => !r.IsRefund).ToList();
         var refunds = receipts.Where(r => r.IsRefund).ToList();
         var mine = sales.Where(r => r.UserGuid == me).ToList();
