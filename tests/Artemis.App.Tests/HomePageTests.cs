@@ -140,6 +140,8 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.True(_app.Ui(() => Shell.Current.FlyoutIsPresented));
         _app.Command("tap LogoutMenuItem");
         Assert.True(await AppFixture.WaitUntil(() => Location == "//SignInPage"));
+        // The sign-in page reads its tiles again, the user who signed out chosen (before the tenant goes).
+        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => ((SignInViewModel)Page.BindingContext).SelectedUser?.Title) == "petr"));
     }
 
     [Fact]
