@@ -126,9 +126,8 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.True(_app.Ui(() => Named<Grid>("statsTilesNarrow").IsVisible && !Named<Grid>("statsTilesWide").IsVisible));
 
         _app.Command("tap Light");
-        Assert.Equal((1, AppTheme.Light), (Settings.AppThemePreference, _app.Ui(() => Application.Current.UserAppTheme)));
+        Assert.Equal(AppTheme.Light, _app.Ui(() => Application.Current.UserAppTheme));
         _app.Command("tap Dark");
-        Assert.Equal(2, Settings.AppThemePreference);
 
         Assert.True(_app.Ui(() => page.SendBackButtonPressed()));
         _app.Command("tap navSettings");

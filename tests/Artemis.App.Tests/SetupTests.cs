@@ -9,7 +9,7 @@ using Stubs.Sarah;
 namespace Artemis.App.Tests;
 
 /// <summary>
-/// The setup page (Sarah server, device tests, LAN discovery, theme), driven by head commands.
+/// The setup page (Sarah server, device tests, LAN discovery), driven by head commands.
 /// </summary>
 [Collection("app")]
 public class SetupTests(AppFixture app)
@@ -47,24 +47,6 @@ public class SetupTests(AppFixture app)
         {
             Settings.SarahUrlEndpoint = string.Empty;
         }
-    }
-
-    [Fact]
-    public void Theme_choice_is_applied_and_kept()
-    {
-        OpenSetupPage();
-        try
-        {
-            app.Command("tap Light theme");
-            Assert.Equal(1, Settings.AppThemePreference);
-            Assert.Equal(AppTheme.Light, app.Ui(() => Application.Current.UserAppTheme));
-        }
-        finally
-        {
-            app.Command("tap Dark theme");
-        }
-        Assert.Equal(2, Settings.AppThemePreference);
-        Assert.Equal(AppTheme.Dark, app.Ui(() => Application.Current.UserAppTheme));
     }
 
     [Fact]

@@ -3,7 +3,7 @@ using System;
 namespace Artemis.Services
 {
     /// <summary>
-    /// The app's theme: reports it and applies the user's choice.
+    /// Only reports the theme; it has no member for changing it.
     /// </summary>
     public interface IThemeService
     {
@@ -16,11 +16,5 @@ namespace Artemis.Services
         /// Notification about changing theme
         /// </summary>
         public event Action ThemeChanged;
-
-        /// <summary>
-        /// Applies the theme and keeps the choice for the next start: 1 light, 2 dark, any other
-        /// value follows the system.
-        /// </summary>
-        void ApplyTheme(int preference);
     }
 }

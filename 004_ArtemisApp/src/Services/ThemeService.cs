@@ -3,8 +3,7 @@ using Artemis.Services;
 namespace Artemis.App.Services;
 
 /// <summary>
-/// The app's theme: follows Application.RequestedTheme and applies the user's choice, which
-/// Settings.AppThemePreference keeps for the next start (App reads it there).
+/// The app's theme: follows Application.RequestedTheme.
 /// </summary>
 public class ThemeService : IThemeService
 {
@@ -23,20 +22,7 @@ public class ThemeService : IThemeService
         remove => _themeChanged -= value;
     }
 
-    public void ApplyTheme(int preference)
-    {
-        Settings.AppThemePreference = preference;
-        Subscribe();
-        if (Application.Current != null)
-            Application.Current.UserAppTheme = preference switch
-            {
-                1 => AppTheme.Light,
-                2 => AppTheme.Dark,
-                _ => AppTheme.Unspecified
-            };
-    }
-
-    // The app raises RequestedThemeChanged both for a choice made here and for a change of the
+    // The app raises RequestedThemeChanged both for a choice of the user and for a change of the
     // system theme.
     private void Subscribe()
     {

@@ -102,12 +102,12 @@ namespace Artemis.App.Views
 
         #endregion Protected Methods
 
-        private void OnLight(object s, EventArgs e) => AppServices.GetService<Artemis.Services.IThemeService>().ApplyTheme(1);
-        private void OnDark(object s, EventArgs e) => AppServices.GetService<Artemis.Services.IThemeService>().ApplyTheme(2);
+        private void OnLight(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Light;
+        private void OnDark(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Dark;
         /// <summary>
         /// Unspecified makes the app follow the system theme.
         /// </summary>
-        private void OnSystem(object s, EventArgs e) => AppServices.GetService<Artemis.Services.IThemeService>().ApplyTheme(0);
+        private void OnSystem(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Unspecified;
 
         protected override void OnAppearing()
         {

@@ -17,15 +17,12 @@ public class BaseContentPage : ContentPage, IQueryAttributable
     }
 
     /// <summary>
-    /// A page bound to its view model that also applies the app theme the user picks on it.
+    /// A page bound to its view model.
     /// </summary>
     protected BaseContentPage(object viewModel, IThemeService themeService)
     {
         BindingContext = viewModel;
-        ThemeService = themeService;
     }
-
-    protected IThemeService? ThemeService { get; }
 
     /// <summary>The home page's view model from the app's services; other pages have none.</summary>
     protected virtual Task<ViewModels.HomePageViewModel?> GetViewModel() => Task.FromResult<ViewModels.HomePageViewModel?>(null);

@@ -16,9 +16,4 @@ public partial class SetupHomePage : BaseContentPage
         InitializeComponent(viewModel);
         DisplayVersion();
     }
-
-    // The theme buttons: the choice is applied and kept for the next start.
-    private void OnLight(object sender, EventArgs e) => ThemeService?.ApplyTheme(1);
-    private void OnDark(object sender, EventArgs e) => ThemeService?.ApplyTheme(2);
-    private void OnSystem(object sender, EventArgs e) => ThemeService?.ApplyTheme(0);
 }
