@@ -34,8 +34,6 @@ namespace Artemis.Data
 
         public Task CloseDatabaseConnections(CancellationToken ct)
         {
-            // sqlite-net keeps its async connections in a shared pool; emptying it closes them all.
-            SQLiteAsyncConnection.ResetPool();
             return Task.CompletedTask;
         }
 

@@ -71,8 +71,6 @@ public class LocalTenantInitializer : ILocalTenantInitializer
         if (string.IsNullOrEmpty(tenantId))
             return false;
 
-        // Pooled connections keep the file open; they are closed before it is deleted.
-        SQLiteAsyncConnection.ResetPool();
         var dbPath = GetDbPath(tenantId);
         if (File.Exists(dbPath))
             File.Delete(dbPath);
