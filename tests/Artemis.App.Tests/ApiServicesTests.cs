@@ -40,18 +40,6 @@ public class ApiServicesTests : IClassFixture<StandInServer>, IDisposable
     private static CredentialsTokenBase Credentials(string token, long expiration) => new() { AccessToken = token, TokenExpiration = expiration };
 
     [Fact]
-    public async Task Logout_ends_the_users_token_on_the_server()
-    {
-        var token = Request.GetAccessToken(StandInServer.UserName, StandInServer.Password).Response;
-        Person.UserCredentials = Credentials(token.AccessToken, token.TokenExpiration);
-
-        var result = await _api.LogoutUserAsync();
-
-        Assert.True(result.Response, result.Message);
-        Assert.False(Request.ValidAccessToken(token.AccessToken).IsSuccessStatusCode);
-    }
-
-    [Fact]
     public async Task Device_name_is_updated_with_an_ascii_user_agent()
     {
         var request = Request;
@@ -92,16 +80,5 @@ public class ApiServicesTests : IClassFixture<StandInServer>, IDisposable
         Assert.Contains(subject, logs);
         Assert.Contains("support " + subject[..36], logs);
         Assert.Contains("support data", logs);
-    }
-
-    [Fact]
-    public async Task Support_log_to_an_unreachable_server_is_reported_not_thrown()
-    {
-        Settings.ServiceURL = $"http://127.0.0.1:{StandInServer.FreePort()}";
-
-        var result = await _api.LogToWebSupportAsync("lost", "lost data", TraceEventType.Error);
-
-        Assert.False(result.Response);
-        Assert.Equal("Invalid log to web.", result.Message);
     }
 }

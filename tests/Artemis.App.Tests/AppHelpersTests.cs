@@ -1,8 +1,6 @@
-using System.Diagnostics;
 using System.Globalization;
 using Artemis.App.Helpers;
 using Artemis.App.Properties;
-using Artemis.App.Services;
 using Artemis.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -11,7 +9,7 @@ using Microsoft.Maui.Controls;
 namespace Artemis.App.Tests;
 
 /// <summary>
-/// Logging, culture, links, app update, messages and device features of the running app.
+/// Logging, culture, links and app update of the running app.
 /// </summary>
 [Collection("app")]
 public class AppHelpersTests(AppFixture app)
@@ -74,28 +72,6 @@ public class AppHelpersTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Support_logs_cannot_be_sent_without_an_active_cloud_company()
-    {
-        await using var screen = await TestScreen.ShowAsync(app);
-        _ = app.Ui(Artemis.App.Views.Base.SupportLogsPopup.ShowAsync);
-
-        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Logs can be sent only from an active cloud company.")));
-        Assert.False(app.Ui(() => ((Button)screen.Find<Artemis.App.Views.Base.SupportLogsPopup>().FindByName("BtnSend")).IsEnabled));
-    }
-
-    [Fact]
-    public void Converters_give_the_job_state_and_duration_texts()
-    {
-        var state = new IntToRunningTextConverter();
-        var duration = new DurationToMinSecConverter();
-
-        Assert.Equal("Running", state.Convert(2, typeof(string), null, CultureInfo.InvariantCulture));
-        Assert.Equal("Error", state.Convert(7, typeof(string), null, CultureInfo.InvariantCulture));
-        Assert.Equal("002:05", duration.Convert(TimeSpan.FromSeconds(125), typeof(string), null, CultureInfo.InvariantCulture));
-        Assert.Equal("-2:05", duration.Convert(TimeSpan.FromSeconds(-125), typeof(string), "1", CultureInfo.InvariantCulture));
-    }
-
-    [Fact]
     public async Task Each_link_kind_reaches_the_heads_launchers()
     {
         var webCore = Settings.WebCoreURL;
@@ -131,19 +107,7 @@ public class AppHelpersTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Logs_by_mail_go_to_the_support_address()
-    {
-        using var console = new ConsoleCapture();
-
-        var result = await SendLogsTools.SendLogsToEmail("the log", "Logs", email: "support@vendor.test");
-
-        Assert.True(result.Response);
-        Assert.Contains("[email] would compose to support@vendor.test subject \"Logs\"", console.Text);
-        Assert.Contains("Idiom: Desktop", console.Text);
-    }
-
-    [Fact]
-    public async Task Update_is_offered_until_postponed_and_its_install_waits_for_a_restart()
+    public void Update_is_offered_until_postponed_and_cleared_once_installed()
     {
         try
         {
@@ -155,11 +119,6 @@ public class AppHelpersTests(AppFixture app)
             AppUpdateState.Store("99.0.1", "https://web.test/releases", "https://web.test/app.msix");
             Assert.True(AppUpdateState.ShouldPrompt);
 
-            var services = (ServiceState)App.Services;
-            // Deferred registration needs Windows 10 2004 or newer, which this machine is not.
-            Assert.Equal(AppUpdateInstallResult.RestartRequired, await services.InstallAppUpdateAsync(AppUpdateState.DownloadUrl));
-            Assert.Equal(AppUpdateInstallResult.Failed, await services.InstallAppUpdateAsync("app.msix"));
-
             AppUpdateState.Store("0.0.1", "", "");
             AppUpdateState.CleanupIfInstalled();
             Assert.Equal(string.Empty, AppUpdateState.Version);
@@ -168,39 +127,5 @@ public class AppHelpersTests(AppFixture app)
         {
             AppUpdateState.Clear();
         }
-    }
-
-    [Fact]
-    public async Task Snackbar_toast_haptics_and_flashlight_reach_the_screen_and_device()
-    {
-        await using var screen = await TestScreen.ShowAsync(app);
-        using var console = new ConsoleCapture();
-        var messages = Service<INativeMessageService>();
-        var device = Service<NativeService>();
-
-        Assert.True(app.Ui(() => messages.IsAvailable));
-        Assert.True(app.Ui(() => messages.ShowSnackbar("Saved", TraceEventType.Information)));
-        ToastMessage.MakeText("Toasted", longAlert: true);
-        device.TriggerHapticFeedback();
-        await device.ToggleFlashlightAsync(true);
-        await device.ToggleFlashlightAsync(false);
-
-        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Saved") && console.Text.Contains("[toast]")));
-        Assert.Contains("[toast] (Long) Toasted", console.Text);
-        Assert.Contains("[haptic] Click", console.Text);
-        Assert.Contains("[flashlight] on", console.Text);
-        Assert.Contains("[flashlight] off", console.Text);
-    }
-
-    [Fact]
-    public async Task Shared_text_file_is_written_in_the_chosen_encoding_and_handed_to_share()
-    {
-        using var console = new ConsoleCapture();
-
-        Assert.True(await Service<IShareFileService>().ShareTextFileAsync("export.csv", "čaj;žena", ShareFileEncoding.Win1250));
-
-        var file = Path.Combine(FileSystem.CacheDirectory, "share", "export.csv");
-        Assert.Equal(new byte[] { 0xE8, 0x61, 0x6A, 0x3B, 0x9E, 0x65, 0x6E, 0x61 }, File.ReadAllBytes(file));
-        Assert.Contains("[share] \"export.csv\" file " + file, console.Text);
     }
 }

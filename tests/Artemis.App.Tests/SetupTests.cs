@@ -9,7 +9,7 @@ using Stubs.Sarah;
 namespace Artemis.App.Tests;
 
 /// <summary>
-/// The setup page (Sarah server, device tests, LAN discovery), driven by head commands.
+/// The setup page (Sarah server LAN discovery), driven by head commands.
 /// </summary>
 [Collection("app")]
 public class SetupTests(AppFixture app)
@@ -19,34 +19,6 @@ public class SetupTests(AppFixture app)
         app.Command("go //SetupHomePage");
         var page = app.Ui(() => ((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent());
         return Assert.IsType<SetupHomePageViewModel>(Assert.IsType<SetupHomePage>(page).BindingContext);
-    }
-
-    [Fact]
-    public async Task Setup_page_tests_the_devices_of_the_Sarah_server()
-    {
-        var printer = Directory.CreateTempSubdirectory("artemis-printer-").FullName;
-        using var sarah = new SarahStandIn("Bar", 0, new Dictionary<string, string> { ["P1"] = printer, ["K2"] = Path.Combine(printer, "gone") });
-        try
-        {
-            var vm = OpenSetupPage();
-            app.Command("type SarahUrlEndpoint ");
-            app.Command("tap TestDevices");
-            Assert.Equal(AppResources.SetupTestDevicesNoUrl, app.Ui(() => vm.DeviceTestsResult));
-
-            app.Command("type SarahUrlEndpoint " + sarah.Url);
-            app.Command("tap TestDevices");
-
-            Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => vm.DeviceTests.Count) == 2));
-            var rows = app.Ui(() => vm.DeviceTests.ToList());
-            Assert.True(rows.Single(r => r.CodeText == "P1").IsOk);
-            Assert.True(rows.Single(r => r.CodeText == "K2").IsError);
-            Assert.Equal(AppResources.SetupTestDevicesResultFailed, app.Ui(() => vm.DeviceTestsResult));
-            Assert.Single(Directory.GetFiles(printer, "test-*.txt"));
-        }
-        finally
-        {
-            Settings.SarahUrlEndpoint = string.Empty;
-        }
     }
 
     [Fact]

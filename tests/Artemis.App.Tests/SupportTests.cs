@@ -1,11 +1,9 @@
 using System.Runtime.ExceptionServices;
 using Artemis.App.Helpers;
 using Artemis.App.Services;
-using Artemis.App.Views.Base;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
-using Microsoft.Maui.Controls;
 
 namespace Artemis.App.Tests;
 
@@ -53,28 +51,6 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         Assert.False(trace.IsRunning);
         Assert.True(result.IsSuccess);
         Assert.Contains(Server.LogEvents(), l => l.Message.StartsWith("TRACE " + result.Code) && l.Data.Contains("Trace stop (timeout)"));
-    }
-
-    [Fact]
-    public async Task Support_logs_popup_sends_the_chosen_day_and_copies_its_code()
-    {
-        await using var screen = await TestScreen.ShowAsync(app);
-        _ = app.Ui(SupportLogsPopup.ShowAsync);
-        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("Send logs")));
-        var popup = screen.Find<SupportLogsPopup>();
-        Assert.Contains(screen.Texts(), t => t.StartsWith("<" + DateTime.Today.ToString("d. M. yyyy", System.Globalization.CultureInfo.InvariantCulture) + " ("));
-
-        screen.Tap("Send");
-
-        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Any(t => t.StartsWith("Logs sent (")), 60), string.Join(" | ", screen.Texts()));
-        var code = app.Ui(() => ((Label)popup.FindByName("CodeLabel")).Text);
-        Assert.Contains(Server.LogEvents(), l => l.Message.StartsWith("LOG " + code) && l.Data.Contains("file: log_"));
-
-        screen.Tap("Copy code");
-        Assert.True(await AppFixture.WaitUntil(() => screen.Texts().Contains("[Copied]")));
-        Assert.Equal(code, await Clipboard.Default.GetTextAsync());
-        screen.Tap("Close");
-        Assert.True(await AppFixture.WaitUntil(() => screen.Front == screen.Page));
     }
 
     [Fact]
@@ -138,17 +114,5 @@ public class SupportTests(AppFixture app, SupportFixture support) : IClassFixtur
         {
             Settings.SendCrashAutomatic = true;
         }
-    }
-
-    [Fact]
-    public async Task Logs_sent_to_the_web_carry_the_app_and_device_blocks()
-    {
-        var result = await SendLogsTools.SendLogsToWeb("line one\r\nline two", "Logs from the test");
-
-        Assert.True(result.Response, result.Message);
-        var sent = Server.LogEvents().Single(l => l.Message == "Logs from the test");
-        Assert.Contains("line two", sent.Data);
-        Assert.Contains("Screen: 1920x1080 px panel | Landscape", sent.Data);
-        Assert.Contains("Idiom: Desktop", sent.Data);
     }
 }

@@ -37,9 +37,6 @@ public sealed class TestScreen : IAsyncDisposable
         return screen;
     }
 
-    /// <summary>The page in front: this page or a popup over it.</summary>
-    public Page Front => _app.Ui(() => _head.CurrentPage);
-
     /// <summary>The texts of the visible labels and buttons in front.</summary>
     public IReadOnlyList<string> Texts() => _app.Ui(() => Visible(_head.CurrentPage).ToList());
 
@@ -48,14 +45,10 @@ public sealed class TestScreen : IAsyncDisposable
         if (e is VisualElement { IsVisible: false }) yield break;
         if (e is Label { Text: { } text }) yield return text;
         if (e is Button { Text: { } button }) yield return "[" + button + "]";
-        if (e is Picker { SelectedItem: { } item }) yield return "<" + item + ">";
         foreach (var child in e.GetVisualChildren())
             foreach (var t in Visible(child))
                 yield return t;
     }
-
-    /// <summary>The first element of the type in front (e.g. a popup).</summary>
-    public T Find<T>() => _app.Ui(() => _head.CurrentPage.GetVisualTreeDescendants().OfType<T>().First());
 
     /// <summary>What the head's "tap" command does: a toolbar item or a visible element by name or text.</summary>
     public void Tap(string target) => _app.Ui(() => { _head.Tap(target); return 0; });

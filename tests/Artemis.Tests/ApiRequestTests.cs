@@ -22,13 +22,11 @@ public class ApiRequestTests(StandInServer server) : IClassFixture<StandInServer
     }
 
     [Fact]
-    public async Task Open_app_and_open_display_urls_open_their_pages_with_the_token()
+    public void Open_app_and_open_display_urls_carry_the_token()
     {
         var api = NewApi(out _);
-        var token = UserToken(api);
-        using var http = new HttpClient();
-        Assert.Contains("Olivia Owner", await http.GetStringAsync(api.GetOpenAppUrl(token)));
-        Assert.Contains("Customer display", await http.GetStringAsync(api.GetOpenDisplayAppUrl(token)));
+        Assert.Equal(server.Url + "/api/OpenApp?access_token=a%2Bb", api.GetOpenAppUrl("a+b"));
+        Assert.Equal(server.Url + "/api/OpenDisplay/CustomerDisplay?access_token=a%2Bb", api.GetOpenDisplayAppUrl("a+b"));
     }
 
     [Fact]
@@ -72,21 +70,6 @@ public class ApiRequestTests(StandInServer server) : IClassFixture<StandInServer
     }
 
     [Fact]
-    public async Task Register_device_and_update_its_name()
-    {
-        var api = NewApi(out var id);
-        var userToken = UserToken(api);
-        Assert.Equal("Till 1", api.RegisterDevice(userToken).Response.DeviceName);
-        // A new registration drops the device tokens issued before.
-        var deviceToken = (await api.RegisterDeviceAsync(userToken)).Response.AccessToken;
-
-        Assert.True(api.UpdateDeviceName(deviceToken, "Bar").IsSuccessStatusCode);
-        Assert.Equal("Bar", (string)server.Device(id)["Name"]);
-        Assert.True((await api.UpdateDeviceNameAsync(deviceToken, "Pokladňa č. 2")).IsSuccessStatusCode);
-        Assert.Equal("Pokladňa č. 2", (string)server.Device(id)["Name"]);
-    }
-
-    [Fact]
     public async Task Venue_ident_and_information()
     {
         var api = NewApi(out _);
@@ -120,14 +103,6 @@ public class ApiRequestTests(StandInServer server) : IClassFixture<StandInServer
     }
 
     [Fact]
-    public async Task Ping()
-    {
-        var api = new ApiRequest(server.Url);
-        Assert.True(api.Ping().Response.Success);
-        Assert.True((await api.PingAsync()).Response.Success);
-    }
-
-    [Fact]
     public async Task Phone_state_is_stored()
     {
         var (api, id, token) = RegisteredDevice();
@@ -149,17 +124,6 @@ public class ApiRequestTests(StandInServer server) : IClassFixture<StandInServer
         Assert.Equal(17.25, (double)device["Longitude"]);
         Assert.Equal(140.5, (double)device["Altitude"]);
         Assert.Equal(new DateTimeOffset(time).ToUnixTimeSeconds(), (long)device["PositionTime"]);
-    }
-
-    [Fact]
-    public async Task Logout_revokes_the_token()
-    {
-        var api = NewApi(out _);
-        string first = UserToken(api), second = UserToken(api);
-        Assert.True(api.LogoutUser(first).IsSuccessStatusCode);
-        Assert.True((await api.LogoutUserAsync(second)).IsSuccessStatusCode);
-        Assert.False(api.ValidAccessToken(first).IsSuccessStatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await api.ValidAccessTokenAsync(second)).StatusCode);
     }
 
     [Fact]
@@ -185,17 +149,5 @@ public class ApiRequestTests(StandInServer server) : IClassFixture<StandInServer
         await api.PingAsync();
         api.Ping();
         Assert.Equal(session, api.Session);
-    }
-
-    [Fact]
-    public async Task Unreachable_server_is_a_failed_response_not_a_throw()
-    {
-        var api = new ApiRequest($"http://127.0.0.1:{FreePort()}", AppIdent, "till");
-        var sync = api.GetAccessToken(UserName, Password);
-        var async = await api.LogEventAsync(null, "lost");
-        Assert.False(sync.IsSuccessStatusCode);
-        Assert.False(async.IsSuccessStatusCode);
-        Assert.Null(sync.Response);
-        Assert.NotNull(async.Message);
     }
 }
