@@ -51,7 +51,7 @@ public class LocalTenantWizardTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Wizard_creates_the_local_tenant_switches_the_culture_and_saves_the_settings()
+    public async Task Wizard_creates_the_local_tenant_with_its_company_and_samples_switches_the_culture_and_saves_the_settings()
     {
         var culture = (CultureInfo.CurrentUICulture, CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture, AppResources.Culture);
         Settings.CultureInfo = "sk";
@@ -60,6 +60,7 @@ public class LocalTenantWizardTests(AppFixture app)
         {
             var vm = OpenWizard();
             FillIn("12345678");
+            app.Command("tap CreateSampleGoods");
             app.Command("tap CreateLocalTenant");
 
             // The registration offer comes after the tenant exists; "Later" goes on to the sign-in.
@@ -70,15 +71,24 @@ public class LocalTenantWizardTests(AppFixture app)
             tenant = Tenants.ActiveTenant;
             Assert.Equal(("Bistro", TenantType.Local, TenantVenueKind.Restaurant), (tenant.DisplayName, tenant.Type, tenant.VenueKind));
             Assert.Equal(tenant.TenantId, Settings.AppIdent);
-            var db = new SQLiteConnection(Path.Combine(app.AppData, "db", TenantPaths.GetDataDbName(tenant.TenantId)));
+            var dbPath = Path.Combine(app.AppData, "db", TenantPaths.GetDataDbName(tenant.TenantId));
+            var db = new SQLiteConnection(dbPath);
             using (db)
             {
                 var admin = db.Table<User>().Single();
                 Assert.Equal("admin", admin.Login);
                 Assert.True(admin.Active && admin.PersonType > 30);
                 Assert.True(LocalSecretHasher.Verify("secret", admin.PasswordHash) && LocalSecretHasher.Verify("1234", admin.PinHash));
-                Assert.True(db.Table<ApplicationSettings>().Single().IsRestaurant);
+                var venue = db.Table<ApplicationSettings>().Single();
+                Assert.Equal((true, "Bistro s.r.o.", "12345678", false, 1, "Main 1", "Brno", "60200", "Czech Republic"),
+                    (venue.IsRestaurant, venue.CompanyName, venue.Ico, venue.IsVatPayer, venue.Legislative, venue.Street, venue.City, venue.Psc, venue.State));
+                // Categories and rooms were ticked, goods unticked.
+                Assert.NotEmpty(db.Table<GoodsCategory>().ToList());
+                Assert.Empty(db.Table<GoodsItem>().ToList());
             }
+            // The rooms' tables as the push client reads them, each with its group.
+            var rooms = (await new ArtemisDataProvider(dbPath).GetLocalRooms()).Rooms;
+            Assert.True(rooms.Count > 0 && rooms.All(r => r.Tables.Count > 0 && r.Tables.All(t => t.GroupId > 0)));
 
             // Czech legislation under a Slovak app: the language became Czech.
             Assert.Equal("cs-CZ", CultureInfo.DefaultThreadCurrentUICulture.Name);
