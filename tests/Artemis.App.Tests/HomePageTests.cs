@@ -161,7 +161,11 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.Equal(Loc.Get("HomeBackupOk"), Vm.BackupStatusText);
 
         _app.Command("tap " + Loc.Get("HomeBackupOk"));
-        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.Navigation.ModalStack.LastOrDefault()) is BasicChooseFileInDirectoryPage));
+        // The backups open over the home page (not modally) and their back button returns to it.
+        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is BasicChooseFileInDirectoryPage));
+        Assert.Empty(_app.Ui(() => Shell.Current.Navigation.ModalStack));
+        _app.Command("go ..");
+        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is HomePage));
         Directory.Delete(folder, true);
     }
 

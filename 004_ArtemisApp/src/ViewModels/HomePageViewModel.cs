@@ -149,11 +149,13 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
 
     /// <summary>
     /// The backups of the chosen backup target: the folder's files for local backups, else those on
-    /// the server (the cloud or Google Drive).
+    /// the server (the cloud or Google Drive). The folder's list has no close control of its own, so
+    /// it is pushed and left by its back button; the server's page closes itself.
     /// </summary>
     private Task OpenBackupAsync()
-        => Shell.Current.Navigation.PushModalAsync(Settings.LocalBackupMode == (int)BackupMode.Local
-            ? new BasicChooseFileInDirectoryPage() : new BackupChooseFromServerPage());
+        => Settings.LocalBackupMode == (int)BackupMode.Local
+            ? Shell.Current.Navigation.PushAsync(new BasicChooseFileInDirectoryPage())
+            : Shell.Current.Navigation.PushModalAsync(new BackupChooseFromServerPage());
 
     /// <summary>Runs the backup job of the chosen target now; its result updates the card.</summary>
     private async Task RunBackupNowAsync()
