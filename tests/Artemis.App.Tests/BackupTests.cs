@@ -13,6 +13,7 @@ using Artemis.Services;
 using Artemis.Shared.Data;
 using Artemis.UI.ViewModels;
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Quartz;
@@ -219,16 +220,23 @@ public sealed class BackupTests : IDisposable
     }
 
     [Fact]
-    public async Task Google_drive_backup_keeps_the_newest_and_restores()
+    public async Task Google_drive_backup_keeps_the_newest_is_previewed_and_restored()
     {
         Settings.LocalBackupKeepCount = 1;
         Assert.Null(await Run(BackupGoogleDriveDataJob.JobKey));
         await Task.Delay(1100); // the ZIP name carries the second
         Assert.Null(await Run(BackupGoogleDriveDataJob.JobKey));
-        var file = Assert.Single(await AppServices.GetService<IBackupDataService>().ListGoogleDriveBackupsAsync(10));
+        // The restore page's list and preview show what the backup was uploaded with.
+        Settings.LocalBackupMode = (int)BackupMode.GoogleDrive;
+        var vm = _app.Ui(() => new BackupChooseFromServerViewModel());
+        Assert.True(await AppFixture.WaitUntil(() => vm.Backups.Count == 1));
+        _app.Ui(() => vm.SelectedBackup = vm.Backups[0]);
+        var zip = new FileInfo(Path.Combine(FileSystem.AppDataDirectory, "GoogleDrive", "Artemis Backups", vm.SelectedBackup.Id));
+        Assert.Equal((zip.Length, Settings.DeviceID, AppInfo.VersionString + "." + AppInfo.BuildString),
+            (vm.Preview.SizeBytes, vm.Preview.DeviceId, vm.Preview.AppVersion));
 
         DeleteUsers();
-        Assert.Null(await Run(RestoreGoogleDriveDataJob.JobKey, new JobDataMap { { RestoreGoogleDriveDataJob.FileIdKey, file.Id } }));
+        await _app.Ui(() => vm.RestoreCommand.ExecuteAsync(null));
         Assert.Equal(3, Users());
     }
 
@@ -265,7 +273,7 @@ public sealed class BackupTests : IDisposable
         await LocalBackup();
         DeleteUsers();
         var local = _app.Ui(() => new BasicChooseFileInDirectoryPage());
-        await _app.Ui(() => Shell.Current.Navigation.PushModalAsync(local));
+        await _app.Ui(() => Shell.Current.Navigation.PushAsync(local));
         Press("#"); // the head renders its screen when idle
         var localVm = (BasicChooseFileInDirectoryViewModel)local.BindingContext;
         // Selecting the file in the list starts its restore (the page's ItemSelected).
@@ -273,7 +281,7 @@ public sealed class BackupTests : IDisposable
         // "accept" confirms the restore, then closes the message of its success; the choice is then cleared.
         Assert.True(await AppFixture.WaitUntil(() => { Press("accept"); return _app.Ui(() => localVm.SelectedFile == null); }, 60));
         Assert.Equal(3, Users());
-        await _app.Ui(() => Shell.Current.Navigation.PopModalAsync());
+        await _app.Ui(() => Shell.Current.Navigation.PopAsync());
 
         // Cloud: pick the backup, see its preview, restore; the page closes.
         Assert.Null(await Run(BackupCloudDataJob.JobKey));

@@ -57,7 +57,8 @@ namespace Platform.Cloud
             return Directory.GetFiles(folder, "*.json")
                 .Select(f => (File: f, Meta: JsonSerializer.Deserialize<BackupUploadMetadataDto>(File.ReadAllText(f))))
                 .Where(b => (deviceName == null || b.Meta.Name == deviceName) && (deviceId == null || b.Meta.DeviceId == deviceId) && (appIdent == null || b.Meta.AppIdent == appIdent))
-                .Select(b => new GoogleDriveFileDto { Id = Path.GetFileNameWithoutExtension(b.File), Name = Path.GetFileNameWithoutExtension(b.File), CreatedAt = File.GetLastWriteTimeUtc(b.File) })
+                .Select(b => new GoogleDriveFileDto { Id = Path.GetFileNameWithoutExtension(b.File), Name = Path.GetFileNameWithoutExtension(b.File), CreatedAt = File.GetLastWriteTimeUtc(b.File),
+                    DeviceId = b.Meta.DeviceId, AppVersion = b.Meta.AppVersion, SizeBytes = b.Meta.SizeBytes })
                 .OrderByDescending(f => f.CreatedAt)
                 .ToList();
         }

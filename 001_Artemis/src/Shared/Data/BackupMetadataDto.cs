@@ -1,7 +1,7 @@
 namespace Artemis.Shared.Data
 {
     /// <summary>
-    /// One backup in the cloud store's list.
+    /// One backup in the cloud store's or Google Drive's list.
     /// </summary>
     public class BackupMetadataDto
     {
@@ -10,5 +10,7 @@ namespace Artemis.Shared.Data
         public string DeviceId { get; set; }
         public string AppIdent { get; set; }
         public DateTime CreatedAt { get; set; }
+        public string AppVersion { get; set; }
+        public long SizeBytes { get; set; }
     }
 }

@@ -38,7 +38,7 @@ namespace Artemis.UI.ViewModels
 
         public string Title => AppResources.TitleBackupChooseFromServer;
 
-        /// <summary>Drive files are listed as backups with their file name and time.</summary>
+        /// <summary>Drive files are listed as backups with their file name, time and the metadata uploaded with them.</summary>
         public ObservableCollection<BackupMetadataDto> Backups { get; } = new();
 
         public ObservableCollection<string> Issues { get; } = new();
@@ -83,7 +83,7 @@ namespace Artemis.UI.ViewModels
             IsBusy = true;
             var list = _fromGoogleDrive
                 ? (await _backupService.ListGoogleDriveBackupsAsync(ListSize))
-                    .Select(f => new BackupMetadataDto { Id = f.Id, Name = f.Name, CreatedAt = f.CreatedAt }).ToList()
+                    .Select(f => new BackupMetadataDto { Id = f.Id, Name = f.Name, CreatedAt = f.CreatedAt, DeviceId = f.DeviceId, AppVersion = f.AppVersion, SizeBytes = f.SizeBytes }).ToList()
                 : (await _backupService.ListCloudApiBackupsAsync(ListSize, 0)).ToList();
             Backups.Clear();
             foreach (var backup in list)
@@ -98,7 +98,7 @@ namespace Artemis.UI.ViewModels
             Preview = null;
             if (_fromGoogleDrive)
             {
-                Preview = new BackupUploadMetadataDto { Name = backup.Name, DeviceId = backup.DeviceId, AppIdent = backup.AppIdent };
+                Preview = new BackupUploadMetadataDto { Name = backup.Name, DeviceId = backup.DeviceId, AppIdent = backup.AppIdent, AppVersion = backup.AppVersion, SizeBytes = backup.SizeBytes };
                 return;
             }
 
