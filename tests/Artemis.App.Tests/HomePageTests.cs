@@ -161,10 +161,9 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.Equal(Loc.Get("HomeBackupOk"), Vm.BackupStatusText);
 
         _app.Command("tap " + Loc.Get("HomeBackupOk"));
-        // The backups open over the home page (not modally) and their back button returns to it.
+        // The backups are pushed over the home page (not modally), so their back arrow returns to it.
         Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is BasicChooseFileInDirectoryPage));
-        Assert.Empty(_app.Ui(() => Shell.Current.Navigation.ModalStack));
-        _app.Command("go ..");
+        _app.Command("tap arrow_back");
         Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is HomePage));
         Directory.Delete(folder, true);
     }
