@@ -160,7 +160,10 @@ public sealed class HomePageTests : IAsyncLifetime
         Assert.Equal(Loc.Get("HomeBackupOk"), Vm.BackupStatusText);
 
         _app.Command("tap " + Loc.Get("HomeBackupOk"));
-        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.Navigation.ModalStack.LastOrDefault()) is BasicChooseFileInDirectoryPage));
+        // The backups are pushed over the home page (not modally), so their back arrow returns to it.
+        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is BasicChooseFileInDirectoryPage));
+        _app.Command("tap arrow_back");
+        Assert.True(await AppFixture.WaitUntil(() => _app.Ui(() => Shell.Current.CurrentPage) is HomePage));
         Directory.Delete(folder, true);
     }
 
