@@ -16,6 +16,7 @@ public partial class AppShell : Shell
     {
         InitializeComponent();
         Routing.RegisterRoute(nameof(Views.Setup.SetupInitDbWizardPage), typeof(Views.Setup.SetupInitDbWizardPage));
+        Routing.RegisterRoute(nameof(Views.Setup.SelectRestaurantPage), typeof(Views.Setup.SelectRestaurantPage));
         // The web part opened over the home page (//HomePage/web-open).
         Routing.RegisterRoute("web-open", typeof(Views.Base.WebViewPage));
         UpdateMenuUI();

@@ -55,6 +55,8 @@ public static class MauiProgram
         services.AddTransient<Views.Setup.SetupHomePage>();
         services.AddTransient<ViewModels.Setup.SetupInitDbWizardPageViewModel>();
         services.AddTransient<Views.Setup.SetupInitDbWizardPage>();
+        services.AddTransient<ViewModels.Setup.SelectRestaurantPageViewModel>();
+        services.AddTransient<Views.Setup.SelectRestaurantPage>();
         services.AddSingleton<Services.ISupportTraceService, Services.SupportTraceService>();
         services.AddSingleton<Services.IUsageAdvisorService, Services.UsageAdvisorService>();
         services.AddSingleton<Services.INativeMessageService, Services.NativeMessageService>();

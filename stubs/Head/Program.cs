@@ -13,6 +13,12 @@ namespace Head
             for (var i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--set" && args[i + 1].IndexOf('=') is var eq and > 0)
                     preferences.Set(args[i + 1][..eq], args[i + 1][(eq + 1)..], null);
+            // The app's restart (AppInstance.Restart) starts this head again on the same data folder, as the
+            // Windows head would start the app again; the settings are kept there, so --set is not repeated.
+            var self = Environment.ProcessPath;
+            Microsoft.Windows.AppLifecycle.AppInstance.RestartCommandLine = Path.GetFileNameWithoutExtension(self) == "dotnet"
+                ? [self, typeof(Program).Assembly.Location, "--data", data]
+                : [self, "--data", data];
 
             var loop = new UiLoop();
             var host = new HeadHost(loop, data);

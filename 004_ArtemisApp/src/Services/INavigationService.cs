@@ -6,6 +6,7 @@ namespace Artemis.App.Services;
 public interface INavigationService
 {
     Task NavigateToAsync(string route, INavigationParameters? navParams = null);
+    Task NavigateTo<TPage>();
     Task GoBackAsync(INavigationParameters navParams = null);
     INavigationParameters? ConsumeNavigationParameters();
 }

@@ -39,6 +39,9 @@ public class NavigationService : INavigationService
         }
     }
 
+    /// <summary>A page's route is its class name (AppShell registers it so).</summary>
+    public Task NavigateTo<TPage>() => NavigateToAsync(typeof(TPage).Name);
+
     public async Task GoBackAsync(INavigationParameters navParams)
     {
         await NavigateToAsync("..", navParams);

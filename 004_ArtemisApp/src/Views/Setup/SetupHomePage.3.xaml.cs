@@ -10,7 +10,7 @@ public partial class SetupHomePage : BaseContentPage
     {
         // The returned task is discarded, so navigation failures are not observed here and the
         // handler returns before navigation finishes.
-        _ = NavigationService.NavigateToAsync("//SignInPage");
+        _ = NavigationService.NavigateTo<SelectRestaurantPage>();
     }
 
     private void DisplayVersion()
