@@ -114,6 +114,8 @@ namespace Artemis.App
                 2 => AppTheme.Dark,
                 _ => AppTheme.Unspecified
             };
+            // The language saved by the setup (or the settings) holds from the start.
+            AppServices.GetService<Artemis.Services.ICultureTool>()?.SetCultureInfo(Settings.CultureInfo);
         }
 
         private static void DisableWebViewAutofill(Microsoft.Web.WebView2.Core.CoreWebView2 core)
@@ -232,6 +234,10 @@ namespace Artemis.App
             // Not awaited, so OnStart isn't held up by the migration check. Exceptions are caught
             // and logged inside the method.
             _ = StartSyncJobServiceIfDbReadyAsync();
+
+            // Until a venue is set up, the first page is the local-tenant wizard.
+            if (!Settings.ServicesIsInited)
+                _ = Shell?.GoToAsync(nameof(Views.Setup.SetupInitDbWizardPage));
 
         }
 

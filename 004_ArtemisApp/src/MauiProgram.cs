@@ -23,6 +23,7 @@ public static class MauiProgram
 
         var services = builder.Services;
         services.AddSingleton<ILoggerFactory>(_ => LogTools.LoggerFactory);
+        services.AddSingleton(typeof(ILogger<>), typeof(Logger<>));
         services.AddSingleton<AppShell>();
         services.AddSingleton<Artemis.Services.ITenantContext>(_ => new Artemis.Services.TenantContext(TenantPaths.GetTenantsFilePath()));
         // One signed-in person: sign-in sets it as IAuthPerson, sign-out clears it as IPersonService.

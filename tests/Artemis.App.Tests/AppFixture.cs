@@ -16,6 +16,8 @@ public sealed class AppFixture : IDisposable
         var preferences = new HeadPreferences(DataFolder);
         preferences.Set("AppThemePreference", 2, null);
         preferences.Set("DebugMode", true, null);
+        // A venue is set up already, so the app starts on the sign-in page.
+        preferences.Set("ServicesIsInited", true, null);
 
         var host = Host = new HeadHost(Loop, DataFolder);
         Loop.Post(host.Start);

@@ -29,10 +29,11 @@ public class HeadProcessTests
     public void Start_shows_the_first_page_takes_a_command_and_quit_closes_the_app_through_CloseApp()
     {
         var data = Directory.CreateTempSubdirectory("artemis-head-").FullName;
-        var (exitCode, output) = RunHead(data, "tap Other\nquit\n");
+        var (exitCode, output) = RunHead(data, "tap Cancel\ntap Other\nquit\n");
 
         Assert.True(exitCode == 0, output);
-        // The sign-in page is the first page; the tap on its "Other" tile opened the login fields.
+        // With no venue set up the wizard is the first page; its Cancel goes to the sign-in page, whose "Other" tile opened the login fields.
+        Assert.StartsWith("== SetupInitDbWizardPage \"New local company\" at //SignInPage/SetupInitDbWizardPage ==", output);
         Assert.Contains("== SignInPage at //SignInPage ==", output);
         Assert.Contains("LoginEnt:", output);
         Assert.Contains("> quit", output);

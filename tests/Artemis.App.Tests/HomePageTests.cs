@@ -166,6 +166,29 @@ public sealed class HomePageTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Install_the_update_installs_the_stored_download()
+    {
+        // The package install on the stored URL: deferred registration needs Windows 10 2004 or newer.
+        static int Installs()
+        {
+            LogTools.FlushLogs();
+            return Directory.EnumerateFiles(LogTools.LogDir, "log_*.log").Sum(f => SupportLogsSender.ReadShared(f)
+                .Split("InstallAppUpdateAsync: odlozena registracia vyzaduje Windows 10 2004+").Length - 1);
+        }
+        AppUpdateState.Store("99.0.0", "https://web.test/releases", "https://web.test/app.msix");
+        var before = Installs();
+        try
+        {
+            await _app.Ui(() => ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)Vm.InstallUpdateCommand).ExecuteAsync(null));
+            Assert.True(await AppFixture.WaitUntil(() => Installs() > before));
+        }
+        finally
+        {
+            AppUpdateState.Clear();
+        }
+    }
+
+    [Fact]
     public async Task Print_queue_button_lists_the_unprinted_tasks_and_tests_the_printers()
     {
         Assert.Equal(1, Vm.UnprintedCount);

@@ -83,7 +83,9 @@ public class LocalTenantWizardTests(AppFixture app)
             // Czech legislation under a Slovak app: the language became Czech.
             Assert.Equal("cs-CZ", CultureInfo.DefaultThreadCurrentUICulture.Name);
             Assert.Equal(("cs", 1, true, false), (Settings.CultureInfo, Settings.Legislation, Settings.ServicesIsInited, Settings.AllowCloudSync));
-            Assert.Equal(ServiceStateEnum.Stoped, App.Services.SyncJobServiceState());
+            // Its admin is signed in to it and the job service runs again.
+            Assert.Equal(tenant.TenantId, App.LoggedInTenantId);
+            Assert.Equal(ServiceStateEnum.Started, App.Services.SyncJobServiceState());
         }
         finally
         {

@@ -192,6 +192,7 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
         {
             Assert.True(await LocalTenantAuthHelper.SignInToLocalTenantAsync(AppServices.GetService<ILocalAuthService>(), Person, Tenants, "jana", "1234", _profile, isPin: true));
             Assert.Equal("g-jana", Settings.AlwaysLoginUserGuid);
+            Assert.Equal(_profile.TenantId, App.LoggedInTenantId);
             var (_, vm) = await ShownSignInPage();
             await app.Ui(() => Shell.Current.GoToAsync("//HomePage"));
             app.Ui(() => { vm.UserTiles.Clear(); return 0; });
@@ -205,6 +206,7 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
             Assert.True(await AppFixture.WaitUntil(() => Location == "//SignInPage"));
             Assert.Equal(string.Empty, Settings.AlwaysLoginUserGuid);
             Assert.Null(Person.UserCredentials);
+            Assert.Null(App.LoggedInTenantId);
             // The sign-in page shows the tenant's users afresh, the last one chosen.
             Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => vm.SelectedUser?.Title) == "jana"));
         }

@@ -24,9 +24,18 @@ public class StartTests(AppFixture app)
     }
 
     [Fact]
-    public void Theme_preference_is_applied_at_start()
+    public void Theme_and_language_preferences_are_applied_at_start()
     {
         Assert.Equal(AppTheme.Dark, app.Ui(() => Application.Current.UserAppTheme));
+        // The saved language (Settings.CultureInfo, "en" by default) as its resource culture.
+        Assert.Equal("en-GB", System.Globalization.CultureInfo.DefaultThreadCurrentUICulture?.Name);
+    }
+
+    [Fact]
+    public void Hiding_to_the_tray_hides_the_platform_window()
+    {
+        app.Ui(() => { Platforms.Windows.Helpers.TrayIconHost.HideToTray(); return 0; });
+        Assert.False(app.Ui(() => Platforms.Windows.Helpers.WindowStateHelper.GetAppWindow(Application.Current.Windows[0]).IsVisible));
     }
 
     [Fact]

@@ -12,4 +12,5 @@ public interface IServiceState
     void SyncJobServiceAction(ServiceAction action);
     ObservableCollection<JobDetailState> GetJobsDetailState(string filterGroup = null);
     IScheduler GetScheduler();
+    Task<AppUpdateInstallResult> InstallAppUpdateAsync(string downloadUrl, bool allowForceShutdown = false);
 }

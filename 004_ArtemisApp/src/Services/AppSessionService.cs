@@ -32,6 +32,7 @@ public class AppSessionService : IAppSessionService
         Settings.AlwaysLoginUserGuid = string.Empty;
         Settings.ClearActiveTenantScreenLock();
         _personService.ClearUser();
+        App.LoggedInTenantId = null;
 
         var parameters = new NavigationParameters { { "command", NavigationCommand.Navigate } };
         // The "//" route resets the shell stack to the sign-in page so back navigation cannot

@@ -37,7 +37,7 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
         OpenStatsMineCommand = new AsyncRelayCommand(() => WebUrl.OpenURL(WebUrl.GetURL("reports.mine")));
         NavMenuItemCommand = new AsyncRelayCommand<string>(NavMenuItemAsync);
         OpenRegistrationCommand = new AsyncRelayCommand(() => WebUrl.OpenURL(WebUrl.GetURL(WebUrl.PostInstallKeyRef)));
-        InstallUpdateCommand = new AsyncRelayCommand(() => WebUrl.OpenURL(string.IsNullOrEmpty(AppUpdateState.PageUrl) ? AppUpdateState.DownloadUrl : AppUpdateState.PageUrl));
+        InstallUpdateCommand = new AsyncRelayCommand(() => App.Services.InstallAppUpdateAsync(AppUpdateState.DownloadUrl));
         BackupNagLaterCommand = new RelayCommand(() => IsBackupNagVisible = false);
         OpenPrintQueueCommand = new AsyncRelayCommand(OpenPrintQueueAsync);
         OpenBackupCommand = new AsyncRelayCommand(OpenBackupAsync);

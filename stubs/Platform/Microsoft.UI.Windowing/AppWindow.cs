@@ -28,6 +28,9 @@ public sealed class AppWindow
 
     public SizeInt32 Size { get; private set; }
 
+    /// <summary>False once hidden (Hide); there is no screen to take it off.</summary>
+    public bool IsVisible { get; private set; } = true;
+
     public event TypedEventHandler<AppWindow, AppWindowChangedEventArgs> Changed;
 
     public event TypedEventHandler<AppWindow, AppWindowClosingEventArgs> Closing;
@@ -42,6 +45,8 @@ public sealed class AppWindow
             return window;
         }
     }
+
+    public void Hide() => IsVisible = false;
 
     public void MoveAndResize(RectInt32 rect)
     {

@@ -43,6 +43,7 @@ public class LocalAuthService : ILocalAuthService
             return Task.FromResult(false);
 
         person.UserCredentials = credentials.UserCredentials;
+        App.LoggedInTenantId = credentials.UserCredentials.AppIdent;
         if (remember)
             Settings.AlwaysLoginUserGuid = credentials.User.Guid;
         return Task.FromResult(true);

@@ -153,7 +153,6 @@ public class SignInViewModel : BaseViewModel, INavigationHandler
             if (profile != null && await LocalTenantAuthHelper.SignInToLocalTenantAsync(_authService, _personService, _tenantContext,
                     Login?.Trim().ToLower(), secret, profile, isPin: !IsPasswordMode))
             {
-                App.LoggedInTenantId = profile.TenantId;
                 Select(null);
                 await _navigationService.NavigateToAsync("//HomePage");
                 return;

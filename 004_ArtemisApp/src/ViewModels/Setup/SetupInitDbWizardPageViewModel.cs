@@ -446,6 +446,8 @@ namespace Artemis.App.ViewModels.Setup
 
                 LocalAdminPassword = string.Empty;
                 LocalAdminPin = string.Empty;
+                // The service stopped above starts again on the new venue's database.
+                await App.StartSyncJobServiceIfDbReadyAsync();
                 await NavigationService.NavigateToAsync("//HomePage");
             }
             catch (Exception ex)

@@ -29,6 +29,7 @@ static class TrayIconHost
     internal static void HideToTray()
     {
         IsHidden = true;
+        WindowStateHelper.GetAppWindow(_window)?.Hide();
         LogTools.Log?.LogInformation("Tray: okno {Title} skryte do tray-a.", _window?.Title);
     }
 }

@@ -242,7 +242,7 @@ static partial class WindowStateHelper
         return new RectInt32(x, y, width, height);
     }
 
-    static AppWindow GetAppWindow(Window window)
+    internal static AppWindow GetAppWindow(Window window)
     {
         // Before the handler has a PlatformView this returns null and Attach does nothing.
         if (window.Handler?.PlatformView is not object platformView)
