@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using Artemis.App.Helpers;
 using Artemis.App.Jobs;
-using Artemis.App.ModelsMessages;
 using Artemis.App.Services;
 using Artemis.Bussiness.Data;
 using Artemis.Data;
@@ -10,7 +9,6 @@ using Artemis.Services;
 using Artemis.Shared.Api;
 using Artemis.Shared.Data;
 using Callisto.Api.Core;
-using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Quartz;
 using SQLite;
@@ -76,10 +74,9 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     }
 
     [Fact]
-    public async Task States_and_users_are_reloaded_from_the_cloud_by_their_jobs()
+    public async Task States_and_users_are_reloaded_from_the_cloud_when_it_asks_for_the_full_settings_sync()
     {
-        WeakReferenceMessenger.Default.Send(new JobRunMessage(nameof(ReloadStatesSettings), forceRun: true));
-        WeakReferenceMessenger.Default.Send(new JobRunMessage(nameof(ReloadUsersSettings), forceRun: true));
+        await AppServices.GetService<INotifyService>().Send(new RunJobSyncMessage(RunJobTypeEnum.ArtemisFullSettingsSync, true));
 
         var db = AppServices.GetService<IArtemisDataProvider>();
         Assert.True(await AppFixture.WaitUntil(() => db.GetSyncVersions().Result.Status.Count == 2));

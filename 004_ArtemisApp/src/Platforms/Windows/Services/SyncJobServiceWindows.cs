@@ -73,6 +73,7 @@ internal class SyncJobServiceWindows : ISyncJobService
         await AddJobAsync<SyncDataOutbox>(scheduler);
         await AddJobAsync<ReloadStatesSettings>(scheduler);
         await AddJobAsync<ReloadUsersSettings>(scheduler);
+        await AddJobAsync<SyncVersionsCheckJob>(scheduler);
         await AddJobAsync<HybridOrdersSyncJob>(scheduler);
 
         // Registered before the state shows Started, so a run asked for then is not missed.
