@@ -11,6 +11,7 @@ namespace Head
         readonly string _dataFolder;
         readonly HeadDialogs _dialogs = new();
         Window _window;
+        IServiceProvider _services;
         HeadScreen _screen;
         bool _ended;
 
@@ -43,7 +44,7 @@ namespace Head
             HeadEssentials.Install(_dataFolder, typeof(Artemis.App.MauiProgram).Assembly, () => _loop.IsUiThread, a => _loop.Post(a));
 
             var mauiApp = Artemis.App.MauiProgram.CreateMauiApp();
-            var services = mauiApp.Services;
+            var services = _services = mauiApp.Services;
             var app = (Application)services.GetRequiredService<IApplication>();
 
             var appContext = new MauiContext(services);
@@ -61,6 +62,7 @@ namespace Head
             _window.Handler = windowHandler;
             _screen = new HeadScreen(_window, _dialogs);
 
+            HeadCloudSignIn.Restore(services, _dataFolder);
             // The Windows head raises these when its window first shows; Created is what runs Application.OnStart.
             ((IWindow)_window).Created();
             ((IWindow)_window).Activated();
@@ -93,8 +95,9 @@ namespace Head
                 case "cancel":
                     if (!_dialogs.Answer(words[0].ToLowerInvariant(), null)) Console.WriteLine("[head] no dialog is open");
                     break;
+                case "cloud-signin": CloudSignIn(rest.Split(' ', 2, StringSplitOptions.TrimEntries)); break;
                 case "quit": Quit(); break;
-                default: Console.WriteLine("[head] commands: tap <x:Name or text>, type <x:Name> <text>, go <route>, accept, cancel, quit"); break;
+                default: Console.WriteLine("[head] commands: tap <x:Name or text>, type <x:Name> <text>, go <route>, accept, cancel, cloud-signin <login> <password>, quit"); break;
             }
         }
 
@@ -102,6 +105,12 @@ namespace Head
         {
             try { await Shell.Current.GoToAsync(route); }
             catch (Exception e) { Console.WriteLine("[head] go " + route + " failed: " + e.Message); }
+        }
+
+        async void CloudSignIn(string[] login)
+        {
+            try { await HeadCloudSignIn.SignInAsync(_services, _dataFolder, login[0], login.Length > 1 ? login[1] : ""); }
+            catch (Exception e) { Console.WriteLine("[head] cloud-signin failed: " + e.Message); }
         }
 
         public void EndOfInput()

@@ -3,16 +3,26 @@ using Artemis.Bussiness.Data;
 using Artemis.Data;
 using Artemis.Helpers;
 using Artemis.Shared.Api;
+using Artemis.Services;
 using Artemis.Shared.Data;
+using Callisto.Api.Core;
 
 namespace Artemis.App.Services.Auth;
 
 /// <summary>
-/// Signs users in to a local tenant: the active users and their password and PIN hashes come from
-/// the tenant's database, the credentials are kept in the preferences.
+/// Signs users in to a tenant: the active users and their password and PIN hashes come from the
+/// tenant's database (a cloud company's secrets are checked by the cloud), the credentials are kept
+/// in the preferences.
 /// </summary>
 public class LocalAuthService : ILocalAuthService
 {
+    private readonly ITenantContext _tenantContext;
+
+    public LocalAuthService(ITenantContext tenantContext)
+    {
+        _tenantContext = tenantContext;
+    }
+
     public async Task<LoginUserCredentials> LoginUser(string login, string password, bool isPin, string tenantId, string deviceId)
     {
         // No login, secret or tenant signs nobody in; the database is not even opened.
@@ -24,7 +34,22 @@ public class LocalAuthService : ILocalAuthService
         // The login is matched without case, by login name or e-mail.
         var user = users.FirstOrDefault(u => string.Equals(u.Login, login.Trim(), StringComparison.OrdinalIgnoreCase)
             || string.Equals(u.Email, login.Trim(), StringComparison.OrdinalIgnoreCase));
-        if (user == null || !LocalSecretHasher.Verify(password, isPin ? user.PinHash : user.PasswordHash))
+        if (user == null)
+            return null;
+        // A cloud company's users come from the users reload with no hashes: the cloud checks the
+        // secret, and its token is the user's credentials.
+        if (_tenantContext.Tenants.FirstOrDefault(t => t.TenantId == tenantId)?.Type == TenantType.Cloud)
+        {
+            var api = new ApiRequest(Settings.ServiceURL, tenantId, deviceId);
+            var token = (isPin ? await api.GetAccessTokenPinAsync(password).ConfigureAwait(false)
+                : await api.GetAccessTokenAsync(login.Trim(), password).ConfigureAwait(false)).Response;
+            return string.IsNullOrEmpty(token?.AccessToken) ? null : new LoginUserCredentials
+            {
+                User = user,
+                UserCredentials = new CredentialsTokenBase { Guid = user.Guid, AppIdent = tenantId, AccessToken = token.AccessToken, RefreshToken = token.RefreshToken, TokenExpiration = token.TokenExpiration },
+            };
+        }
+        if (!LocalSecretHasher.Verify(password, isPin ? user.PinHash : user.PasswordHash))
             return null;
 
         // A local sign-in gets no credentials from a server; the caller makes local ones.
