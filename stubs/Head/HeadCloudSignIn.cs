@@ -59,7 +59,7 @@ namespace Head
 
             // The web part sits on the sign-in page, which reads its tiles again once it is done.
             await services.GetRequiredService<INavigationService>().NavigateToAsync("//SignInPage");
-            if (Shell.Current.CurrentPage?.BindingContext is SignInViewModel signIn)
+            if (((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent().BindingContext is SignInViewModel signIn)
                 await signIn.LoadUserTilesAsync();
         }
 

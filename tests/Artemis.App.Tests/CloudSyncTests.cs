@@ -18,8 +18,8 @@ namespace Artemis.App.Tests;
 using RecordType = Artemis.Data.RecordType;
 
 /// <summary>
-/// Cloud sync of a signed-in cloud company (the venue "demo" of the stand-in cloud, device registered):
-/// outbox, reloads, hybrid orders and remote support commands.
+/// Cloud sync of a cloud company signed in as a user signs in (SupportFixture): outbox, reloads,
+/// hybrid orders and remote support commands.
 /// </summary>
 [Collection("app")]
 public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
@@ -30,11 +30,6 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     {
         _server = support.Server;
         Assert.True(AppFixture.WaitUntil(() => App.Services.SyncJobServiceState() == ServiceStateEnum.Started).Result);
-        var api = new ApiRequest(_server.Url, "demo", Settings.DeviceID);
-        var user = api.GetAccessToken(Artemis.Tests.StandInServer.UserName, Artemis.Tests.StandInServer.Password).Response;
-        var device = api.RegisterDevice(user.AccessToken).Response;
-        ((DeviceSettings)AppServices.GetService<IApiConfigBaseProvider>()).UpdateCredentials(new CredentialsTokenBase { AccessToken = device.AccessToken, TokenExpiration = device.TokenExpiration });
-        ((PersonService)AppServices.GetService<IAuthPerson>()).UserCredentials = new CredentialsTokenBase { AccessToken = user.AccessToken, TokenExpiration = user.TokenExpiration };
         using var db = Db();
         db.CreateTable<SyncOutboxItem>();
         db.DeleteAll<SyncOutboxItem>();
@@ -42,8 +37,6 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
 
     public void Dispose()
     {
-        ((PersonService)AppServices.GetService<IAuthPerson>()).ClearUser();
-        AppServices.GetService<IApiConfigBaseProvider>().ClearCredentials();
         // The orders job's ticks start the push channel while the user is signed in.
         AppServices.GetService<HybridOrdersPushClient>().Stop();
     }
