@@ -49,8 +49,9 @@ namespace Head
             tenants.AddOrUpdate(new TenantProfile { TenantId = ident, DisplayName = name, Subdomain = ident, Type = TenantType.Cloud });
             tenants.SetActive(ident);
             Settings.AppIdent = ident;
-            // The venue's services are set up, as the local-tenant wizard marks them for a local one.
+            // The venue's services are set up and synced with the cloud (the local-tenant wizard sets both for a local one).
             Settings.ServicesIsInited = true;
+            Settings.AllowCloudSync = true;
             var credentials = new CredentialsTokenBase { Guid = Settings.DeviceID, AppIdent = ident, AccessToken = device.AccessToken, TokenExpiration = device.TokenExpiration };
             File.WriteAllText(FilePath(dataFolder), JsonSerializer.Serialize(credentials));
             UpdateCredentials(services, credentials);

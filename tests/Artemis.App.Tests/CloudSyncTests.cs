@@ -52,6 +52,14 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     JsonNode Cloud() => JsonNode.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "sync.json")));
 
     [Fact]
+    public async Task A_cloud_user_with_a_wrong_PIN_is_refused_by_the_cloud()
+    {
+        var auth = AppServices.GetService<ILocalAuthService>();
+
+        Assert.Null(await auth.LoginUser(Artemis.Tests.StandInServer.UserName, "9999", true, "demo", Settings.DeviceID));
+    }
+
+    [Fact]
     public async Task Outbox_asked_for_by_the_push_channel_sends_the_documents_and_reports_none_waits()
     {
         Queue(RecordType.StockInChequeHeader, "receipt-1");
