@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using Artemis.App.Helpers;
 using Artemis.App.Jobs;
-using Artemis.App.ModelsMessages;
 using Artemis.App.Services;
 using Artemis.Bussiness.Data;
 using Artemis.Data;
@@ -10,7 +9,6 @@ using Artemis.Services;
 using Artemis.Shared.Api;
 using Artemis.Shared.Data;
 using Callisto.Api.Core;
-using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Quartz;
 using SQLite;
@@ -20,8 +18,8 @@ namespace Artemis.App.Tests;
 using RecordType = Artemis.Data.RecordType;
 
 /// <summary>
-/// Cloud sync of a signed-in cloud company (the venue "demo" of the stand-in cloud, device registered):
-/// outbox, reloads, hybrid orders and remote support commands.
+/// Cloud sync of a cloud company signed in as a user signs in (SupportFixture): outbox, reloads,
+/// hybrid orders and remote support commands.
 /// </summary>
 [Collection("app")]
 public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
@@ -32,11 +30,6 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     {
         _server = support.Server;
         Assert.True(AppFixture.WaitUntil(() => App.Services.SyncJobServiceState() == ServiceStateEnum.Started).Result);
-        var api = new ApiRequest(_server.Url, "demo", Settings.DeviceID);
-        var user = api.GetAccessToken(Artemis.Tests.StandInServer.UserName, Artemis.Tests.StandInServer.Password).Response;
-        var device = api.RegisterDevice(user.AccessToken).Response;
-        ((DeviceSettings)AppServices.GetService<IApiConfigBaseProvider>()).UpdateCredentials(new CredentialsTokenBase { AccessToken = device.AccessToken, TokenExpiration = device.TokenExpiration });
-        ((PersonService)AppServices.GetService<IAuthPerson>()).UserCredentials = new CredentialsTokenBase { AccessToken = user.AccessToken, TokenExpiration = user.TokenExpiration };
         using var db = Db();
         db.CreateTable<SyncOutboxItem>();
         db.DeleteAll<SyncOutboxItem>();
@@ -44,8 +37,6 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
 
     public void Dispose()
     {
-        ((PersonService)AppServices.GetService<IAuthPerson>()).ClearUser();
-        AppServices.GetService<IApiConfigBaseProvider>().ClearCredentials();
         // The orders job's ticks start the push channel while the user is signed in.
         AppServices.GetService<HybridOrdersPushClient>().Stop();
     }
@@ -59,6 +50,14 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     }
 
     JsonNode Cloud() => JsonNode.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "sync.json")));
+
+    [Fact]
+    public async Task A_cloud_user_with_a_wrong_PIN_is_refused_by_the_cloud()
+    {
+        var auth = AppServices.GetService<ILocalAuthService>();
+
+        Assert.Null(await auth.LoginUser(Artemis.Tests.StandInServer.UserName, "9999", true, "demo", Settings.DeviceID));
+    }
 
     [Fact]
     public async Task Outbox_asked_for_by_the_push_channel_sends_the_documents_and_reports_none_waits()
@@ -76,10 +75,9 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     }
 
     [Fact]
-    public async Task States_and_users_are_reloaded_from_the_cloud_by_their_jobs()
+    public async Task States_and_users_are_reloaded_from_the_cloud_when_it_asks_for_the_full_settings_sync()
     {
-        WeakReferenceMessenger.Default.Send(new JobRunMessage(nameof(ReloadStatesSettings), forceRun: true));
-        WeakReferenceMessenger.Default.Send(new JobRunMessage(nameof(ReloadUsersSettings), forceRun: true));
+        await AppServices.GetService<INotifyService>().Send(new RunJobSyncMessage(RunJobTypeEnum.ArtemisFullSettingsSync, true));
 
         var db = AppServices.GetService<IArtemisDataProvider>();
         Assert.True(await AppFixture.WaitUntil(() => db.GetSyncVersions().Result.Status.Count == 2));
