@@ -96,8 +96,9 @@ namespace Head
                     if (!_dialogs.Answer(words[0].ToLowerInvariant(), null)) Console.WriteLine("[head] no dialog is open");
                     break;
                 case "cloud-signin": CloudSignIn(rest.Split(' ', 2, StringSplitOptions.TrimEntries)); break;
+                case "close": Close(); break;
                 case "quit": Quit(); break;
-                default: Console.WriteLine("[head] commands: tap <x:Name or text>, type <x:Name> <text>, go <route>, accept, cancel, cloud-signin <login> <password>, quit"); break;
+                default: Console.WriteLine("[head] commands: tap <x:Name or text>, type <x:Name> <text>, go <route>, accept, cancel, cloud-signin <login> <password>, close, quit"); break;
             }
         }
 
@@ -111,6 +112,17 @@ namespace Head
         {
             try { await HeadCloudSignIn.SignInAsync(_services, _dataFolder, login[0], login.Length > 1 ? login[1] : ""); }
             catch (Exception e) { Console.WriteLine("[head] cloud-signin failed: " + e.Message); }
+        }
+
+        /// <summary>The window's X: the app's Closing handler may cancel it (hidden to the tray); else the app quits.</summary>
+        void Close()
+        {
+            var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(
+                WinRT.Interop.WindowNative.GetWindowHandle(_window.Handler.PlatformView)));
+            if (appWindow.RequestClose())
+                Quit();
+            else if (!appWindow.IsVisible)
+                Console.WriteLine("[head] the window is hidden to the tray; quit ends the app");
         }
 
         public void EndOfInput()

@@ -32,9 +32,9 @@ public class StartTests(AppFixture app)
     }
 
     [Fact]
-    public void Hiding_to_the_tray_hides_the_platform_window()
+    public void The_windows_X_hides_it_to_the_tray()
     {
-        app.Ui(() => { Platforms.Windows.Helpers.TrayIconHost.HideToTray(); return 0; });
+        app.Command("close");
         Assert.False(app.Ui(() => Platforms.Windows.Helpers.WindowStateHelper.GetAppWindow(Application.Current.Windows[0]).IsVisible));
     }
 

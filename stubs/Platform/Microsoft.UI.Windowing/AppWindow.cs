@@ -48,6 +48,14 @@ public sealed class AppWindow
 
     public void Hide() => IsVisible = false;
 
+    /// <summary>The window's X: raises Closing; true when no handler cancelled the close.</summary>
+    public bool RequestClose()
+    {
+        var args = new AppWindowClosingEventArgs();
+        Closing?.Invoke(this, args);
+        return !args.Cancel;
+    }
+
     public void MoveAndResize(RectInt32 rect)
     {
         var args = new AppWindowChangedEventArgs
