@@ -235,8 +235,8 @@ namespace Artemis.App
             // and logged inside the method.
             _ = StartSyncJobServiceIfDbReadyAsync();
 
-            // Until a venue is set up, the first page is the local-tenant wizard.
-            if (!Settings.ServicesIsInited)
+            // Until a venue is set up, or once the last one is deleted, the first page is the local-tenant wizard.
+            if (!Settings.ServicesIsInited || AppServices.GetService<Artemis.Services.ITenantContext>()?.Tenants.Count == 0)
                 _ = Shell?.GoToAsync(nameof(Views.Setup.SetupInitDbWizardPage));
 
         }

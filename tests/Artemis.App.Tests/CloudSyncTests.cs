@@ -52,11 +52,13 @@ public sealed class CloudSyncTests : IClassFixture<SupportFixture>, IDisposable
     JsonNode Cloud() => JsonNode.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "sync.json")));
 
     [Fact]
-    public async Task A_cloud_user_with_a_wrong_PIN_is_refused_by_the_cloud()
+    public async Task A_cloud_user_with_a_wrong_PIN_or_another_users_PIN_is_refused()
     {
         var auth = AppServices.GetService<ILocalAuthService>();
 
         Assert.Null(await auth.LoginUser(Artemis.Tests.StandInServer.UserName, "9999", true, "demo", Settings.DeviceID));
+        // 5678 is the waiter's PIN: the cloud's token is his, not the owner's.
+        Assert.Null(await auth.LoginUser(Artemis.Tests.StandInServer.UserName, "5678", true, "demo", Settings.DeviceID));
     }
 
     [Fact]

@@ -127,6 +127,7 @@ public sealed class HomePageTests : IAsyncLifetime
 
         _app.Command("tap Light");
         Assert.Equal(AppTheme.Light, _app.Ui(() => Application.Current.UserAppTheme));
+        Assert.Equal(1, Settings.AppThemePreference);
         _app.Command("tap Dark");
 
         Assert.True(_app.Ui(() => page.SendBackButtonPressed()));
@@ -183,6 +184,8 @@ public sealed class HomePageTests : IAsyncLifetime
         {
             await _app.Ui(() => ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)Vm.InstallUpdateCommand).ExecuteAsync(null));
             Assert.True(await AppFixture.WaitUntil(() => Installs() > before));
+            // Windows below 2004 asks for a restart: nothing is staged, so the update is still offered.
+            Assert.True(Vm.IsUpdate);
         }
         finally
         {

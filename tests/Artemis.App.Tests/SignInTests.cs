@@ -97,6 +97,7 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
         Assert.Equal("local", Person.UserCredentials.AccessToken);
         Assert.Equal("petr", Settings.LoginFormName);
         Assert.Equal("g-petr", Tenants.ActiveTenant.LastUserGuid);
+        Assert.Equal("petr", Settings.ActiveTenantLastUserLogin);
         Assert.True(IdentityStore.HasAny);
     }
 

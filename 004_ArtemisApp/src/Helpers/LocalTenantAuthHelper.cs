@@ -38,6 +38,8 @@ public static class LocalTenantAuthHelper
     profile.LastUserGuid = userLoginCredential.User.Guid;
     profile.LastUserLogin = login;
     tenantContext?.AddOrUpdate(profile);
+    Settings.ActiveTenantSubdomain = profile.Subdomain ?? string.Empty;
+    Settings.ActiveTenantLastUserLogin = profile.LastUserLogin;
     return true;
   }
 }

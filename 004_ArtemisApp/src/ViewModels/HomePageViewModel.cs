@@ -37,7 +37,7 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
         OpenStatsMineCommand = new AsyncRelayCommand(() => WebUrl.OpenURL(WebUrl.GetURL("reports.mine")));
         NavMenuItemCommand = new AsyncRelayCommand<string>(NavMenuItemAsync);
         OpenRegistrationCommand = new AsyncRelayCommand(() => WebUrl.OpenURL(WebUrl.GetURL(WebUrl.PostInstallKeyRef)));
-        InstallUpdateCommand = new AsyncRelayCommand(() => App.Services.InstallAppUpdateAsync(AppUpdateState.DownloadUrl));
+        InstallUpdateCommand = new AsyncRelayCommand(InstallUpdateAsync);
         BackupNagLaterCommand = new RelayCommand(() => IsBackupNagVisible = false);
         OpenPrintQueueCommand = new AsyncRelayCommand(OpenPrintQueueAsync);
         OpenBackupCommand = new AsyncRelayCommand(OpenBackupAsync);
@@ -156,6 +156,16 @@ public class HomePageViewModel : BaseViewModel, INavigationHandler
         => Settings.LocalBackupMode == (int)BackupMode.Local
             ? Shell.Current.Navigation.PushAsync(new BasicChooseFileInDirectoryPage())
             : Shell.Current.Navigation.PushModalAsync(new BackupChooseFromServerPage());
+
+    /// <summary>A staged update waits for the restart and is no longer offered; other results leave the offer.</summary>
+    private async Task InstallUpdateAsync()
+    {
+        if (await App.Services.InstallAppUpdateAsync(AppUpdateState.DownloadUrl) != AppUpdateInstallResult.PendingRestart)
+            return;
+        AppUpdateState.MarkPendingRestart();
+        OnPropertyChanged(nameof(IsUpdate));
+        OnPropertyChanged(nameof(UpdateStatusText));
+    }
 
     /// <summary>Runs the backup job of the chosen target now; its result updates the card.</summary>
     private async Task RunBackupNowAsync()

@@ -102,12 +102,12 @@ namespace Artemis.App.Views
 
         #endregion Protected Methods
 
-        private void OnLight(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Light;
-        private void OnDark(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Dark;
+        private void OnLight(object s, EventArgs e) { Application.Current.UserAppTheme = AppTheme.Light; Settings.AppThemePreference = 1; }
+        private void OnDark(object s, EventArgs e) { Application.Current.UserAppTheme = AppTheme.Dark; Settings.AppThemePreference = 2; }
         /// <summary>
         /// Unspecified makes the app follow the system theme.
         /// </summary>
-        private void OnSystem(object s, EventArgs e) => Application.Current.UserAppTheme = AppTheme.Unspecified;
+        private void OnSystem(object s, EventArgs e) { Application.Current.UserAppTheme = AppTheme.Unspecified; Settings.AppThemePreference = 0; }
 
         protected override void OnAppearing()
         {

@@ -43,7 +43,8 @@ public class LocalAuthService : ILocalAuthService
             var api = new ApiRequest(Settings.ServiceURL, tenantId, deviceId);
             var token = (isPin ? await api.GetAccessTokenPinAsync(password).ConfigureAwait(false)
                 : await api.GetAccessTokenAsync(login.Trim(), password).ConfigureAwait(false)).Response;
-            return string.IsNullOrEmpty(token?.AccessToken) ? null : new LoginUserCredentials
+            // The PIN grant names no user: a token issued to another user than the chosen one signs nobody in.
+            return string.IsNullOrEmpty(token?.AccessToken) || !string.Equals(token.Guid, user.Guid, StringComparison.OrdinalIgnoreCase) ? null : new LoginUserCredentials
             {
                 User = user,
                 UserCredentials = new CredentialsTokenBase { Guid = user.Guid, AppIdent = tenantId, AccessToken = token.AccessToken, RefreshToken = token.RefreshToken, TokenExpiration = token.TokenExpiration },
