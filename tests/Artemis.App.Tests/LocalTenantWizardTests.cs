@@ -59,6 +59,8 @@ public class LocalTenantWizardTests(AppFixture app)
         try
         {
             var vm = OpenWizard();
+            bool? busyEndedOnUiThread = null;
+            vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) busyEndedOnUiThread = app.Loop.IsUiThread; };
             FillIn("12345678");
             app.Command("tap CreateSampleGoods");
             app.Command("tap CreateLocalTenant");
@@ -67,6 +69,8 @@ public class LocalTenantWizardTests(AppFixture app)
             Assert.True(await AppFixture.WaitUntil(() => app.Ui(() => app.Host.Dialogs.IsOpen)));
             app.Command("cancel");
             Assert.True(await AppFixture.WaitUntil(() => !app.Ui(() => vm.IsBusy)));
+            // The sign-in's continuation, navigation and busy reset come back to the UI thread.
+            Assert.True(busyEndedOnUiThread);
 
             tenant = Tenants.ActiveTenant;
             Assert.Equal(("Bistro", TenantType.Local, TenantVenueKind.Restaurant), (tenant.DisplayName, tenant.Type, tenant.VenueKind));

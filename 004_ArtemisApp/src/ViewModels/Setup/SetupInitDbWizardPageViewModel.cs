@@ -438,7 +438,7 @@ namespace Artemis.App.ViewModels.Setup
                         TenantContext,
                         LocalAdminLogin.Trim().ToLower(),
                         LocalAdminPassword.Trim(),
-                        result).ConfigureAwait(false))
+                        result))
                 {
                     WizardError = AppResources.SignInLocalCreateFailed;
                     return;
