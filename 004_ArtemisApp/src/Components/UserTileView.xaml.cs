@@ -119,7 +119,12 @@ public partial class UserTileView : ContentView
     private static void IsSelectedUpdated(BindableObject sender, object oldValue, object newValue)
     {
         if (sender is UserTileView tile && newValue is bool selected)
+        {
             tile.ApplySelectedState(selected);
+            // The add tile keeps its own background; only the stroke follows the selection.
+            if (tile.IsAddTile)
+                tile.ApplyAddTileState(true);
+        }
     }
 
     private static void IsAddTileUpdated(BindableObject sender, object oldValue, object newValue)

@@ -53,11 +53,11 @@ public static class DeviceInfoTool
     }
 
     /// <summary>
-    /// Gets device name together with the OS version.
+    /// Gets device name together with the OS version, or without it when noAndroidVersion is set.
     /// </summary>
     public static string GetDeviceName(bool noAndroidVersion = false)
     {
-        return $"{GetDeviceNameFromKnowType()}, {GetDeviceAndroidVersion()}";
+        return noAndroidVersion ? GetDeviceNameFromKnowType() : $"{GetDeviceNameFromKnowType()}, {GetDeviceAndroidVersion()}";
     }
     public static string GetDeviceNameFromKnowType()
     {

@@ -777,7 +777,7 @@ internal sealed class BackupDataService : IBackupDataService
             IReadOnlyList<Artemis.Shared.Data.BackupMetadataDto>? list = resp?.Response?.AsReadOnly();
             return list ?? Array.Empty<Artemis.Shared.Data.BackupMetadataDto>();
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             _logger.LogError(ex, "ListAsync failed");
             return Array.Empty<Artemis.Shared.Data.BackupMetadataDto>();

@@ -293,8 +293,8 @@ internal static class RemoteSupportCommands
 
     private static void Complete(SyncRemoteCommandStatus status, bool ok, string? code, string? error)
     {
-        // Only the identity check is locked; if a newer command is published in between, this
-        // older result is dropped rather than overwriting it.
+        // If a newer command was published in between, this older result is dropped rather than
+        // overwriting it; Publish checks that again under the lock.
         lock (_sync)
         {
             // Medzitým mohol dorazit novy prikaz (publishol uz svoj stav).
@@ -316,14 +316,18 @@ internal static class RemoteSupportCommands
     {
         lock (_sync)
         {
+            // A finished command is published only while it is still the current one.
+            if (status.Result != 0 && !ReferenceEquals(_current, status))
+            {
+                return;
+            }
             _current = status;
             _loaded = true;
+            Save(status);
         }
 
-        // Saving, notifying and reporting run outside the lock, so the event handler or reporter
-        // can read Current without deadlock.
-        Save(status);
-
+        // Notifying and reporting run outside the lock, so the event handler or reporter can read
+        // Current without deadlock.
         try
         {
             Changed?.Invoke(null, EventArgs.Empty);

@@ -22,8 +22,8 @@ public sealed class UsageAdvisorService : IUsageAdvisorService
     // Zaloha sa navrhuje podla dni od poslednej zalohy
     private const int BackupTipDays = 10;
     /// <summary>
-    /// A cached or on-disk profile younger than this is reused, so new events can take up to six
-    /// hours to affect tips unless forceRebuild is passed.
+    /// A cached or on-disk profile of the active tenant younger than this is reused, so new events
+    /// can take up to six hours to affect tips unless forceRebuild is passed.
     /// </summary>
     private static readonly TimeSpan ProfileMaxAge = TimeSpan.FromHours(6);
     /// <summary>
@@ -73,7 +73,8 @@ public sealed class UsageAdvisorService : IUsageAdvisorService
                 // After a restart the in-memory cache is empty, so the saved profile is tried
                 // before rebuilding.
                 var cached = _cachedProfile ?? LoadProfileFromDisk();
-                if (cached != null && DateTime.UtcNow - cached.GeneratedAtUtc < ProfileMaxAge)
+                if (cached != null && DateTime.UtcNow - cached.GeneratedAtUtc < ProfileMaxAge
+                    && cached.Tenant == (_tenantContext?.ActiveTenant?.TenantId ?? string.Empty))
                 {
                     _cachedProfile = cached;
                     return cached;

@@ -113,8 +113,10 @@ namespace Artemis.App.Views
         {
             base.OnAppearing();
             // Registers on every appearance, and the handlers are removed in OnDisappearing, so
-            // the page only gets job messages while it is on screen. Any job that ends while the
-            // page is hidden does not lower the count.
+            // the page only gets job messages while it is on screen. A job that ended while the
+            // page was hidden did not lower the count, so it starts again from zero.
+            lock (_runningJobsLock)
+                _runningJobsCount = 0;
             WeakReferenceMessenger.Default.Register<JobStartedMessage>(this, (r, m) => OnJobStarted(m));
             WeakReferenceMessenger.Default.Register<JobFinishedMessage>(this, (r, m) => OnJobFinished(m));
             // Shows the service state on entry, because messages sent while the page was hidden
@@ -157,12 +159,13 @@ namespace Artemis.App.Views
 
         /// <summary>
         /// Counts jobs that have started but not finished, so the status text stays on a running
-        /// job until every one has finished. The counter is updated on the thread that sends the
-        /// message, and only the UI update is moved to the main thread.
+        /// job until every one has finished. The counter is updated under a lock on the thread that
+        /// sends the message, and only the UI update is moved to the main thread.
         /// </summary>
         private void OnJobStarted(JobStartedMessage m)
         {
-            _runningJobsCount++;
+            lock (_runningJobsLock)
+                _runningJobsCount++;
             var jobName = JobDisplayName(m?.JobDetailState);
             MainThread.BeginInvokeOnMainThread(() =>
             {
@@ -177,12 +180,15 @@ namespace Artemis.App.Views
         {
             // Never goes below zero, so a finish message without a matching start, such as one for
             // a job that started before this page registered, does not throw the count off.
-            if (_runningJobsCount > 0)
-                _runningJobsCount--;
-            // Other jobs are still running: keep showing the name of the last one that started
-            // instead of going back to the service state.
-            if (_runningJobsCount > 0)
-                return;
+            lock (_runningJobsLock)
+            {
+                if (_runningJobsCount > 0)
+                    _runningJobsCount--;
+                // Other jobs are still running: keep showing the name of the last one that started
+                // instead of going back to the service state.
+                if (_runningJobsCount > 0)
+                    return;
+            }
             MainThread.BeginInvokeOnMainThread(UpdateJobServiceStateUI);
         }
 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Artemis.App.Components;
 using Artemis.App.ViewModels;
 using Artemis.App.Views.Base;
+using Microsoft.Extensions.Logging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -65,6 +66,7 @@ namespace Artemis.App.Views
         /// </summary>
         private bool _statsLayoutRunning;
         private int _runningJobsCount;
+        private readonly object _runningJobsLock = new();
 
         public HomePage()
         {
@@ -600,8 +602,6 @@ namespace Artemis.App.Views
         {
             try
             {
-                var originalColor = frame.BackgroundColor;
-
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     frame.BackgroundColor = Colors.LightGray;
@@ -612,7 +612,9 @@ namespace Artemis.App.Views
                     }
                     finally
                     {
-                        frame.BackgroundColor = originalColor;
+                        // Clearing brings back the style's colour, also when an earlier tap's
+                        // highlight is still showing.
+                        frame.ClearValue(VisualElement.BackgroundColorProperty);
                     }
                 });
 
@@ -631,12 +633,13 @@ namespace Artemis.App.Views
                     {
                         frame.BackgroundColor = Colors.LightGray;
                         await Task.Delay(544);
-                        frame.BackgroundColor = originalColor;
+                        frame.ClearValue(VisualElement.BackgroundColorProperty);
                     });
                 });
             }
-            catch
+            catch (Exception ex)
             {
+                App.Log?.LogError(ex, "HomePage: tile tap failed.");
             }
         }
     }

@@ -233,10 +233,10 @@ static partial class WindowStateHelper
         }
         else
         {
-            // On a connected monitor the window is shifted fully into that monitor's work area.
-            // For example, in a 1920 px wide area at 0, x=1800 with width 400 becomes x=1520.
-            x = Math.Clamp(bounds.X, work.X, work.X + work.Width - width);
-            y = Math.Clamp(bounds.Y, work.Y, work.Y + work.Height - height);
+            // On a connected monitor the saved position stays as it was, also where it lies partly
+            // outside the work area.
+            x = bounds.X;
+            y = bounds.Y;
         }
 
         return new RectInt32(x, y, width, height);

@@ -46,9 +46,10 @@ static class WindowTitleBarHelper
 
                 if (Microsoft.Maui.Controls.Application.Current is { } app)
                 {
-                    // Registered on every Created. Caption colors are set directly on
-                    // AppWindowTitleBar and do not follow the theme by themselves.
-                    app.RequestedThemeChanged += (ts, te) => ApplyCaptionButtonColors();
+                    // Registered once however many windows are created. Caption colors are set
+                    // directly on AppWindowTitleBar and do not follow the theme by themselves.
+                    app.RequestedThemeChanged -= OnRequestedThemeChanged;
+                    app.RequestedThemeChanged += OnRequestedThemeChanged;
                 }
             }
             catch (Exception ex)
@@ -57,6 +58,8 @@ static class WindowTitleBarHelper
             }
         };
     }
+
+    static void OnRequestedThemeChanged(object sender, AppThemeChangedEventArgs e) => ApplyCaptionButtonColors();
 
     static TitleBar CreateTitleBar()
     {
