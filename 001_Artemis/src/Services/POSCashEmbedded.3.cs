@@ -98,10 +98,10 @@ namespace Artemis.Services
 
             result.NonFiscal = settings.IsNonFiskal;
 
+            var isReceipt = paper is ArtReceipt;
+
             if (paper != null)
             {
-                var isReceipt = paper is ArtReceipt;
-
                 string categoryName = "";
 
                 if (settings.PaperCategoryName)
@@ -536,10 +536,7 @@ namespace Artemis.Services
                                 // They are taken out of the main list so they do not print twice.
                                 stornoRecs.AddRangeItem(records.Where(r => r.SystemType == 50));
                                 stornoRecs.AddRangeItem(records.Where(r => r.ItemGroupName == SaleQuickRecordsEmbedded.ConstZavObianText));
-                                // Only the ConstZavObianText group is filtered out of the main
-                                // list here. System-type-50 lines also stay in the main list, so
-                                // they appear in both blocks.
-                                records = records.Where(r => r.ItemGroupName != SaleQuickRecordsEmbedded.ConstZavObianText).ToList();
+                                records = records.Where(r => !stornoRecs.Contains(r)).ToList();
                             }
 
                             if (settings.PaperRecordsSorting == PaperRecordsSortType.SplitRecordsStornoGroupName)
@@ -754,18 +751,16 @@ namespace Artemis.Services
                             {
 
                                 var goodsItem = item.GoodsItem;
-                                // The GetGoodsFromDef calls below do not assign to goodsItem, so
-                                // when GoodsItem is null the flag checks are skipped and the type
-                                // becomes Nothing.
+                                // When GoodsItem is not loaded, the goods come from the definition.
                                 if (goodsItem == null)
                                 {
                                     if (item is ArtOrderRecordItem)
                                     {
-                                        (item as ArtOrderRecordItem)?.GetGoodsFromDef();
+                                        goodsItem = (item as ArtOrderRecordItem)?.GetGoodsFromDef();
                                     }
                                     if (item is ArtReceiptRecordItem)
                                     {
-                                        (item as ArtReceiptRecordItem)?.GetGoodsFromDef();
+                                        goodsItem = (item as ArtReceiptRecordItem)?.GetGoodsFromDef();
                                     }
                                 }
 
@@ -900,7 +895,7 @@ namespace Artemis.Services
                 }
                 if (settings.AddAfterRecordsSeparator)
                 {
-                    if (settings.AfterRecordsSeparator)
+                    if (settings.AfterRecordsSeparator && result.BillItems.Count > 0)
                     {
                         result.BillItems.Last().SeparateItemFromNextItem = true;
                         result.BillItems.Last().SeparatorChar = settings.AfterRecordsSeparatorChar;
@@ -972,8 +967,9 @@ namespace Artemis.Services
                             // up first among the configured fiscal rates, then among rates added
                             // earlier on this document.
                             var index = goodsVatValues.IndexOf(cashN.Dph);
-                            if (index < 0)
-                                index = goodsVatValuesMF.IndexOf(cashN.Dph);
+                            // An extra rate's letter comes after all configured rates.
+                            if (index < 0 && goodsVatValuesMF.Contains(cashN.Dph))
+                                index = goodsVatValues.Count + goodsVatValuesMF.IndexOf(cashN.Dph);
                             if (index < 0)
                             {
                                 goodsVatValuesMF.Add(cashN.Dph);
@@ -1193,7 +1189,7 @@ namespace Artemis.Services
                         var groupName = string.IsNullOrWhiteSpace(group.Key) ? GetResourceText("POSSaleGoodsWithoutPlace") : group.Key;
                         // Each group's sum is rounded to the highest item-price precision found in
                         // that group.
-                        var priceSum = group.Select(x => x.GoodsPrice.ItemPriceDph ?? 0).Sum().Round(group.Max(x => x.GoodsPrice.RoundSettings.ItemPriceDph));
+                        var priceSum = group.Select(x => x.GoodsPrice?.ItemPriceDph ?? 0).Sum().Round(group.Max(x => x.GoodsPrice?.RoundSettings.ItemPriceDph ?? 0));
                         groupData.Add($"{groupName}: {priceSum}");
                     }
 
@@ -1460,7 +1456,7 @@ namespace Artemis.Services
 
                     // indexLastRecord is -1 when the list was empty at line 943, so the spacer is
                     // then not inserted.
-                    if (settings.PaperRecordsSeparatorSpace > 0 && indexLastRecord > 0)
+                    if (settings.PaperRecordsSeparatorSpace > 0 && indexLastRecord >= 0)
                     {
                         var sep = new BillItem()
                         {
@@ -1553,6 +1549,11 @@ namespace Artemis.Services
                     };
                 }
 
+                categoryName = null;
+                goodsVatValues = null;
+                goodsVatValuesMF = null;
+            }
+
             string paymentCurrencySym = null;
             decimal? totalCasSum = null;
             decimal? totalCasSumNegativ = null;
@@ -1560,6 +1561,9 @@ namespace Artemis.Services
             decimal totalRecordSum = paper?.TotalPrice?.TotalPriceDph ?? 0;
 
             List<Artemis.Bussiness.Data.IPaperPayment> paymentsArray = paymentsInput ?? ((paper as ArtReceipt)?.PaperPayments?.AsIPaperPayments());
+            // The payment kind of each payment line, so a later cash payment merges only into a
+            // cash line of its own kind.
+            var paymentLineKinds = new Dictionary<Bill.Payment, string>(ReferenceEqualityComparer.Instance);
             if (paymentsArray.HasAny())
             {
                 var countPayment = 1;
@@ -1615,13 +1619,15 @@ namespace Artemis.Services
                     // own line.
                     var resultPayment = (paymentKind?.IsPayment ?? true) ? result.Payments.FirstOrDefault(p =>
                         (p.MediumOfPayment == MediumOfPayment.Cash &&
-                         item.PaymentKind?.Guid == paymentKind?.Guid) ||
+                         paymentMedium == MediumOfPayment.Cash &&
+                         paymentLineKinds.GetValueOrDefault(p) == paymentKind?.Guid) ||
                         (p.MediumOfPayment != MediumOfPayment.Cash &&
                          p.MediumOfPayment == paymentMedium &&
                          p.MediumOfPaymentNo == (int) paymentMedium &&
                          p.CurrencySymbol == itemCurrencySym)) : null;
 
                     bool newObject = false;
+                    decimal mergedValue = 0;
                     if (resultPayment == null)
                     {
                         resultPayment = new Bill.Payment();
@@ -1629,13 +1635,14 @@ namespace Artemis.Services
                     }
                     else
                     {
-                        // On a merge, the value becomes the running total of the merged line, and
-                        // that total is what gets added to totalSum and the cash totals. Two cash
-                        // payments of 10 and 5 therefore add 10 and then 15.
-                        value += resultPayment.PaymentValue;
+                        // On a merge, the value becomes the running total of the merged line, while
+                        // only this payment's own value is added to totalSum and the cash totals.
+                        // Two cash payments of 10 and 5 therefore add 10 and then 5.
+                        mergedValue = resultPayment.PaymentValue;
+                        value += mergedValue;
                     }
 
-                    totalSum += value;
+                    totalSum += value - mergedValue;
 
                     if (paymentCurrencySym == null)
                     {
@@ -1690,15 +1697,16 @@ namespace Artemis.Services
                     if (newObject)
                     {
                         result.Payments.Add(resultPayment);
+                        paymentLineKinds[resultPayment] = paymentKind?.Guid;
                     }
 
-                    if (value >= 0)
+                    if (value - mergedValue >= 0)
                     {
-                        totalCasSum = (totalCasSum ?? 0) + value;
+                        totalCasSum = (totalCasSum ?? 0) + value - mergedValue;
                     }
                     else
                     {
-                        totalCasSumNegativ = (totalCasSumNegativ ?? 0) + value;
+                        totalCasSumNegativ = (totalCasSumNegativ ?? 0) + value - mergedValue;
                     }
 
                     resultPayment = null;
@@ -1775,11 +1783,7 @@ namespace Artemis.Services
             }
 
 
-            categoryName = null;
-            goodsVatValues = null;
-            goodsVatValuesMF = null;
             paymentCurrencySym = null;
-            }
 
             // If the last line used a non-default font, an empty default-font line is added so the
             // fiscal device ends in the base font.

@@ -347,9 +347,9 @@ namespace Artemis.Services
                 }
                 if (unitPrice.HasValue)
                 {
-                    // The basic price strips the rate as a percent of the gross price. For
-                    // example, a unit price of 100 at rate 21 gives 79.
-                    billItem.UnitBasicPrice = itemUnitPrice * ((percentBase - billItem.Dph.Value) / percentBase);
+                    // The basic price is the gross price divided by (1 + rate). For example, a unit
+                    // price of 121 at rate 21 gives 100.
+                    billItem.UnitBasicPrice = itemUnitPrice * percentBase / (percentBase + billItem.Dph.Value);
                     billItem.UnitPrice = itemUnitPrice;
                 }
                 if (price.HasValue)

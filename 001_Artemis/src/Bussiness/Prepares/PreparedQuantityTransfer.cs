@@ -46,12 +46,14 @@ namespace Artemis.Bussiness.Prepares
 
             // Rests must be read before the source TotalQuantity changed. Only the part beyond the
             // old rest moves. Example: 3 moved with a print rest of 1 moves 2 printed units; with
-            // a rest of 0, all 3 move.
+            // a rest of 0, all 3 move; 1 moved with a rest of 2 moves none.
             if (rests.HasAnyPreparedQuantity)
             {
                 if (source.TotalQuantityPrinted != 0 || source.TotalQuantityPrintedStorno != 0)
                 {
                     decimal moved = rests.Print == 0 ? movedQuantity : movedQuantity - rests.Print;
+                    if (Math.Sign(moved) != Math.Sign(movedQuantity))
+                        moved = 0;
                     target.TotalQuantityPrinted += moved;
                     source.TotalQuantityPrinted -= moved;
                 }
@@ -59,6 +61,8 @@ namespace Artemis.Bussiness.Prepares
                 if (source.QuantityReady != 0)
                 {
                     decimal moved = rests.ToPrepare == 0 ? movedQuantity : movedQuantity - rests.ToPrepare;
+                    if (Math.Sign(moved) != Math.Sign(movedQuantity))
+                        moved = 0;
                     target.QuantityReady += moved;
                     source.QuantityReady -= moved;
                 }
@@ -66,6 +70,8 @@ namespace Artemis.Bussiness.Prepares
                 if (source.QuantityReadyOut != 0)
                 {
                     decimal moved = rests.PreparedForCustomerNotDone == 0 ? movedQuantity : movedQuantity - rests.PreparedForCustomerNotDone;
+                    if (Math.Sign(moved) != Math.Sign(movedQuantity))
+                        moved = 0;
                     target.QuantityReadyOut += moved;
                     source.QuantityReadyOut -= moved;
                 }
@@ -73,6 +79,8 @@ namespace Artemis.Bussiness.Prepares
                 if (source.QuantityDone != 0)
                 {
                     decimal moved = rests.Done == 0 ? movedQuantity : movedQuantity - rests.Done;
+                    if (Math.Sign(moved) != Math.Sign(movedQuantity))
+                        moved = 0;
                     target.QuantityDone += moved;
                     source.QuantityDone -= moved;
                 }
@@ -201,9 +209,9 @@ namespace Artemis.Bussiness.Prepares
             });
 
             // Moves only the excess of the counter over the source's new TotalQuantity, capped by
-            // the created TotalQuantity. Example: ready 5, source total now 2, created 2 gives
-            // min(2, 3) = 2 moved, and the source keeps 3. The amount flips sign when the created
-            // total is negative.
+            // the size of the created TotalQuantity. Example: ready 5, source total now 2, created
+            // 2 gives min(2, 3) = 2 moved, and the source keeps 3. The amount takes the negative
+            // sign when the created total is negative.
             static void TransferSeparateDivided(OrderRecordItem src, OrderRecordItem created, decimal current, Action<decimal> apply)
             {
                 if (current == 0)
@@ -211,7 +219,7 @@ namespace Artemis.Bussiness.Prepares
                 if (Math.Abs(current) <= Math.Abs(src.TotalQuantity))
                     return;
 
-                decimal take = Math.Min(created.TotalQuantity, Math.Abs(current) - Math.Abs(src.TotalQuantity));
+                decimal take = Math.Min(Math.Abs(created.TotalQuantity), Math.Abs(current) - Math.Abs(src.TotalQuantity));
                 if (take == 0)
                     return;
                 if (created.TotalQuantity < 0)
