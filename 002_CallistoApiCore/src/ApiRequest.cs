@@ -54,8 +54,7 @@ namespace Callisto.Api.Core
     {
       // The token goes in the query string, url-encoded through UrlParamsDictionary, so this URL
       // can be opened directly without a POST body.
-      var requestUri = $"/api/OpenApp?{new UrlParamsDictionary {{"access_token", userToken}}.ConvertToUrlString()}";
-      return requestUri;
+      return $"/api/OpenApp?{new UrlParamsDictionary {{"access_token", userToken}}.ConvertToUrlString()}";
     }
 
     /// <summary>
@@ -75,8 +74,7 @@ namespace Callisto.Api.Core
     public string GetOpenDisplayAppUrlPath(string userToken)
     {
       // Built the same way as GetOpenAppUrlPath, only the path differs.
-      var requestUri = $"/api/OpenDisplay/CustomerDisplay?{new UrlParamsDictionary {{"access_token", userToken}}.ConvertToUrlString()}";
-      return requestUri;
+      return $"/api/OpenDisplay/CustomerDisplay?{new UrlParamsDictionary {{"access_token", userToken}}.ConvertToUrlString()}";
     }
 
     //Basic API methods
