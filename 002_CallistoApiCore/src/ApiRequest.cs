@@ -557,9 +557,9 @@ namespace Callisto.Api.Core
 
         using (var response = (HttpWebResponse)request.GetResponse())
         {
-          using (var dataStreamReq = response.GetResponseStream())
+          using (var responseStream = response.GetResponseStream())
           {
-            using (var sr = new StreamReader(dataStreamReq))
+            using (var sr = new StreamReader(responseStream))
             {
               if (enableSessionState)
               {
@@ -569,9 +569,9 @@ namespace Callisto.Api.Core
                   // call, so the next request continues the server session.
                   if (response.Cookies != null)
                   {
-                    var reqCookie = response.Cookies[AspNetCookieName];
-                    if (reqCookie != null && reqCookie.Value != null)
-                      SessionId = reqCookie.Value;
+                    var sessionCookie = response.Cookies[AspNetCookieName];
+                    if (sessionCookie != null && sessionCookie.Value != null)
+                      SessionId = sessionCookie.Value;
                   }
                 }
                 catch
@@ -584,7 +584,7 @@ namespace Callisto.Api.Core
               ret.RawResponse = data;
               ret.Response = JsonConvert.DeserializeObject<T>(data);
               sr.Close();
-              dataStreamReq.Close();
+              responseStream.Close();
               response.Close();
             }
           }
@@ -607,9 +607,9 @@ namespace Callisto.Api.Core
             {
               if ((exception.Response as HttpWebResponse).Cookies != null)
               {
-                var reqCookie = (exception.Response as HttpWebResponse).Cookies[AspNetCookieName];
-                if (reqCookie != null && reqCookie.Value != null)
-                  SessionId = reqCookie.Value;
+                var sessionCookie = (exception.Response as HttpWebResponse).Cookies[AspNetCookieName];
+                if (sessionCookie != null && sessionCookie.Value != null)
+                  SessionId = sessionCookie.Value;
               }
             }
             catch
@@ -624,15 +624,15 @@ namespace Callisto.Api.Core
             // The error body is parsed into the same T as a success, so a JSON error message from
             // the API reaches the caller in Response; if the body is empty or not JSON, Response
             // stays unset and only the exception and status code remain.
-            using (var dataStreamReq = exception.Response.GetResponseStream())
+            using (var responseStream = exception.Response.GetResponseStream())
             {
-              using (var sr = new StreamReader(dataStreamReq))
+              using (var sr = new StreamReader(responseStream))
               {
                 var data = sr.ReadToEnd();
                 ret.RawResponse = data;
                 ret.Response = JsonConvert.DeserializeObject<T>(data);
                 sr.Close();
-                dataStreamReq.Close();
+                responseStream.Close();
                 exception.Response.Close();
               }
             }
@@ -711,9 +711,9 @@ namespace Callisto.Api.Core
 
         using (var response = (HttpWebResponse) await request.GetResponseAsync().ConfigureAwait(false))
         {
-          using (var dataStreamReq = response.GetResponseStream())
+          using (var responseStream = response.GetResponseStream())
           {
-            using (var sr = new StreamReader(dataStreamReq))
+            using (var sr = new StreamReader(responseStream))
             {
               if (enableSessionState)
               {
@@ -721,9 +721,9 @@ namespace Callisto.Api.Core
                 {
                   if (response.Cookies != null)
                   {
-                    var reqCookie = response.Cookies[AspNetCookieName];
-                    if (reqCookie != null && reqCookie.Value != null)
-                      SessionId = reqCookie.Value;
+                    var sessionCookie = response.Cookies[AspNetCookieName];
+                    if (sessionCookie != null && sessionCookie.Value != null)
+                      SessionId = sessionCookie.Value;
                   }
                 }
                 catch
@@ -758,9 +758,9 @@ namespace Callisto.Api.Core
             {
               if ((exception.Response as HttpWebResponse).Cookies != null)
               {
-                var reqCookie = (exception.Response as HttpWebResponse).Cookies[AspNetCookieName];
-                if (reqCookie != null && reqCookie.Value != null)
-                  SessionId = reqCookie.Value;
+                var sessionCookie = (exception.Response as HttpWebResponse).Cookies[AspNetCookieName];
+                if (sessionCookie != null && sessionCookie.Value != null)
+                  SessionId = sessionCookie.Value;
               }
             }
             catch
@@ -772,15 +772,15 @@ namespace Callisto.Api.Core
           // Parse of error API message
           try
           {
-            using (var dataStreamReq = exception.Response.GetResponseStream())
+            using (var responseStream = exception.Response.GetResponseStream())
             {
-              using (var sr = new StreamReader(dataStreamReq))
+              using (var sr = new StreamReader(responseStream))
               {
                 var data = await sr.ReadToEndAsync().ConfigureAwait(false);
                 ret.RawResponse = data;
                 ret.Response = JsonConvert.DeserializeObject<T>(data);
                 sr.Close();
-                dataStreamReq.Close();
+                responseStream.Close();
                 exception.Response.Close();
               }
             }
