@@ -18,9 +18,9 @@ public interface INotifyService
     /// <summary>
     /// Wysyłanie wiadomości o wykonaniu zadania synchronizacji
     /// </summary>
-    /// <param name="entityChangeMessage"></param>
+    /// <param name="runJobSyncMessage"></param>
     /// <returns></returns>
-    Task<bool> Send(RunJobSyncMessage entityChangeMessage);
+    Task<bool> Send(RunJobSyncMessage runJobSyncMessage);
 
     /// <summary>
     /// Czy system pozwala na synchronizację z wykorzystaniem wiadomości do chmury

@@ -25,20 +25,20 @@ internal class NofityService : INotifyService
     /// Hybrid order jobs are skipped when the active tenant is local, yet the result is still true,
     /// so callers see them as sent.
     /// </summary>
-    public Task<bool> Send(RunJobSyncMessage entityChangeMessage)
+    public Task<bool> Send(RunJobSyncMessage runJobSyncMessage)
     {
-        if (IsHybridOrdersJob(entityChangeMessage.RunJobType) && IsActiveTenantLocal)
+        if (IsHybridOrdersJob(runJobSyncMessage.RunJobType) && IsActiveTenantLocal)
         {
             return Task.FromResult(true);
         }
 
         // Job types not listed here are ignored without error; the push channel's Artemis… types
         // run the job of the type they stand beside.
-        switch (entityChangeMessage.RunJobType)
+        switch (runJobSyncMessage.RunJobType)
         {
             case RunJobTypeEnum.SyncData:
             case RunJobTypeEnum.ArtemisOutboxSync:
-                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncDataOutbox", force: entityChangeMessage.Force));
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncDataOutbox", force: runJobSyncMessage.Force));
                 break;
             // Hybridne objednavky
             case RunJobTypeEnum.HybridOrdersSync:
@@ -69,7 +69,7 @@ internal class NofityService : INotifyService
             case RunJobTypeEnum.SyncVersionsCheck:
             case RunJobTypeEnum.ArtemisApplyPersistedSettings:
             case RunJobTypeEnum.ArtemisOuterAppSync:
-                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: entityChangeMessage.Force));
+                WeakReferenceMessenger.Default.Send(new JobRunMessage("SyncVersionsCheckJob", force: runJobSyncMessage.Force));
                 break;
             case RunJobTypeEnum.SyncVersionsCheckFull:
             case RunJobTypeEnum.ArtemisFullSettingsSync:
