@@ -1,7 +1,7 @@
 namespace Artemis.Services
 {
     /// <summary>
-    /// The device's own settings, as the app keeps them (the app's DeviceSettings); no member is called through it yet.
+    /// The device's own settings, as the app keeps them (the app's DeviceSettings); it declares no members.
     /// </summary>
     public interface IDeviceSettings
     {
