@@ -66,11 +66,11 @@ public partial class POSCashEmbedded
                         ? parameters
                         : GetDefaultOutputParameters(GetResourceText("POSCashEmbeddedPayCustomerInvoiceDefault")),
                     CallKindType.OutputFiskalPayInvoicePaper);
-                string? msgTitle2 = deviceSettings.FillSettings(sender, device, msgTitle);
-                // This replaces any title that FillSettings produced.
+                string? deviceCode = deviceSettings.FillSettings(sender, device, msgTitle);
+                // This replaces any device code that FillSettings produced.
                 if (overideDevice)
                 {
-                    msgTitle2 = device.Code;
+                    deviceCode = device.Code;
                 }
 
                 bill = await TransformToBill(paper,
@@ -83,14 +83,13 @@ public partial class POSCashEmbedded
                                 BeforeSale = false,
                                 PayedValue = payment.PayedValue ?? 0
                             }
-                        }.ToList(), msgTitle2, true, deviceSettings)
+                        }.ToList(), deviceCode, true, deviceSettings)
                     .ConfigureAwait(false);
             }
 
             // The record type and id come from the paper first and from the payment only when the
             // paper lacks them.
-            PrintResponse response = await SendBillToDevice(new CallSendBill(bill, paper?.RecType ?? payment?.RecType, paper?.RecId ?? payment?.RecId, device), false);
-            return response;
+            return await SendBillToDevice(new CallSendBill(bill, paper?.RecType ?? payment?.RecType, paper?.RecId ?? payment?.RecId, device), false);
         }
         else
         {
