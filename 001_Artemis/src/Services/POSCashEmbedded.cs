@@ -328,7 +328,6 @@ namespace Artemis.Services
             if (billItem.ItemType == Sarah.ItemType.Item)
             {
                 billItem.NonFiscalItemPrice = nonFiskalItemPrice;
-                decimal? itemUnitPrice = unitPrice;
                 billItem.ReturnableContainer = isReturnableContainer;
                 billItem.SpecificationSale = Sarah.SaleItemTask.Sale;
                 // These overrides run in order and the last match wins. A discount or surcharge
@@ -349,19 +348,19 @@ namespace Artemis.Services
                 {
                     // The basic price is the gross price divided by (1 + rate). For example, a unit
                     // price of 121 at rate 21 gives 100.
-                    billItem.UnitBasicPrice = itemUnitPrice * percentBase / (percentBase + billItem.Dph.Value);
-                    billItem.UnitPrice = itemUnitPrice;
+                    billItem.UnitBasicPrice = unitPrice * percentBase / (percentBase + billItem.Dph.Value);
+                    billItem.UnitPrice = unitPrice;
                 }
                 if (price.HasValue)
                 {
                     // Price uses the rounded quantity times the unit price. The passed price only
                     // triggers this and sets the non-fiscal price above.
-                    billItem.Price = itemUnitPrice * billItem.Quantity;
+                    billItem.Price = unitPrice * billItem.Quantity;
                 }
                 // With no rate or a zero rate, the basic price equals the unit price.
                 if (!billItem.Dph.HasValue || billItem.Dph.Value == 0m)
                 {
-                    billItem.UnitBasicPrice = itemUnitPrice;
+                    billItem.UnitBasicPrice = unitPrice;
                 }
                 if (billItem.Price == 0m)
                 {
