@@ -732,11 +732,11 @@ namespace Artemis.Services
                         itemDphValue = (settings.PaperRecordDph && paper?.TaxException != true) ? itemDphValue : null;
 
                         VATExcludeType? vatExceptionType = null;
-                        string vatExceptionText = null;
-                        string vat13TransportCode = null;
-                        Sarah.CustomerIDType? customerIDType = null;
-                        string customerId = null;
-                        bool vat13TransportSecondaryUnit = false;
+                        string vatLink = null;
+                        string cancelLink = null;
+                        Sarah.CustomerIDType? vatLinkType = null;
+                        string exchangeVoucherCode = null;
+                        bool itemIsCoupon = false;
                         bool isReturnable = item?.IsReturnableContainerItem() == true;
 
                         // eKasa data (VAT exception type and the cancel reference) is built only
@@ -814,15 +814,15 @@ namespace Artemis.Services
                                 if (isReceipt && !(item.IsReturnableGoodsItem() && !settings.ReturnableGoodsSendCancelLink))
                                 {
                                     var receipt = paper as Bussiness.Data.ArtReceipt;
-                                    vat13TransportCode = receipt?.FiskalData?.EkasaData?.CancelCode;
+                                    cancelLink = receipt?.FiskalData?.EkasaData?.CancelCode;
 
-                                    if (string.IsNullOrWhiteSpace(vat13TransportCode))
+                                    if (string.IsNullOrWhiteSpace(cancelLink))
                                     {
                                         Shared.Data.Receipt? orig = receipt != null ? await receipt.LoadRefundPaper(_dbFactory) : null;
 
                                         if (orig != null)
                                         {
-                                            vat13TransportCode = string.IsNullOrWhiteSpace(orig.FiskalData?.EkasaData?.UID) ? orig.FiskalData?.EkasaData?.OKP : orig.FiskalData?.EkasaData?.UID;
+                                            cancelLink = string.IsNullOrWhiteSpace(orig.FiskalData?.EkasaData?.UID) ? orig.FiskalData?.EkasaData?.OKP : orig.FiskalData?.EkasaData?.UID;
                                         }
                                     }
                                 }
@@ -859,7 +859,7 @@ namespace Artemis.Services
                                 settings.PaperRecordDiscount ? discountShow : null,
                                 settings.PaperRecordDiscountValue ? discountValueValue : null,
                                 settings.PaperRecordCode ? itemCodeValue : null, (CallGoodsType)(item.GoodsItem != null ? (int)item.GoodsItem.GoodsType : (int)CallGoodsType.Other), note, settings.PaperRecordPriceItem && printBillItem ? itemPriceDphValue : null, null, settings.FontPaperRecordName ?? 0, settings.FontPaperRecordDescription ?? 1, settings.FontPaperRecordCode ?? 16,
-                                settings.FontPaperRecordDiscount ?? 16, roundWithVat, bigDiscount, settings.IsNonFiskal && settings.PaperRecordPriceItem ? itemPriceDphValue : null, settings, paper != null ? paper.RoundSettings : new PriceRoundSettings(), goodsVatValues, goodsVatValuesMF, vat13TransportCode, vatExceptionType, vatExceptionText, customerIDType, customerId, vat13TransportSecondaryUnit, isReturnable);
+                                settings.FontPaperRecordDiscount ?? 16, roundWithVat, bigDiscount, settings.IsNonFiskal && settings.PaperRecordPriceItem ? itemPriceDphValue : null, settings, paper != null ? paper.RoundSettings : new PriceRoundSettings(), goodsVatValues, goodsVatValuesMF, cancelLink, vatExceptionType, vatLink, vatLinkType, exchangeVoucherCode, itemIsCoupon, isReturnable);
                             billItem.Image = item.GoodsItem?.PosImageUrl;
 
                             bool printSeparatorAfterChangeParent = false;
@@ -884,11 +884,11 @@ namespace Artemis.Services
                         itemCodeValue = null;
                         printText = null;
                         note = null;
-                        vat13TransportCode = null;
+                        cancelLink = null;
                         vatExceptionType = null;
-                        vatExceptionText = null;
-                        customerIDType = null;
-                        customerId = null;
+                        vatLink = null;
+                        vatLinkType = null;
+                        exchangeVoucherCode = null;
                     }
 
                     recIdPlaced = null;
