@@ -925,39 +925,37 @@ namespace Artemis.Services
                     CallKindType.SupplierAccumulatingInvoice,
                 };
 
-                var cashN = paper?.TotalPrice?.TotalPriceCashSettlement;
+                var cashSettlement = paper?.TotalPrice?.TotalPriceCashSettlement;
 
                 // A cash-settlement (rounding) total is emitted only when the rounding amount is
                 // non-zero.
-                if (paper != null && cashN?.RawItemPriceDph is decimal cashRaw && cashRaw != 0)
+                if (paper != null && cashSettlement?.RawItemPriceDph is decimal settlementValue && settlementValue != 0)
                 {
-                    decimal cashR = cashRaw;
-
                     // Whole numbers are reformatted to the paper's minimum total decimals, so 5
                     // prints as e.g. 5.00. The final rounding keeps whichever is larger, the paper
                     // precision or the value's own decimals: with TotalPriceDph 2, 1.235 stays
                     // 1.235.
-                    int adjustedPartsCash = cashR.CountDecimalPlaces();
+                    int adjustedPartsCash = settlementValue.CountDecimalPlaces();
 
                     if (adjustedPartsCash == 0)
                     {
-                        cashR = cashR.ToStringMinDecimals(paper.RoundSettings.TotalPriceDph).ToDecimal(() =>
+                        settlementValue = settlementValue.ToStringMinDecimals(paper.RoundSettings.TotalPriceDph).ToDecimal(() =>
                         {
-                            return cashR;
+                            return settlementValue;
                         }).GetValueOrDefault();
                     }
 
-                    result.RoundingTotal = new Bill.Payment(MediumOfPayment.Cash, cashR.Round(Math.Max(paper.RoundSettings.TotalPriceDph, adjustedPartsCash)), GetResourceText("POSCashEmbeddedTotalCashSettlement"), paper.PaperCurrency.NationalSym.Replace("€", "EUR"), null, new FontAttribute(FontNoToMediumOfPayment(MediumOfPayment.Cash, settings)));
+                    result.RoundingTotal = new Bill.Payment(MediumOfPayment.Cash, settlementValue.Round(Math.Max(paper.RoundSettings.TotalPriceDph, adjustedPartsCash)), GetResourceText("POSCashEmbeddedTotalCashSettlement"), paper.PaperCurrency.NationalSym.Replace("€", "EUR"), null, new FontAttribute(FontNoToMediumOfPayment(MediumOfPayment.Cash, settings)));
 
                     // The subtotal and settlement text lines are skipped only for a fiscal device
                     // in a legislation without fiscal devices, where the device prints the
                     // settlement itself.
                     if (!(settings.IsFiskal && GlobalSettings.IsLegislativeWithoutFiskalDevicesOrWithoutFiskal() && settings?.Device?.IsFiskalDevice() == true))
                     {
-                        var cashText1 = (cashN.RawItemPriceDph).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
-                        var cashText2 = paper.TotalPrice.TotalPriceDphWithoutSettlement.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
-                        var usedH1 = string.Empty;
-                        var usedH2 = string.Empty;
+                        var settlementText = (cashSettlement.RawItemPriceDph).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
+                        var subtotalText = paper.TotalPrice.TotalPriceDphWithoutSettlement.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
+                        var settlementVatSuffix = string.Empty;
+                        var subtotalVatSuffix = string.Empty;
                         bool vatForPaper = IsVat(paper.RoundSettings) && settings.PaperRecordDph && paper.TaxException != true;
 
                         if (vatForPaper && paper.TotalPrice.CashSettlementIsInTax)
@@ -966,13 +964,13 @@ namespace Artemis.Services
                             // the letter of the same rate in the item lines, so the rate is looked
                             // up first among the configured fiscal rates, then among rates added
                             // earlier on this document.
-                            var index = goodsVatValues.IndexOf(cashN.Dph);
+                            var index = goodsVatValues.IndexOf(cashSettlement.Dph);
                             // An extra rate's letter comes after all configured rates.
-                            if (index < 0 && goodsVatValuesMF.Contains(cashN.Dph))
-                                index = goodsVatValues.Count + goodsVatValuesMF.IndexOf(cashN.Dph);
+                            if (index < 0 && goodsVatValuesMF.Contains(cashSettlement.Dph))
+                                index = goodsVatValues.Count + goodsVatValuesMF.IndexOf(cashSettlement.Dph);
                             if (index < 0)
                             {
-                                goodsVatValuesMF.Add(cashN.Dph);
+                                goodsVatValuesMF.Add(cashSettlement.Dph);
                                 // A rate not yet known is appended after all configured rates.
                                 // Example: with 3 configured rates and this as the first extra
                                 // one, the index is 3 - 1 + 1 = 3.
@@ -980,34 +978,31 @@ namespace Artemis.Services
                             }
                             // The index becomes a capital letter from 'A': index 0 gives 'A' and
                             // index 3 gives 'D'.
-                            int chrNo = index + 65;
-                            char chrH = (Convert.ToChar(chrNo));
-                            string textH = chrH.ToStringOrEmpty();
-                            usedH1 = " " + textH;
+                            settlementVatSuffix = " " + Convert.ToChar(index + 65).ToStringOrEmpty();
                             // The subtotal line gets blanks of the same width as " D", so both
                             // amounts stay right-aligned in one column.
-                            usedH2 = new string(' ', usedH1.Length);
+                            subtotalVatSuffix = new string(' ', settlementVatSuffix.Length);
                         }
                         else if (vatForPaper)
                         {
                             // With VAT shown but the settlement outside tax, two blanks still
                             // reserve the letter column so the amounts line up with the item
                             // lines.
-                            usedH1 = "  ";
-                            usedH2 = usedH1;
+                            settlementVatSuffix = "  ";
+                            subtotalVatSuffix = settlementVatSuffix;
                         }
 
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedGroupTotal"), cashText2, usedH2),
+                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedGroupTotal"), subtotalText, subtotalVatSuffix),
                             FontAtt = new FontAttribute(settings.FontPaperSumCurrency ?? 16),
                         });
 
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedTotalCashSettlement"), cashText1, usedH1),
+                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedTotalCashSettlement"), settlementText, settlementVatSuffix),
                             FontAtt = new FontAttribute(settings.FontPaperSumCurrency ?? 16),
                         });
                     }
