@@ -345,7 +345,7 @@ namespace Artemis.Services
                     }
                 }
 
-                bool after = false;
+                bool paperNameAdded = false;
                 if (settings.PaperName)
                 {
                     if (!string.IsNullOrWhiteSpace(paper?.PaperName))
@@ -357,7 +357,7 @@ namespace Artemis.Services
                             FontAtt = new FontAttribute(settings.FontPaperName ?? 23)
                         });
                         addedSomeInformationBefore = true;
-                        after = true;
+                        paperNameAdded = true;
                     }
                 }
 
@@ -366,7 +366,7 @@ namespace Artemis.Services
                     if (!string.IsNullOrWhiteSpace(paper?.PaperNote))
                     {
 
-                        if (after && settings.PaperInformationNoteSeparatorSpace > 0)
+                        if (paperNameAdded && settings.PaperInformationNoteSeparatorSpace > 0)
                         {
                             result.BillItems.Add(
                                 new BillItem()
@@ -694,7 +694,7 @@ namespace Artemis.Services
                         bool printBillItem = (settings.IsNonFiskal && settings.PaperRecordQuantity1NotShow && settings.PaperRecordQuantity ? (item.ItemQuantity != 1) : true);
 
                         decimal? discountShow = item?.GoodsPrice?.DiscountShow;
-                        decimal? discountValueValue = item?.GoodsPrice?.DiscountValue_UnitPriceDph_To_OldUnitPriceDphShowSingle;
+                        decimal? discountValue = item?.GoodsPrice?.DiscountValue_UnitPriceDph_To_OldUnitPriceDphShowSingle;
                         decimal? itemQuantity = item?.ItemQuantity;
 
                         // A non-negative voucher price counts as a discount line only when
@@ -857,7 +857,7 @@ namespace Artemis.Services
                             var billItem = CreateRecordBillItem(item, result, paper?.PaperCurrency?.NationalSym ?? string.Empty, paper?.RoundSettings != null && (roundWithVat ? paper.RoundSettings.ItemPriceDph > 0 : paper.RoundSettings.ItemPrice > 0) ? (roundWithVat ? paper.RoundSettings.ItemPriceDph : paper.RoundSettings.ItemPrice) : priceDecimals, paper?.RoundSettings != null && paper.RoundSettings.Quantity > 0 ? paper.RoundSettings.Quantity : quantityDecimals, printText, settings.PaperRecordPrice && printBillItem ? unitPriceDphValue : null, settings.PaperRecordQuantity && printBillItem ? itemQuantity : null, settings.PaperRecordQuantity && printBillItem ? goodsUnitValue : null,
                                 (settings.PaperRecordDph && paper?.TaxException != true) ? itemDphValue : null,
                                 settings.PaperRecordDiscount ? discountShow : null,
-                                settings.PaperRecordDiscountValue ? discountValueValue : null,
+                                settings.PaperRecordDiscountValue ? discountValue : null,
                                 settings.PaperRecordCode ? itemCodeValue : null, (CallGoodsType)(item.GoodsItem != null ? (int)item.GoodsItem.GoodsType : (int)CallGoodsType.Other), note, settings.PaperRecordPriceItem && printBillItem ? itemPriceDphValue : null, null, settings.FontPaperRecordName ?? 0, settings.FontPaperRecordDescription ?? 1, settings.FontPaperRecordCode ?? 16,
                                 settings.FontPaperRecordDiscount ?? 16, roundWithVat, bigDiscount, settings.IsNonFiskal && settings.PaperRecordPriceItem ? itemPriceDphValue : null, settings, paper != null ? paper.RoundSettings : new PriceRoundSettings(), goodsVatValues, goodsVatValuesMF, cancelLink, vatExceptionType, vatLink, vatLinkType, exchangeVoucherCode, itemIsCoupon, isReturnable);
                             billItem.Image = item.GoodsItem?.PosImageUrl;
@@ -912,7 +912,6 @@ namespace Artemis.Services
                     }
                 }
 
-                var totalPriceCash = totalPrice;
                 var paperKindsForSummaryInSale = new List<CallKindType>()
                 {
                     CallKindType.CustomerInvoice,
@@ -1066,7 +1065,7 @@ namespace Artemis.Services
 
                 // The VAT table is printed for the listed document kinds, or for any non-fiscal
                 // paper. It needs the setting on, no tax exception and at least one tax row.
-                if ((documentsForDPHCatalog.Contains(paper != null ? paper.KindType : 0) || settings.IsNonFiskal) && (settings.PaperDphCatalog && paper?.TaxException != true) && totalPriceCash != null && totalPriceCash.Tax != null && totalPriceCash.Tax.Count > 0)
+                if ((documentsForDPHCatalog.Contains(paper != null ? paper.KindType : 0) || settings.IsNonFiskal) && (settings.PaperDphCatalog && paper?.TaxException != true) && totalPrice != null && totalPrice.Tax != null && totalPrice.Tax.Count > 0)
                 {
                     vatWritten = true;
 
@@ -1080,7 +1079,7 @@ namespace Artemis.Services
                         FontAtt = new FontAttribute(settings.FontPaperSummaryHeader ?? 18),
                     });
 
-                    foreach (var tax in totalPriceCash.Tax)
+                    foreach (var tax in totalPrice.Tax)
                     {
                         var name = tax.Dph.ToPrintString(GlobalSettings.ValueMask.GetDphMask()).PadLeft(5, ' ')
                             + " " + tax.BaseTax.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask()).PadLeft(9, ' ')
@@ -1133,7 +1132,7 @@ namespace Artemis.Services
                             {
                                 if (paper?.TaxException != true)
                                 {
-                                    PrintPaperVatReport(result, settings, totalPriceCash, goodsVatValues, goodsVatValuesMF,  settings.PaperVatReportType);
+                                    PrintPaperVatReport(result, settings, totalPrice, goodsVatValues, goodsVatValuesMF,  settings.PaperVatReportType);
                                 }
                             }
                         }
@@ -1166,7 +1165,7 @@ namespace Artemis.Services
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}", settings.PaperTotalSumarPaperWithTipValueText ?? GetResourceText("POSCashEmbeddedPaperWithTipText"), (totalPriceCash.TotalPriceDph + paper?.PaperTip).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask(), paper.PaperCurrency.NationalSym)).Replace("€", "EUR"),
+                            NameRight = string.Format("{0,-18} {1,9}", settings.PaperTotalSumarPaperWithTipValueText ?? GetResourceText("POSCashEmbeddedPaperWithTipText"), (totalPrice.TotalPriceDph + paper?.PaperTip).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask(), paper.PaperCurrency.NationalSym)).Replace("€", "EUR"),
                             FontAtt = new FontAttribute(settings.FontPaperTotalSumarPaperWithTipValue ?? 16),
                         });
                     }
@@ -1595,9 +1594,7 @@ namespace Artemis.Services
                         continue;
                     }
 
-                    string itemCurrencySym = null;
-
-                    itemCurrencySym = paper?.PaperCurrency.NationalSym.Replace("€", "EUR");
+                    string itemCurrencySym = paper?.PaperCurrency.NationalSym.Replace("€", "EUR");
 
                     // Debit payments are negated so the summed total reflects money going out.
                     if (paymentMedium == MediumOfPayment.Debit)
