@@ -328,7 +328,7 @@ namespace Artemis.Services
                 if (settings.PrintProgramFooter && ((settings.PrintProgramFooterInHead == true) || (!settings.PrintProgramFooterInHead.HasValue && Bussiness.Data.PaperExtendenMethods.DefaultPrintEcrPaperProgramHeader)))
                 {
                     // Program info in the header is printed only for customer receipts on POS
-                    // mobile when it is not sale-only. The footer condition at line 1392 repeats
+                    // mobile when it is not sale-only. The footer condition further down repeats
                     // this check and must stay in step with it.
                     if (paper?.KindType == Bussiness.Data.CallKindType.CustomerReceipt &&
                         GlobalArtemis.IsPosMobile && !GlobalArtemis.IsPOSMobileOnlyForSale &&
@@ -574,8 +574,8 @@ namespace Artemis.Services
                     for (var cnt = 0; cnt < records.Count; cnt++)
                     {
                         var item = records[cnt] ?? ArtOrderRecordItem.Empty();
-                        // Line 544 has already replaced a null entry with an empty item, so in
-                        // practice the null check here never fires.
+                        // The line above has already replaced a null entry with an empty item, so
+                        // in practice the null check here never fires.
                         if (item == null || (item.SystemType == 50 &&   item.VoucherId != null && item.RawPrice == 0 && item.RecordPrice == 0 && item.VoucherType == 3))
                             continue; //neuvadzat ProductCard vozicka v paragone
 
@@ -1035,7 +1035,7 @@ namespace Artemis.Services
                 }
 
                 // This index points at the last line before the summary block. The records spacer
-                // is inserted right after it, at line 1334, even though more lines have been added
+                // is inserted right after it at the end, even though more lines have been added
                 // since.
                 indexLastRecord = result.BillItems.Count() - 1;
                 var documentsForDPHCatalog = new List<CallKindType>() {
@@ -1250,7 +1250,7 @@ namespace Artemis.Services
 
                     // On a Slovak customer receipt, the paper number is blanked because eKasa
                     // supplies its own receipt number. The empty item can then be reused for the
-                    // user line or removed at line 1235.
+                    // user line or removed when it stays empty.
                     if (paper?.RoundSettings?.GetLegislative(GlobalSettings) == Shared.Data.CountryLegislativeType.Slovakia && isReceipt && paper.KindType == CallKindType.CustomerReceipt)
                     {
                         separePaperNoBillItem.Name = "";
@@ -1448,8 +1448,8 @@ namespace Artemis.Services
                         itemRecordSeparator.SeparatorChar = settings.PaperRecordsSeparatorChar;
                     }
 
-                    // indexLastRecord is -1 when the list was empty at line 943, so the spacer is
-                    // then not inserted.
+                    // indexLastRecord is -1 when the list was empty before the summary block, so
+                    // the spacer is then not inserted.
                     if (settings.PaperRecordsSeparatorSpace > 0 && indexLastRecord >= 0)
                     {
                         var sep = new BillItem()
@@ -1805,8 +1805,8 @@ namespace Artemis.Services
             {
                 for (int i = 0; i < cmdArgs.Count; i++)
                 {
-                    // Commands without a number are numbered by their position, which the sort in
-                    // line 1657 then uses.
+                    // Commands without a number are numbered by their position, which the sort
+                    // below then uses.
                     if (cmdArgs[i].ItemNo == null)
                     {
                         cmdArgs[i].ItemNo = i;
