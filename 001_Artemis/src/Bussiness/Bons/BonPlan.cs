@@ -56,9 +56,8 @@ namespace Artemis.Bussiness.Bons
             {
                 // ORs the OutputKind of every target that will not print, plus the delivery kind
                 // if a delivery exists but will not print. Skipped kinds 2 and 4 give 6.
-                int all = Targets.Where(t => !t.ShouldPrint).Aggregate(0, (acc, t) => acc | t.OutputKind)
-                          | (Delivery != null && !Delivery.ShouldPrint ? Delivery.OutputKind : 0);
-                return all;
+                return Targets.Where(t => !t.ShouldPrint).Aggregate(0, (acc, t) => acc | t.OutputKind)
+                       | (Delivery != null && !Delivery.ShouldPrint ? Delivery.OutputKind : 0);
             }
         }
         public bool PaperSkipped { get; set; }

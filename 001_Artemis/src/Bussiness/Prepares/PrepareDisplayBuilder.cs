@@ -271,8 +271,7 @@ namespace Artemis.Bussiness.Prepares
         /// </summary>
         private static DateTime ResolveSortDate(PrepareDisplayDevice display, ArtOrder order, List<PrepareRecordItem> records)
         {
-            int orderType = display.PapersOrderType;
-            return orderType switch
+            return display.PapersOrderType switch
             {
                 1 => MinimalItemDate(order, records),
                 2 => MinimalItemDate(order, records),
