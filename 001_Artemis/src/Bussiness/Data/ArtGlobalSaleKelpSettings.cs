@@ -43,7 +43,7 @@ namespace Artemis.Bussiness.Data
 
             // Copying into an OrdinalIgnoreCase dictionary throws ArgumentException if two stored
             // keys differ only in letter case.
-            kelpSettings.Settings = new Dictionary<string, string>((IDictionary<string, string>)settings, StringComparer.OrdinalIgnoreCase);
+            kelpSettings.Settings = new Dictionary<string, string>(settings, StringComparer.OrdinalIgnoreCase);
         }
 
         public string DefaultUnitSign =>
@@ -117,14 +117,14 @@ namespace Artemis.Bussiness.Data
             {
                 // A stored value always wins. Only a missing or blank value reaches the
                 // legislation check.
-                bool? bln = GetGlobalSettingValue("Nastav.Doklady.KreditMixPolozky").ToBool();
-                if (!bln.HasValue)
+                bool? mixItems = GetGlobalSettingValue("Nastav.Doklady.KreditMixPolozky").ToBool();
+                if (!mixItems.HasValue)
                 {
                     if (_settings.Legislative.GetLegislative() == CountryLegislativeType.SK)
-                         bln = false;
-                    else bln = false;
+                         mixItems = false;
+                    else mixItems = false;
                 }
-                return bln.GetValueOrDefault();
+                return mixItems.GetValueOrDefault();
             }
         }
 
@@ -137,14 +137,14 @@ namespace Artemis.Bussiness.Data
                 if (PaperVoucherItemsEvidenceAsCredit)
                     return false;
 
-                bool? bln = GetGlobalSettingValue("Nastav.Doklady.VUPMixPolozky").ToBool();
-                if (!bln.HasValue)
+                bool? mixItems = GetGlobalSettingValue("Nastav.Doklady.VUPMixPolozky").ToBool();
+                if (!mixItems.HasValue)
                 {
                     if (_settings.Legislative.GetLegislative() == CountryLegislativeType.SK)
-                         bln = false;
-                    else bln = false;
+                         mixItems = false;
+                    else mixItems = false;
                 }
-                return bln.GetValueOrDefault();
+                return mixItems.GetValueOrDefault();
             }
         }
 
@@ -152,15 +152,15 @@ namespace Artemis.Bussiness.Data
         {
             get
             {
-                bool? bln = GetGlobalSettingValue("Nastav.Doklady.JUPMixPolozky").ToBool();
-                if (!bln.HasValue)
+                bool? mixItems = GetGlobalSettingValue("Nastav.Doklady.JUPMixPolozky").ToBool();
+                if (!mixItems.HasValue)
                 {
                     // Default when unset: SK gives false, every other legislation gives true.
                     if (_settings.Legislative.GetLegislative() == CountryLegislativeType.SK)
-                         bln = false;
-                    else bln = true;
+                         mixItems = false;
+                    else mixItems = true;
                 }
-                return bln.GetValueOrDefault();
+                return mixItems.GetValueOrDefault();
             }
         }
 
@@ -168,13 +168,13 @@ namespace Artemis.Bussiness.Data
         {
             get
             {
-                int? num = GetGlobalSettingValue("Nastav.Doklady.JUPMaxPolozky").ToInt();
+                int? maxPerPaper = GetGlobalSettingValue("Nastav.Doklady.JUPMaxPolozky").ToInt();
                 // Only SK gets a default of one voucher per paper. Elsewhere an unset value stays
                 // null for the caller to interpret.
-                if ((!num.HasValue) && (_settings.Legislative.GetLegislative() == CountryLegislativeType.SK))
-                    num = 1;
+                if ((!maxPerPaper.HasValue) && (_settings.Legislative.GetLegislative() == CountryLegislativeType.SK))
+                    maxPerPaper = 1;
 
-                return num;
+                return maxPerPaper;
             }
         }
 
@@ -182,15 +182,15 @@ namespace Artemis.Bussiness.Data
         {
             get
             {
-                bool? bln = GetGlobalSettingValue("Nastav.Doklady.VUPEvidKred").ToBool();
-                if (!bln.HasValue)
+                bool? asCredit = GetGlobalSettingValue("Nastav.Doklady.VUPEvidKred").ToBool();
+                if (!asCredit.HasValue)
                 {
                     if ((_settings.Legislative.GetLegislative() == CountryLegislativeType.SK))
-                         bln = true;
-                    else bln = true;
+                         asCredit = true;
+                    else asCredit = true;
                 }
                 // A missing or blank value resolves to true for every legislation.
-                return bln.GetValueOrDefault(true);
+                return asCredit.GetValueOrDefault(true);
             }
         }
 
@@ -437,9 +437,9 @@ namespace Artemis.Bussiness.Data
         /// </summary>
         private string GetGlobalSettingValue(string key)
         {
-            string str = GetGlobalSetting(key);
-            if (!string.IsNullOrWhiteSpace(str))
-                return str;
+            string value = GetGlobalSetting(key);
+            if (!string.IsNullOrWhiteSpace(value))
+                return value;
 
             return null;
         }
