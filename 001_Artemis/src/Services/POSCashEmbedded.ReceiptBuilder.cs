@@ -818,7 +818,7 @@ namespace Artemis.Services
 
                                     if (string.IsNullOrWhiteSpace(cancelLink))
                                     {
-                                        Shared.Data.Receipt? orig = receipt != null ? await receipt.LoadRefundPaper(_dbFactory) : null;
+                                        Shared.Data.Receipt? orig = receipt != null ? await receipt.LoadRefundPaper(_dataProvider) : null;
 
                                         if (orig != null)
                                         {
@@ -1604,7 +1604,7 @@ namespace Artemis.Services
 
                     var paymentKind = item.CashDeskPaymentKind
                                       ??
-                                      await _dbFactory.GetPaymentKind((item.PaymentKind?.Guid) ?? string.Empty);
+                                      await _dataProvider.GetPaymentKind((item.PaymentKind?.Guid) ?? string.Empty);
 
                     // Payments are merged into one line: cash by payment-kind GUID, and other
                     // media by medium and currency. A kind marked as not a payment always gets its

@@ -27,17 +27,17 @@ namespace Artemis.Services
         private readonly IStringLocalizer<ArtemisLang> _localizer;
         private readonly ArtSaleGlobalSettings _globalSett;
         private readonly ApplicationSettingsWrapper _applicationSett;
-        private readonly IArtemisDataProvider _dbFactory;
+        private readonly IArtemisDataProvider _dataProvider;
         internal const string PrintSpecialSignBeforeJoinedGoodsParamName = "PrintSpecSignBeforeJoined";
         private static QuedActiveJob<string> _currentJobs => _currentJobsLazy.Value;
 
-        public POSCashEmbedded(IServiceProvider serviceProvider, IStringLocalizer<ArtemisLang> localizer, IArtemisDataProvider dbFactory, ArtSaleGlobalSettings globalSettings, ApplicationSettingsWrapper applicationSettings)
+        public POSCashEmbedded(IServiceProvider serviceProvider, IStringLocalizer<ArtemisLang> localizer, IArtemisDataProvider dataProvider, ArtSaleGlobalSettings globalSettings, ApplicationSettingsWrapper applicationSettings)
         {
             this._serviceProvider = serviceProvider;
             this._localizer = localizer;
             this._globalSett = globalSettings;
             this._applicationSett = applicationSettings;
-            this._dbFactory = dbFactory;
+            this._dataProvider = dataProvider;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Artemis.Services
 
         protected ArtSaleGlobalSettings GlobalSettings => this._globalSett;
 
-        protected IArtemisDataProvider DataProvider => this._dbFactory;
+        protected IArtemisDataProvider DataProvider => this._dataProvider;
 
         protected ApplicationSettingsWrapper ApplicationSettings => this._applicationSett;
 

@@ -18,7 +18,7 @@ namespace Artemis.Legislatives.DE
         /// <summary>
         /// The paper number generator may be null, and it is passed on to the base as is.
         /// </summary>
-        public DEEmbedded(IStringLocalizer<ArtemisLang> stringLocalizer, IPersonService personService, ICashReportService cashReportService, ILogger<LegislativeEmbeddedBase> logger, IArtemisDataProvider dbFactory, IPaperNoServiceGenerator? paperNoGenerator) : base(stringLocalizer, personService, cashReportService, logger, dbFactory, paperNoGenerator)
+        public DEEmbedded(IStringLocalizer<ArtemisLang> stringLocalizer, IPersonService personService, ICashReportService cashReportService, ILogger<LegislativeEmbeddedBase> logger, IArtemisDataProvider dataProvider, IPaperNoServiceGenerator? paperNoGenerator) : base(stringLocalizer, personService, cashReportService, logger, dataProvider, paperNoGenerator)
         {
         }
     }
