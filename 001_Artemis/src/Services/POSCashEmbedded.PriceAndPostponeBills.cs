@@ -65,12 +65,10 @@ namespace Artemis.Services
         /// <returns>Printed bill</returns>
         public async Task<PrintResponse> PrintPrice(PrinterDevice device, decimal price, PriceRoundSettings? roundSett, KindCurrencyInfoBase? currency)
         {
-            PrintResponse r = null;
-
             // An unreachable device yields null rather than an exception, so callers must handle a
             // null response.
             if (!IsDeviceContactable(device))
-                return r;
+                return null;
 
             CreateCommandArgs cmdArgs = new()
             {
@@ -81,9 +79,7 @@ namespace Artemis.Services
             };
 
             var nbill = await TransformCommand(cmdArgs, device.Code, false, device).ConfigureAwait(false);
-            r = await SendBillToDevice(nbill).ConfigureAwait(false);
-
-            return r;
+            return await SendBillToDevice(nbill).ConfigureAwait(false);
         }
 
         /// <summary>
