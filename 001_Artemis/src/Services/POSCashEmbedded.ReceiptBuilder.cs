@@ -328,7 +328,7 @@ namespace Artemis.Services
                 if (settings.PrintProgramFooter && ((settings.PrintProgramFooterInHead == true) || (!settings.PrintProgramFooterInHead.HasValue && Bussiness.Data.PaperExtendenMethods.DefaultPrintEcrPaperProgramHeader)))
                 {
                     // Program info in the header is printed only for customer receipts on POS
-                    // mobile when it is not sale-only. The footer condition at line 1392 repeats
+                    // mobile when it is not sale-only. The footer condition further down repeats
                     // this check and must stay in step with it.
                     if (paper?.KindType == Bussiness.Data.CallKindType.CustomerReceipt &&
                         GlobalArtemis.IsPosMobile && !GlobalArtemis.IsPOSMobileOnlyForSale &&
@@ -345,7 +345,7 @@ namespace Artemis.Services
                     }
                 }
 
-                bool after = false;
+                bool paperNameAdded = false;
                 if (settings.PaperName)
                 {
                     if (!string.IsNullOrWhiteSpace(paper?.PaperName))
@@ -357,7 +357,7 @@ namespace Artemis.Services
                             FontAtt = new FontAttribute(settings.FontPaperName ?? 23)
                         });
                         addedSomeInformationBefore = true;
-                        after = true;
+                        paperNameAdded = true;
                     }
                 }
 
@@ -366,7 +366,7 @@ namespace Artemis.Services
                     if (!string.IsNullOrWhiteSpace(paper?.PaperNote))
                     {
 
-                        if (after && settings.PaperInformationNoteSeparatorSpace > 0)
+                        if (paperNameAdded && settings.PaperInformationNoteSeparatorSpace > 0)
                         {
                             result.BillItems.Add(
                                 new BillItem()
@@ -574,8 +574,8 @@ namespace Artemis.Services
                     for (var cnt = 0; cnt < records.Count; cnt++)
                     {
                         var item = records[cnt] ?? ArtOrderRecordItem.Empty();
-                        // Line 544 has already replaced a null entry with an empty item, so in
-                        // practice the null check here never fires.
+                        // The line above has already replaced a null entry with an empty item, so
+                        // in practice the null check here never fires.
                         if (item == null || (item.SystemType == 50 &&   item.VoucherId != null && item.RawPrice == 0 && item.RecordPrice == 0 && item.VoucherType == 3))
                             continue; //neuvadzat ProductCard vozicka v paragone
 
@@ -694,7 +694,7 @@ namespace Artemis.Services
                         bool printBillItem = (settings.IsNonFiskal && settings.PaperRecordQuantity1NotShow && settings.PaperRecordQuantity ? (item.ItemQuantity != 1) : true);
 
                         decimal? discountShow = item?.GoodsPrice?.DiscountShow;
-                        decimal? discountValueValue = item?.GoodsPrice?.DiscountValue_UnitPriceDph_To_OldUnitPriceDphShowSingle;
+                        decimal? discountValue = item?.GoodsPrice?.DiscountValue_UnitPriceDph_To_OldUnitPriceDphShowSingle;
                         decimal? itemQuantity = item?.ItemQuantity;
 
                         // A non-negative voucher price counts as a discount line only when
@@ -732,11 +732,11 @@ namespace Artemis.Services
                         itemDphValue = (settings.PaperRecordDph && paper?.TaxException != true) ? itemDphValue : null;
 
                         VATExcludeType? vatExceptionType = null;
-                        string vatExceptionText = null;
-                        string vat13TransportCode = null;
-                        Sarah.CustomerIDType? customerIDType = null;
-                        string customerId = null;
-                        bool vat13TransportSecondaryUnit = false;
+                        string vatLink = null;
+                        string cancelLink = null;
+                        Sarah.CustomerIDType? vatLinkType = null;
+                        string exchangeVoucherCode = null;
+                        bool itemIsCoupon = false;
                         bool isReturnable = item?.IsReturnableContainerItem() == true;
 
                         // eKasa data (VAT exception type and the cancel reference) is built only
@@ -814,15 +814,15 @@ namespace Artemis.Services
                                 if (isReceipt && !(item.IsReturnableGoodsItem() && !settings.ReturnableGoodsSendCancelLink))
                                 {
                                     var receipt = paper as Bussiness.Data.ArtReceipt;
-                                    vat13TransportCode = receipt?.FiskalData?.EkasaData?.CancelCode;
+                                    cancelLink = receipt?.FiskalData?.EkasaData?.CancelCode;
 
-                                    if (string.IsNullOrWhiteSpace(vat13TransportCode))
+                                    if (string.IsNullOrWhiteSpace(cancelLink))
                                     {
-                                        Shared.Data.Receipt? orig = receipt != null ? await receipt.LoadRefundPaper(_dbFactory) : null;
+                                        Shared.Data.Receipt? orig = receipt != null ? await receipt.LoadRefundPaper(_dataProvider) : null;
 
                                         if (orig != null)
                                         {
-                                            vat13TransportCode = string.IsNullOrWhiteSpace(orig.FiskalData?.EkasaData?.UID) ? orig.FiskalData?.EkasaData?.OKP : orig.FiskalData?.EkasaData?.UID;
+                                            cancelLink = string.IsNullOrWhiteSpace(orig.FiskalData?.EkasaData?.UID) ? orig.FiskalData?.EkasaData?.OKP : orig.FiskalData?.EkasaData?.UID;
                                         }
                                     }
                                 }
@@ -857,9 +857,9 @@ namespace Artemis.Services
                             var billItem = CreateRecordBillItem(item, result, paper?.PaperCurrency?.NationalSym ?? string.Empty, paper?.RoundSettings != null && (roundWithVat ? paper.RoundSettings.ItemPriceDph > 0 : paper.RoundSettings.ItemPrice > 0) ? (roundWithVat ? paper.RoundSettings.ItemPriceDph : paper.RoundSettings.ItemPrice) : priceDecimals, paper?.RoundSettings != null && paper.RoundSettings.Quantity > 0 ? paper.RoundSettings.Quantity : quantityDecimals, printText, settings.PaperRecordPrice && printBillItem ? unitPriceDphValue : null, settings.PaperRecordQuantity && printBillItem ? itemQuantity : null, settings.PaperRecordQuantity && printBillItem ? goodsUnitValue : null,
                                 (settings.PaperRecordDph && paper?.TaxException != true) ? itemDphValue : null,
                                 settings.PaperRecordDiscount ? discountShow : null,
-                                settings.PaperRecordDiscountValue ? discountValueValue : null,
+                                settings.PaperRecordDiscountValue ? discountValue : null,
                                 settings.PaperRecordCode ? itemCodeValue : null, (CallGoodsType)(item.GoodsItem != null ? (int)item.GoodsItem.GoodsType : (int)CallGoodsType.Other), note, settings.PaperRecordPriceItem && printBillItem ? itemPriceDphValue : null, null, settings.FontPaperRecordName ?? 0, settings.FontPaperRecordDescription ?? 1, settings.FontPaperRecordCode ?? 16,
-                                settings.FontPaperRecordDiscount ?? 16, roundWithVat, bigDiscount, settings.IsNonFiskal && settings.PaperRecordPriceItem ? itemPriceDphValue : null, settings, paper != null ? paper.RoundSettings : new PriceRoundSettings(), goodsVatValues, goodsVatValuesMF, vat13TransportCode, vatExceptionType, vatExceptionText, customerIDType, customerId, vat13TransportSecondaryUnit, isReturnable);
+                                settings.FontPaperRecordDiscount ?? 16, roundWithVat, bigDiscount, settings.IsNonFiskal && settings.PaperRecordPriceItem ? itemPriceDphValue : null, settings, paper != null ? paper.RoundSettings : new PriceRoundSettings(), goodsVatValues, goodsVatValuesMF, cancelLink, vatExceptionType, vatLink, vatLinkType, exchangeVoucherCode, itemIsCoupon, isReturnable);
                             billItem.Image = item.GoodsItem?.PosImageUrl;
 
                             bool printSeparatorAfterChangeParent = false;
@@ -884,11 +884,11 @@ namespace Artemis.Services
                         itemCodeValue = null;
                         printText = null;
                         note = null;
-                        vat13TransportCode = null;
+                        cancelLink = null;
                         vatExceptionType = null;
-                        vatExceptionText = null;
-                        customerIDType = null;
-                        customerId = null;
+                        vatLink = null;
+                        vatLinkType = null;
+                        exchangeVoucherCode = null;
                     }
 
                     recIdPlaced = null;
@@ -912,7 +912,6 @@ namespace Artemis.Services
                     }
                 }
 
-                var totalPriceCash = totalPrice;
                 var paperKindsForSummaryInSale = new List<CallKindType>()
                 {
                     CallKindType.CustomerInvoice,
@@ -925,39 +924,37 @@ namespace Artemis.Services
                     CallKindType.SupplierAccumulatingInvoice,
                 };
 
-                var cashN = paper?.TotalPrice?.TotalPriceCashSettlement;
+                var cashSettlement = paper?.TotalPrice?.TotalPriceCashSettlement;
 
                 // A cash-settlement (rounding) total is emitted only when the rounding amount is
                 // non-zero.
-                if (paper != null && cashN?.RawItemPriceDph is decimal cashRaw && cashRaw != 0)
+                if (paper != null && cashSettlement?.RawItemPriceDph is decimal settlementValue && settlementValue != 0)
                 {
-                    decimal cashR = cashRaw;
-
                     // Whole numbers are reformatted to the paper's minimum total decimals, so 5
                     // prints as e.g. 5.00. The final rounding keeps whichever is larger, the paper
                     // precision or the value's own decimals: with TotalPriceDph 2, 1.235 stays
                     // 1.235.
-                    int adjustedPartsCash = cashR.CountDecimalPlaces();
+                    int adjustedPartsCash = settlementValue.CountDecimalPlaces();
 
                     if (adjustedPartsCash == 0)
                     {
-                        cashR = cashR.ToStringMinDecimals(paper.RoundSettings.TotalPriceDph).ToDecimal(() =>
+                        settlementValue = settlementValue.ToStringMinDecimals(paper.RoundSettings.TotalPriceDph).ToDecimal(() =>
                         {
-                            return cashR;
+                            return settlementValue;
                         }).GetValueOrDefault();
                     }
 
-                    result.RoundingTotal = new Bill.Payment(MediumOfPayment.Cash, cashR.Round(Math.Max(paper.RoundSettings.TotalPriceDph, adjustedPartsCash)), GetResourceText("POSCashEmbeddedTotalCashSettlement"), paper.PaperCurrency.NationalSym.Replace("€", "EUR"), null, new FontAttribute(FontNoToMediumOfPayment(MediumOfPayment.Cash, settings)));
+                    result.RoundingTotal = new Bill.Payment(MediumOfPayment.Cash, settlementValue.Round(Math.Max(paper.RoundSettings.TotalPriceDph, adjustedPartsCash)), GetResourceText("POSCashEmbeddedTotalCashSettlement"), paper.PaperCurrency.NationalSym.Replace("€", "EUR"), null, new FontAttribute(FontNoToMediumOfPayment(MediumOfPayment.Cash, settings)));
 
                     // The subtotal and settlement text lines are skipped only for a fiscal device
                     // in a legislation without fiscal devices, where the device prints the
                     // settlement itself.
                     if (!(settings.IsFiskal && GlobalSettings.IsLegislativeWithoutFiskalDevicesOrWithoutFiskal() && settings?.Device?.IsFiskalDevice() == true))
                     {
-                        var cashText1 = (cashN.RawItemPriceDph).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
-                        var cashText2 = paper.TotalPrice.TotalPriceDphWithoutSettlement.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
-                        var usedH1 = string.Empty;
-                        var usedH2 = string.Empty;
+                        var settlementText = (cashSettlement.RawItemPriceDph).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
+                        var subtotalText = paper.TotalPrice.TotalPriceDphWithoutSettlement.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceDphMask());
+                        var settlementVatSuffix = string.Empty;
+                        var subtotalVatSuffix = string.Empty;
                         bool vatForPaper = IsVat(paper.RoundSettings) && settings.PaperRecordDph && paper.TaxException != true;
 
                         if (vatForPaper && paper.TotalPrice.CashSettlementIsInTax)
@@ -966,13 +963,13 @@ namespace Artemis.Services
                             // the letter of the same rate in the item lines, so the rate is looked
                             // up first among the configured fiscal rates, then among rates added
                             // earlier on this document.
-                            var index = goodsVatValues.IndexOf(cashN.Dph);
+                            var index = goodsVatValues.IndexOf(cashSettlement.Dph);
                             // An extra rate's letter comes after all configured rates.
-                            if (index < 0 && goodsVatValuesMF.Contains(cashN.Dph))
-                                index = goodsVatValues.Count + goodsVatValuesMF.IndexOf(cashN.Dph);
+                            if (index < 0 && goodsVatValuesMF.Contains(cashSettlement.Dph))
+                                index = goodsVatValues.Count + goodsVatValuesMF.IndexOf(cashSettlement.Dph);
                             if (index < 0)
                             {
-                                goodsVatValuesMF.Add(cashN.Dph);
+                                goodsVatValuesMF.Add(cashSettlement.Dph);
                                 // A rate not yet known is appended after all configured rates.
                                 // Example: with 3 configured rates and this as the first extra
                                 // one, the index is 3 - 1 + 1 = 3.
@@ -980,34 +977,31 @@ namespace Artemis.Services
                             }
                             // The index becomes a capital letter from 'A': index 0 gives 'A' and
                             // index 3 gives 'D'.
-                            int chrNo = index + 65;
-                            char chrH = (Convert.ToChar(chrNo));
-                            string textH = chrH.ToStringOrEmpty();
-                            usedH1 = " " + textH;
+                            settlementVatSuffix = " " + Convert.ToChar(index + 65).ToStringOrEmpty();
                             // The subtotal line gets blanks of the same width as " D", so both
                             // amounts stay right-aligned in one column.
-                            usedH2 = new string(' ', usedH1.Length);
+                            subtotalVatSuffix = new string(' ', settlementVatSuffix.Length);
                         }
                         else if (vatForPaper)
                         {
                             // With VAT shown but the settlement outside tax, two blanks still
                             // reserve the letter column so the amounts line up with the item
                             // lines.
-                            usedH1 = "  ";
-                            usedH2 = usedH1;
+                            settlementVatSuffix = "  ";
+                            subtotalVatSuffix = settlementVatSuffix;
                         }
 
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedGroupTotal"), cashText2, usedH2),
+                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedGroupTotal"), subtotalText, subtotalVatSuffix),
                             FontAtt = new FontAttribute(settings.FontPaperSumCurrency ?? 16),
                         });
 
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedTotalCashSettlement"), cashText1, usedH1),
+                            NameRight = string.Format("{0,-18} {1,9}{2}", GetResourceText("POSCashEmbeddedTotalCashSettlement"), settlementText, settlementVatSuffix),
                             FontAtt = new FontAttribute(settings.FontPaperSumCurrency ?? 16),
                         });
                     }
@@ -1041,7 +1035,7 @@ namespace Artemis.Services
                 }
 
                 // This index points at the last line before the summary block. The records spacer
-                // is inserted right after it, at line 1334, even though more lines have been added
+                // is inserted right after it at the end, even though more lines have been added
                 // since.
                 indexLastRecord = result.BillItems.Count() - 1;
                 var documentsForDPHCatalog = new List<CallKindType>() {
@@ -1071,7 +1065,7 @@ namespace Artemis.Services
 
                 // The VAT table is printed for the listed document kinds, or for any non-fiscal
                 // paper. It needs the setting on, no tax exception and at least one tax row.
-                if ((documentsForDPHCatalog.Contains(paper != null ? paper.KindType : 0) || settings.IsNonFiskal) && (settings.PaperDphCatalog && paper?.TaxException != true) && totalPriceCash != null && totalPriceCash.Tax != null && totalPriceCash.Tax.Count > 0)
+                if ((documentsForDPHCatalog.Contains(paper != null ? paper.KindType : 0) || settings.IsNonFiskal) && (settings.PaperDphCatalog && paper?.TaxException != true) && totalPrice != null && totalPrice.Tax != null && totalPrice.Tax.Count > 0)
                 {
                     vatWritten = true;
 
@@ -1085,7 +1079,7 @@ namespace Artemis.Services
                         FontAtt = new FontAttribute(settings.FontPaperSummaryHeader ?? 18),
                     });
 
-                    foreach (var tax in totalPriceCash.Tax)
+                    foreach (var tax in totalPrice.Tax)
                     {
                         var name = tax.Dph.ToPrintString(GlobalSettings.ValueMask.GetDphMask()).PadLeft(5, ' ')
                             + " " + tax.BaseTax.ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask()).PadLeft(9, ' ')
@@ -1138,7 +1132,7 @@ namespace Artemis.Services
                             {
                                 if (paper?.TaxException != true)
                                 {
-                                    PrintPaperVatReport(result, settings, totalPriceCash, goodsVatValues, goodsVatValuesMF,  settings.PaperVatReportType);
+                                    PrintPaperVatReport(result, settings, totalPrice, goodsVatValues, goodsVatValuesMF,  settings.PaperVatReportType);
                                 }
                             }
                         }
@@ -1171,7 +1165,7 @@ namespace Artemis.Services
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            NameRight = string.Format("{0,-18} {1,9}", settings.PaperTotalSumarPaperWithTipValueText ?? GetResourceText("POSCashEmbeddedPaperWithTipText"), (totalPriceCash.TotalPriceDph + paper?.PaperTip).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask(), paper.PaperCurrency.NationalSym)).Replace("€", "EUR"),
+                            NameRight = string.Format("{0,-18} {1,9}", settings.PaperTotalSumarPaperWithTipValueText ?? GetResourceText("POSCashEmbeddedPaperWithTipText"), (totalPrice.TotalPriceDph + paper?.PaperTip).ToPrintString(GlobalSettings.ValueMask.GetTotalPriceMask(), paper.PaperCurrency.NationalSym)).Replace("€", "EUR"),
                             FontAtt = new FontAttribute(settings.FontPaperTotalSumarPaperWithTipValue ?? 16),
                         });
                     }
@@ -1256,7 +1250,7 @@ namespace Artemis.Services
 
                     // On a Slovak customer receipt, the paper number is blanked because eKasa
                     // supplies its own receipt number. The empty item can then be reused for the
-                    // user line or removed at line 1235.
+                    // user line or removed when it stays empty.
                     if (paper?.RoundSettings?.GetLegislative(GlobalSettings) == Shared.Data.CountryLegislativeType.Slovakia && isReceipt && paper.KindType == CallKindType.CustomerReceipt)
                     {
                         separePaperNoBillItem.Name = "";
@@ -1454,8 +1448,8 @@ namespace Artemis.Services
                         itemRecordSeparator.SeparatorChar = settings.PaperRecordsSeparatorChar;
                     }
 
-                    // indexLastRecord is -1 when the list was empty at line 943, so the spacer is
-                    // then not inserted.
+                    // indexLastRecord is -1 when the list was empty before the summary block, so
+                    // the spacer is then not inserted.
                     if (settings.PaperRecordsSeparatorSpace > 0 && indexLastRecord >= 0)
                     {
                         var sep = new BillItem()
@@ -1600,9 +1594,7 @@ namespace Artemis.Services
                         continue;
                     }
 
-                    string itemCurrencySym = null;
-
-                    itemCurrencySym = paper?.PaperCurrency.NationalSym.Replace("€", "EUR");
+                    string itemCurrencySym = paper?.PaperCurrency.NationalSym.Replace("€", "EUR");
 
                     // Debit payments are negated so the summed total reflects money going out.
                     if (paymentMedium == MediumOfPayment.Debit)
@@ -1612,7 +1604,7 @@ namespace Artemis.Services
 
                     var paymentKind = item.CashDeskPaymentKind
                                       ??
-                                      await _dbFactory.GetPaymentKind((item.PaymentKind?.Guid) ?? string.Empty);
+                                      await _dataProvider.GetPaymentKind((item.PaymentKind?.Guid) ?? string.Empty);
 
                     // Payments are merged into one line: cash by payment-kind GUID, and other
                     // media by medium and currency. A kind marked as not a payment always gets its
@@ -1813,8 +1805,8 @@ namespace Artemis.Services
             {
                 for (int i = 0; i < cmdArgs.Count; i++)
                 {
-                    // Commands without a number are numbered by their position, which the sort in
-                    // line 1657 then uses.
+                    // Commands without a number are numbered by their position, which the sort
+                    // below then uses.
                     if (cmdArgs[i].ItemNo == null)
                     {
                         cmdArgs[i].ItemNo = i;
