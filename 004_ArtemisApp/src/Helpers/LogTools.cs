@@ -247,7 +247,7 @@ public class LogTools
     {
         try
         {
-            string name = $"{"trace_"}{startedLocal:yyyyMMdd_HHmmss}";
+            string name = $"trace_{startedLocal:yyyyMMdd_HHmmss}";
             bool opened = TraceFileSink.Instance.Start(Path.Combine(LogDir, name + ".log"));
 
             _traceLevelActive = true;
