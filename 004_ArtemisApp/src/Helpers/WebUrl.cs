@@ -26,7 +26,7 @@ namespace Artemis.App.Helpers
 
         public static string GetURL(string keyRef)
         {
-            string route = $"/go?";
+            string route = "/go?";
             // GetParams starts with '&', so it must follow an existing parameter; here it follows
             // key.
             return webUrl + route + "key=" + Uri.EscapeDataString(keyRef) + GetParams();
@@ -34,7 +34,7 @@ namespace Artemis.App.Helpers
 
         public static string GetTryURL(string subParam = "try")
         {
-            string route = $"/" + subParam + "?";
+            string route = "/" + subParam + "?";
             // The route ends with '?' and GetParams begins with '&', giving "/try?&aver=..."; the
             // empty first pair is harmless to query parsers.
             return webUrl + route + GetParams();
@@ -44,7 +44,7 @@ namespace Artemis.App.Helpers
         {
             // A null token becomes an empty access_token value rather than throwing in
             // EscapeDataString.
-            return $"/api/OpenApp?access_token=" + Uri.EscapeDataString(userToken ?? string.Empty);
+            return "/api/OpenApp?access_token=" + Uri.EscapeDataString(userToken ?? string.Empty);
         }
 
         /// <summary>Zakladna URL API/webu bez koncoveho lomitka: najprv
@@ -97,7 +97,7 @@ namespace Artemis.App.Helpers
 
         public static string GetSupportParams()
         {
-            string appendParams = $"";
+            string appendParams = "";
             appendParams += "&sectionp=mobile";
             // Like GetParams, the leading '&' means the result must be appended after an existing
             // query parameter.
@@ -163,7 +163,7 @@ namespace Artemis.App.Helpers
 
                     Microsoft.Maui.Devices.Sensors.Location loc = null;
                     // "0,0" means no coordinates were sent, so the map opens by address instead.
-                    if (locString != $"0,0")
+                    if (locString != "0,0")
                     {
                         try
                         {
@@ -194,7 +194,7 @@ namespace Artemis.App.Helpers
                                 + locParam?.GetValues("locality")?.FirstOrDefault();
                         }
 
-                        if (nameMap != null && nameMap != $", ")
+                        if (nameMap != null && nameMap != ", ")
                         {
                             options = new MapLaunchOptions
                             {
