@@ -58,19 +58,18 @@ namespace Artemis.App.Helpers
                 return baseUrl.TrimEnd('/');
             }
 
-            string serviceUrlTrimmed = Settings.ServiceURL;
+            string serviceUrl = Settings.ServiceURL;
             // A service URL pointing at an app-api host is not a web address, so it falls through
             // to the tenant URL.
-            if (!string.IsNullOrWhiteSpace(serviceUrlTrimmed) && !serviceUrlTrimmed.Contains("app-api."))
+            if (!string.IsNullOrWhiteSpace(serviceUrl) && !serviceUrl.Contains("app-api."))
             {
-                return serviceUrlTrimmed.TrimEnd('/');
+                return serviceUrl.TrimEnd('/');
             }
 
-            string tenantResult = Settings.WebCoreProtocol +
-                                  Settings.ActiveTenantSubdomain +
-                                  "." +
-                                  Settings.WebCoreDomain;
-            return tenantResult;
+            return Settings.WebCoreProtocol +
+                   Settings.ActiveTenantSubdomain +
+                   "." +
+                   Settings.WebCoreDomain;
         }
 
         /// <summary>Spolocne query parametre pre web: verzia aplikacie, jazyk,
