@@ -11,10 +11,10 @@ public class BoolToColorConverter : IValueConverter, IMarkupExtension
     /// </summary>
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var list = value as bool?;
-        if (list == null || !list.Value)
-            list = false;
-        return list.Value ? Colors.Green : Colors.Gray;
+        var isOn = value as bool?;
+        if (isOn == null || !isOn.Value)
+            isOn = false;
+        return isOn.Value ? Colors.Green : Colors.Gray;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -8,11 +8,11 @@ public class BoolToRunningTextConverter : IValueConverter, IMarkupExtension
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var list = value as bool?;
-        if (list == null || !list.Value)
-            list = false;
+        var isRunning = value as bool?;
+        if (isRunning == null || !isRunning.Value)
+            isRunning = false;
         // Null or non-bool values are shown as waiting, the same as false.
-        return list.Value ? AppResources.TextConvJobRunning : AppResources.TextConvJobWaiting;
+        return isRunning.Value ? AppResources.TextConvJobRunning : AppResources.TextConvJobWaiting;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
