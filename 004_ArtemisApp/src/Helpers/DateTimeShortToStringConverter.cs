@@ -25,10 +25,10 @@ public class DateTimeShortToStringConverter : IValueConverter, IMarkupExtension
         // The parameter must be "todayFormat|otherFormat". Any other shape uses "t" for today and
         // "g" for other dates.
         string[] formats = (parameter as string)?.Split('|');
-        string format1 = formats?.Length == 2 ? formats[0] : "t";
-        string format2 = formats?.Length == 2 ? formats[1] : "g";
+        string todayFormat = formats?.Length == 2 ? formats[0] : "t";
+        string otherFormat = formats?.Length == 2 ? formats[1] : "g";
 
-        return dateTime.Date == DateTime.Today ? dateTime.ToString(format1, culture) : dateTime.ToString(format2, culture);
+        return dateTime.Date == DateTime.Today ? dateTime.ToString(todayFormat, culture) : dateTime.ToString(otherFormat, culture);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
