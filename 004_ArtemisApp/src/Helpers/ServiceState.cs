@@ -226,11 +226,11 @@ namespace Artemis.App.Helpers
 
         public ObservableCollection<JobDetailState> GetJobsDetailStateByTag(string jobTag, string filterGroup = null)
         {
-            var _jobs = GetJobsDetailState(filterGroup);
+            var jobs = GetJobsDetailState(filterGroup);
 
             // Always returns a new collection, so changes to the provider's jobs after this call
             // are not reflected.
-            return new ObservableCollection<JobDetailState>(_jobs.Where(e => e.SubscribeJobTag(jobTag)));
+            return new ObservableCollection<JobDetailState>(jobs.Where(e => e.SubscribeJobTag(jobTag)));
         }
 
         public async System.Threading.Tasks.Task RescheduleLocalBackupAsync()
