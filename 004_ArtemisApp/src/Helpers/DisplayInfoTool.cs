@@ -38,8 +38,7 @@ public static class DisplayInfoTool
         {
             try
             {
-                var d = DeviceDisplay.MainDisplayInfo;
-                return d.Density;
+                return DeviceDisplay.MainDisplayInfo.Density;
             }
             catch (Exception)
             {
@@ -153,8 +152,7 @@ public static class DisplayInfoTool
         {
             try
             {
-                var d = DeviceDisplay.MainDisplayInfo;
-                return d.Orientation.ToString();
+                return DeviceDisplay.MainDisplayInfo.Orientation.ToString();
             }
             catch (Exception)
             {
@@ -170,8 +168,7 @@ public static class DisplayInfoTool
         {
             try
             {
-                var idiom = DeviceInfo.Idiom;
-                return idiom.ToString();
+                return DeviceInfo.Idiom.ToString();
             }
             catch (Exception)
             {
