@@ -78,7 +78,7 @@ public static class MauiProgram
         // Cloud sync: the REST calls, hybrid orders, job requests by message and the push channel.
         services.AddSingleton<Artemis.Shared.Api.IApiSyncService, Services.ApiSyncService>();
         services.AddTransient<Artemis.Services.IHybridOrdersService, Artemis.Services.HybridOrdersService>();
-        services.AddSingleton<Artemis.Services.INotifyService, Services.NofityService>();
+        services.AddSingleton<Artemis.Services.INotifyService, Services.NotifyService>();
         services.AddSingleton<Services.HybridOrdersPushClient>();
         services.AddTransient<ViewModels.HomePageViewModel>();
         services.AddTransient<Views.HomePage>();

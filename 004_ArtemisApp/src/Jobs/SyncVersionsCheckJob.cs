@@ -6,7 +6,7 @@ using Quartz;
 namespace Artemis.App.Jobs;
 
 /// <summary>
-/// Asked for by the cloud's settings events (NofityService): reloads the sync kinds this version
+/// Asked for by the cloud's settings events (NotifyService): reloads the sync kinds this version
 /// holds (SyncKindsCatalog's "states" and "users"); "full" in the job data asks for the full users
 /// reload.
 /// </summary>

@@ -13,7 +13,7 @@ using Artemis.Data;
 using Artemis.Shared.Data;
 using Artemis.App.Helpers;
 
-internal class NofityService : INotifyService
+internal class NotifyService : INotifyService
 {
     public Task<bool> Send(EntityChangeMessage entityChangeMessage)
     {
