@@ -116,7 +116,7 @@ public sealed class UsageAdvisorService : IUsageAdvisorService
         // A dismissed tip never returns; a snoozed one returns once its snooze time has passed.
         return EvaluateRules(profile, Settings.LastBackupAt)
             .Where(tip => !states.TryGetValue(tip.RuleId, out var state)
-                          || (state.DismissedUtc == null && !state.SnoozedUtc(now)))
+                          || (state.DismissedUtc == null && !state.IsSnoozed(now)))
             .OrderByDescending(tip => tip.Priority)
             .ToList();
     }
@@ -515,6 +515,6 @@ public sealed class UsageAdvisorService : IUsageAdvisorService
 
 internal static class UsageTipStateExtensions
 {
-    public static bool SnoozedUtc(this UsageTipState state, DateTime now)
+    public static bool IsSnoozed(this UsageTipState state, DateTime now)
         => state.SnoozedUntilUtc is { } until && until > now;
 }
