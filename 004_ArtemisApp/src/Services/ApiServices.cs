@@ -249,9 +249,9 @@ public class ApiServices
 
         try
         {
-            ApiResponse<ApiResponseBase> ret2 = await CoreRequest.UpdateDeviceNameAsync(TokenDevice, deviceName);
+            ApiResponse<ApiResponseBase> response = await CoreRequest.UpdateDeviceNameAsync(TokenDevice, deviceName);
 
-            if (ret2.IsSuccessStatusCode)
+            if (response.IsSuccessStatusCode)
             {
                 ret.Response = true;
                 ret.ErrorType = TraceEventType.Information;
@@ -260,7 +260,7 @@ public class ApiServices
             else
             {
                 ret.ErrorType = TraceEventType.Error;
-                ret.Message = "Can´t update device name. " + ret2.Message;
+                ret.Message = "Can´t update device name. " + response.Message;
                 ret.ErrorNo = 1;
             }
         }
