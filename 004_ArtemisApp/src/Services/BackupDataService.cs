@@ -1360,21 +1360,21 @@ internal sealed class BackupDataService : IBackupDataService
         // VACUUM INTO runs on its own connection opened read-write. The checkpoint needs write
         // access, and the copy is built without taking the app's connections offline, so a backup
         // can run while the app keeps the database open.
-        var connString = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
+        var connection = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
         try
         {
             //WAL checkpoint - zabezpeci ze sa vsetko zapise do main DB pred backupom.
-            await connString.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
+            await connection.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
 
             // VACUUM INTO vytvori konzistentny backup - robustnejšie než file copy.
-            await connString.ExecuteAsync($"VACUUM INTO '{backupPath.Replace("'", "''")}';").ConfigureAwait(false);
+            await connection.ExecuteAsync($"VACUUM INTO '{backupPath.Replace("'", "''")}';").ConfigureAwait(false);
         }
         finally
         {
             // The connection is closed even when cancellation or SQL throws, so no handle on the
             // live DB outlives the backup step.
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
@@ -1388,12 +1388,12 @@ internal sealed class BackupDataService : IBackupDataService
             return;
         }
 
-        var connString = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
+        var connection = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
         try
         {
             try
             {
-                await connString.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
+                await connection.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
             }
             catch
             {
@@ -1402,7 +1402,7 @@ internal sealed class BackupDataService : IBackupDataService
         }
         finally
         {
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
@@ -1411,7 +1411,7 @@ internal sealed class BackupDataService : IBackupDataService
     /// </summary>
     private static async Task<bool> CheckIntegrityAsync(string dbPath, CancellationToken ct)
     {
-        var connString = new SQLite.SQLiteAsyncConnection(
+        var connection = new SQLite.SQLiteAsyncConnection(
             dbPath,
             SQLite.SQLiteOpenFlags.ReadOnly | SQLite.SQLiteOpenFlags.SharedCache,
             true);
@@ -1421,7 +1421,7 @@ internal sealed class BackupDataService : IBackupDataService
             {
                 // The connection is read-only, so the check cannot change the restored file. The
                 // first result row is "ok" for a healthy DB.
-                var result = await connString.ExecuteScalarAsync<string>("PRAGMA integrity_check;").ConfigureAwait(false);
+                var result = await connection.ExecuteScalarAsync<string>("PRAGMA integrity_check;").ConfigureAwait(false);
                 return string.Equals(result, "ok", StringComparison.OrdinalIgnoreCase);
             }
             catch
@@ -1431,7 +1431,7 @@ internal sealed class BackupDataService : IBackupDataService
         }
         finally
         {
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
