@@ -12,7 +12,7 @@ using System.Text.Json;
 namespace Artemis.App.Services;
 
 /// <summary>
-/// PR-7: Implementačná vrstva pre prácu s lokálnou + cloudovou zálohou databázy.
+/// Implementačná vrstva pre prácu s lokálnou + cloudovou zálohou databázy.
 ///
 /// Scenár zálohy (cloud):
 /// 1) Skopíruj lokálnu SQLite DB (VACUUM INTO)
