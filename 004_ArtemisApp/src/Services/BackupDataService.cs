@@ -517,7 +517,7 @@ internal sealed class BackupDataService : IBackupDataService
         TryCopyTenantsRegistry(backupTenantsPath);
 
         // 2c) sarah nastavenia (setting.sarah) - konfigurácia lokálneho termínálu
-        var settingsSarahFile = $"setting.sarah.{Settings.AppIdent}.json";
+        var settingsSarahFile = string.Format(SettingsSarahFileNameFormat, Settings.AppIdent);
         var settingsSarahPathBackup = Path.Combine(tempDir, settingsSarahFile);
         // The sarah settings file lives in the log directory, not in app data. Restore writes it
         // back to the same folder.
