@@ -39,7 +39,7 @@ static class WindowTitleBarHelper
             {
                 _appWindow = AppWindow.GetFromWindowId(
                     Microsoft.UI.Win32Interop.GetWindowIdFromWindow(
-                        WinRT.Interop.WindowNative.GetWindowHandle(((Element)window).Handler?.PlatformView)));
+                        WinRT.Interop.WindowNative.GetWindowHandle(window.Handler?.PlatformView)));
 
                 ApplyCaptionButtonColors();
                 HideShellButtons(window);
@@ -90,7 +90,7 @@ static class WindowTitleBarHelper
     /// </summary>
     static void HideShellButtons(Window window)
     {
-        if (((Element)window).Handler?.PlatformView is not Microsoft.UI.Xaml.Window { Content: FrameworkElement root })
+        if (window.Handler?.PlatformView is not Microsoft.UI.Xaml.Window { Content: FrameworkElement root })
             return;
 
         TryHook(root);
