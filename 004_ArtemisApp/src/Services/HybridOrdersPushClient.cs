@@ -446,19 +446,19 @@ internal sealed class HybridOrdersPushClient : IRemoteSupportChannel
 
         void availabilityHandler() => OnDeliveryAvailabilityChanged();
 
-        proxy.On("notifyUpdate", (Action)ordersHandler);
-        proxy.On("notifyDeliveryUpdate", (Action)ordersDeliveryHandler);
-        proxy.On("notifyUpdateTable", (Action)tablesHandler);
-        proxy.On("notifyArtemisOrderLock", (Action)artemisOrderLockHandler);
-        proxy.On("notifyChangeDelRoom", (Action)changeDelRoomHandler);
-        proxy.On("notificateAddTasks", (Action)notificateAddTasksHandler);
-        proxy.On("notificateUpdateTasks", (Action)notificateUpdateTasksHandler);
-        proxy.On("notificateRemoveTasks", (Action)notificateRemoveTasksHandler);
-        proxy.On("notifyRefreshPrepares", (Action)notifyRefreshPreparesHandler);
-        proxy.On("notifyPrepareTaskItems", (Action)notifyPrepareTaskItemsHandler);
+        proxy.On("notifyUpdate", ordersHandler);
+        proxy.On("notifyDeliveryUpdate", ordersDeliveryHandler);
+        proxy.On("notifyUpdateTable", tablesHandler);
+        proxy.On("notifyArtemisOrderLock", artemisOrderLockHandler);
+        proxy.On("notifyChangeDelRoom", changeDelRoomHandler);
+        proxy.On("notificateAddTasks", notificateAddTasksHandler);
+        proxy.On("notificateUpdateTasks", notificateUpdateTasksHandler);
+        proxy.On("notificateRemoveTasks", notificateRemoveTasksHandler);
+        proxy.On("notifyRefreshPrepares", notifyRefreshPreparesHandler);
+        proxy.On("notifyPrepareTaskItems", notifyPrepareTaskItemsHandler);
         proxy.On<string>("notifyArtemisSettingsChanged", settingsChangedHandler);
         proxy.On<string>("notifyArtemisSyncRequest", syncRequestHandler);
-        proxy.On("notifyArtemisDeliveryAvailability", (Action)availabilityHandler);
+        proxy.On("notifyArtemisDeliveryAvailability", availabilityHandler);
     }
 
     private void OnSettingsChanged(string kind)
