@@ -44,7 +44,7 @@ public class NavigationService : INavigationService
 
     public async Task GoBackAsync(INavigationParameters navParams)
     {
-        await NavigateToAsync("..", navParams);
+        await NavigateToAsync(backRoute, navParams);
     }
 
     /// <summary>
