@@ -12,7 +12,7 @@ using System.Text.Json;
 namespace Artemis.App.Services;
 
 /// <summary>
-/// PR-7: Implementačná vrstva pre prácu s lokálnou + cloudovou zálohou databázy.
+/// Implementačná vrstva pre prácu s lokálnou + cloudovou zálohou databázy.
 ///
 /// Scenár zálohy (cloud):
 /// 1) Skopíruj lokálnu SQLite DB (VACUUM INTO)
@@ -517,7 +517,7 @@ internal sealed class BackupDataService : IBackupDataService
         TryCopyTenantsRegistry(backupTenantsPath);
 
         // 2c) sarah nastavenia (setting.sarah) - konfigurácia lokálneho termínálu
-        var settingsSarahFile = $"setting.sarah.{Settings.AppIdent}.json";
+        var settingsSarahFile = string.Format(SettingsSarahFileNameFormat, Settings.AppIdent);
         var settingsSarahPathBackup = Path.Combine(tempDir, settingsSarahFile);
         // The sarah settings file lives in the log directory, not in app data. Restore writes it
         // back to the same folder.
@@ -1360,21 +1360,21 @@ internal sealed class BackupDataService : IBackupDataService
         // VACUUM INTO runs on its own connection opened read-write. The checkpoint needs write
         // access, and the copy is built without taking the app's connections offline, so a backup
         // can run while the app keeps the database open.
-        var connString = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
+        var connection = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
         try
         {
             //WAL checkpoint - zabezpeci ze sa vsetko zapise do main DB pred backupom.
-            await connString.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
+            await connection.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
 
             // VACUUM INTO vytvori konzistentny backup - robustnejšie než file copy.
-            await connString.ExecuteAsync($"VACUUM INTO '{backupPath.Replace("'", "''")}';").ConfigureAwait(false);
+            await connection.ExecuteAsync($"VACUUM INTO '{backupPath.Replace("'", "''")}';").ConfigureAwait(false);
         }
         finally
         {
             // The connection is closed even when cancellation or SQL throws, so no handle on the
             // live DB outlives the backup step.
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
@@ -1388,12 +1388,12 @@ internal sealed class BackupDataService : IBackupDataService
             return;
         }
 
-        var connString = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
+        var connection = new SQLite.SQLiteAsyncConnection(dbPath, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.SharedCache, true);
         try
         {
             try
             {
-                await connString.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
+                await connection.QueryAsync<WalCheckpointResult>("PRAGMA wal_checkpoint(TRUNCATE);").ConfigureAwait(false);
             }
             catch
             {
@@ -1402,7 +1402,7 @@ internal sealed class BackupDataService : IBackupDataService
         }
         finally
         {
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
@@ -1411,7 +1411,7 @@ internal sealed class BackupDataService : IBackupDataService
     /// </summary>
     private static async Task<bool> CheckIntegrityAsync(string dbPath, CancellationToken ct)
     {
-        var connString = new SQLite.SQLiteAsyncConnection(
+        var connection = new SQLite.SQLiteAsyncConnection(
             dbPath,
             SQLite.SQLiteOpenFlags.ReadOnly | SQLite.SQLiteOpenFlags.SharedCache,
             true);
@@ -1421,7 +1421,7 @@ internal sealed class BackupDataService : IBackupDataService
             {
                 // The connection is read-only, so the check cannot change the restored file. The
                 // first result row is "ok" for a healthy DB.
-                var result = await connString.ExecuteScalarAsync<string>("PRAGMA integrity_check;").ConfigureAwait(false);
+                var result = await connection.ExecuteScalarAsync<string>("PRAGMA integrity_check;").ConfigureAwait(false);
                 return string.Equals(result, "ok", StringComparison.OrdinalIgnoreCase);
             }
             catch
@@ -1431,7 +1431,7 @@ internal sealed class BackupDataService : IBackupDataService
         }
         finally
         {
-            await connString.CloseAsync().ConfigureAwait(false);
+            await connection.CloseAsync().ConfigureAwait(false);
         }
     }
 
@@ -1464,23 +1464,23 @@ internal sealed class BackupDataService : IBackupDataService
     /// </summary>
     private static readonly IReadOnlyList<(string Key, Func<object?> Get, Action<object?> Set)> KnownSettings = new (string Key, Func<object?> Get, Action<object?> Set)[]
     {
-        ("global.debugMode",             () => (object)Settings.DebugMode,             v => { if (v is bool b) Settings.DebugMode = b; }),
-        ("global.webCoreDomain",         () => (object?)Settings.WebCoreDomain,        v => { if (v is string s) Settings.WebCoreDomain = s; }),
-        ("global.cultureInfo",           () => (object?)Settings.GlobalCultureInfo,    v => { if (v is string s) Settings.GlobalCultureInfo = s; }),
-        ("global.supportEmail",          () => (object?)Settings.SupportEmail,         v => { if (v is string s) Settings.SupportEmail = s; }),
-        ("global.sarahUrlEndpoint",      () => (object?)Settings.SarahUrlEndpoint,     v => { if (v is string s) Settings.SarahUrlEndpoint = s; }),
-        ("global.autoStart",             () => (object)Settings.AutoStart,             v => { if (v is bool b) Settings.AutoStart = b; }),
-        ("global.checkUpdate",           () => (object)Settings.CheckUpdate,           v => { if (v is bool b) Settings.CheckUpdate = b; }),
-        ("global.useWebView",            () => (object)Settings.UseWebView,            v => { if (v is bool b) Settings.UseWebView = b; }),
-        ("global.isWebBrowserAvailable", () => (object)Settings.IsWebBrowserAvailable, v => { if (v is bool b) Settings.IsWebBrowserAvailable = b; }),
-        ("global.sendCrashAutomatic",    () => (object)Settings.SendCrashAutomatic,    v => { if (v is bool b) Settings.SendCrashAutomatic = b; }),
-        ("global.analyticsMode",         () => (object)Settings.AnalyticsMode,         v => { if (v is int i) Settings.AnalyticsMode = i; }),
-        ("global.usePhoneBroadcast",     () => (object)Settings.UsePhoneBroadcast,     v => { if (v is bool b) Settings.UsePhoneBroadcast = b; }),
-        ("global.useNFCReader",          () => (object)Settings.UseNFCReader,          v => { if (v is bool b) Settings.UseNFCReader = b; }),
-        ("global.deviceName",            () => (object?)Settings.DeviceName,           v => { if (v is string s) Settings.DeviceName = s; }),
-        ("global.unattendMode",          () => (object)Settings.UnattendMode,          v => { if (v is bool b) Settings.UnattendMode = b; }),
-        ("global.homeStatsCollapsed",    () => (object)Settings.HomeStatsCollapsed,    v => { if (v is bool b) Settings.HomeStatsCollapsed = b; }),
-        ("global.appThemePreference",    () => (object)Settings.AppThemePreference,    v => { if (v is int i) Settings.AppThemePreference = i; }),
+        ("global.debugMode",             () => Settings.DebugMode,             v => { if (v is bool b) Settings.DebugMode = b; }),
+        ("global.webCoreDomain",         () => Settings.WebCoreDomain,         v => { if (v is string s) Settings.WebCoreDomain = s; }),
+        ("global.cultureInfo",           () => Settings.GlobalCultureInfo,     v => { if (v is string s) Settings.GlobalCultureInfo = s; }),
+        ("global.supportEmail",          () => Settings.SupportEmail,          v => { if (v is string s) Settings.SupportEmail = s; }),
+        ("global.sarahUrlEndpoint",      () => Settings.SarahUrlEndpoint,      v => { if (v is string s) Settings.SarahUrlEndpoint = s; }),
+        ("global.autoStart",             () => Settings.AutoStart,             v => { if (v is bool b) Settings.AutoStart = b; }),
+        ("global.checkUpdate",           () => Settings.CheckUpdate,           v => { if (v is bool b) Settings.CheckUpdate = b; }),
+        ("global.useWebView",            () => Settings.UseWebView,            v => { if (v is bool b) Settings.UseWebView = b; }),
+        ("global.isWebBrowserAvailable", () => Settings.IsWebBrowserAvailable, v => { if (v is bool b) Settings.IsWebBrowserAvailable = b; }),
+        ("global.sendCrashAutomatic",    () => Settings.SendCrashAutomatic,    v => { if (v is bool b) Settings.SendCrashAutomatic = b; }),
+        ("global.analyticsMode",         () => Settings.AnalyticsMode,         v => { if (v is int i) Settings.AnalyticsMode = i; }),
+        ("global.usePhoneBroadcast",     () => Settings.UsePhoneBroadcast,     v => { if (v is bool b) Settings.UsePhoneBroadcast = b; }),
+        ("global.useNFCReader",          () => Settings.UseNFCReader,          v => { if (v is bool b) Settings.UseNFCReader = b; }),
+        ("global.deviceName",            () => Settings.DeviceName,            v => { if (v is string s) Settings.DeviceName = s; }),
+        ("global.unattendMode",          () => Settings.UnattendMode,          v => { if (v is bool b) Settings.UnattendMode = b; }),
+        ("global.homeStatsCollapsed",    () => Settings.HomeStatsCollapsed,    v => { if (v is bool b) Settings.HomeStatsCollapsed = b; }),
+        ("global.appThemePreference",    () => Settings.AppThemePreference,    v => { if (v is int i) Settings.AppThemePreference = i; }),
     };
 
     /// <summary>
