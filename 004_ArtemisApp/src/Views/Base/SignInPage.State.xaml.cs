@@ -6,7 +6,7 @@ using Artemis.Shared;
 namespace Artemis.App.Views.Base;
 
 public partial class SignInPage : BaseContentPage {
-    // The sign-in state the debug overlay (.4) shows, read from the page's view model and the app.
+    // The sign-in state the debug overlay (SignInPage.DebugOverlay.xaml.cs) shows, read from the page's view model and the app.
     private SignInViewModel ViewModel => BindingContext as SignInViewModel;
     private bool AuthenticationInProgress => ViewModel?.IsBusy == true;
     private bool SignInEnabled => ViewModel?.SignInCommand.CanExecute(null) == true;
