@@ -109,7 +109,7 @@ public class SignInViewModel : BaseViewModel, INavigationHandler
             UserTiles.Add(new UserTileItem
             {
                 Id = user.Guid,
-                ids = profile.TenantId,
+                TenantId = profile.TenantId,
                 Title = user.Login,
                 Email = user.Email,
                 DisplayName = AvatarColorHelper.GetDisplayName(user),

@@ -10,7 +10,7 @@ public class UserTileItem : ObservableObject
     /// <summary>The user's Guid; none on the "other" tile.</summary>
     public string Id { get; set; }
     /// <summary>The tenant the user signs in to.</summary>
-    public string ids { get; set; }
+    public string TenantId { get; set; }
     public string DisplayName { get; set; }
     public string Email { get; set; }
     public string RoleText { get; set; }

@@ -6,7 +6,7 @@ namespace Artemis.App.ViewModels.Base;
 public class UserTileSelectedEvent
 {
     public string Id { get; set; }
-    public string ids { get; set; }
+    public string TenantId { get; set; }
     public string DisplayName { get; set; }
     public string Email { get; set; }
     public string RoleText { get; set; }

@@ -163,7 +163,7 @@ public partial class SignInPage : BaseContentPage
         viewModel.UserTileCommand.Execute(new UserTileSelectedEvent
         {
             Id = tile.Id,
-            ids = tile.ids,
+            TenantId = tile.TenantId,
             DisplayName = tile.DisplayName,
             Email = tile.Email,
             RoleText = tile.RoleText,
