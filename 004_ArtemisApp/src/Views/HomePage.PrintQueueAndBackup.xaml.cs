@@ -18,11 +18,11 @@ public partial class HomePage : BaseContentPage
     private HomePageViewModel? _vm => BindingContext as HomePageViewModel;
 
     /// <summary>Labels and receipts are printed by the Sarah server, so printing needs its address.</summary>
-    private bool IsLabelPrinted { get; set; }
+    private bool CanPrint { get; set; }
 
     private void RefreshPrintButtonState()
     {
-        IsLabelPrinted = !string.IsNullOrWhiteSpace(Settings.SarahUrlEndpoint);
+        CanPrint = !string.IsNullOrWhiteSpace(Settings.SarahUrlEndpoint);
     }
 
     /// <summary>Lets the Sarah server test its printers and shows the result.</summary>
@@ -61,7 +61,7 @@ public partial class HomePage : BaseContentPage
         if (_vm == null) return;
         RefreshPrintButtonState();
 
-        if (IsLabelPrinted && _vm.UnprintedCount == 0)
+        if (CanPrint && _vm.UnprintedCount == 0)
         {
             await Shell.Current.DisplayAlert(
                 "Pre tlač máš všetko",
@@ -70,7 +70,7 @@ public partial class HomePage : BaseContentPage
             return;
         }
 
-        if (IsLabelPrinted)
+        if (CanPrint)
         {
             await _vm.OpenPrintQueueCommand.ExecuteAsync(null);
             _ = CheckPrinterStatusAsync();
