@@ -19,11 +19,11 @@ public partial class SignInPage : BaseContentPage
     private void SetupBackground()
     {
         // Next(0, 5) excludes the upper bound, so only bg0.jpg to bg4.jpg are requested.
-        int count = new Random().Next(0, 5);
+        int backgroundIndex = new Random().Next(0, 5);
         var source = new UriImageSource
         {
             CachingEnabled = true,
-            Uri = new Uri($"https://backgrounds.example/Backgrounds/bg{count}.jpg")
+            Uri = new Uri($"https://backgrounds.example/Backgrounds/bg{backgroundIndex}.jpg")
         };
         BackgroundImage.Source = source;
     }
