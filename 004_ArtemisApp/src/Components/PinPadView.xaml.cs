@@ -117,15 +117,15 @@ public partial class PinPadView : ContentView
     /// </summary>
     private void RebuildDots()
     {
-        var current = Pin?.Length ?? 0;
+        var pinLength = Pin?.Length ?? 0;
         // Two digits give four dots with two filled; six digits give six dots, all filled.
-        var total = Math.Max(MinDots, current);
+        var total = Math.Max(MinDots, pinLength);
 
         // Every change rebuilds all dots, so the row count always matches the current PIN length.
         DotsRow.Children.Clear();
         for (var i = 0; i < total; i++)
         {
-            var filled = i < current;
+            var filled = i < pinLength;
             // A corner radius of half the size makes each dot a circle.
             var dot = new BoxView { WidthRequest = 13, HeightRequest = 13, CornerRadius = 6.5, VerticalOptions = LayoutOptions.Center };
             if (HasError && filled)         // Red
