@@ -480,7 +480,7 @@ namespace Artemis.App.ViewModels.Setup
 
                 if (registerNow)
                 {
-                    registerNow = await WebUrl.OpenURL(WebUrl.GetURL("pokladna2.postinstall"));
+                    registerNow = await WebUrl.OpenURL(WebUrl.GetURL(WebUrl.PostInstallKeyRef));
                 }
 
                 if (registerNow)
