@@ -109,7 +109,7 @@ public class DeviceTestItemRow
         var type = item?.MessageType ?? System.Diagnostics.TraceEventType.Error;
         // TraceEventType orders by severity with Critical lowest, so Critical and Error both count
         // as errors; a null item defaults to Error.
-        IsError = (int)type <= (int)System.Diagnostics.TraceEventType.Error;
+        IsError = type <= System.Diagnostics.TraceEventType.Error;
         IsWarning = type == System.Diagnostics.TraceEventType.Warning;
         StateText = IsError
             ? AppResources.SetupTestDevicesStateError
