@@ -251,7 +251,7 @@ namespace Artemis.App.ViewModels.Setup
             // Cultures starting with "sk" default to the sk country. All others, including "en",
             // default to cz.
             var defaultLegislative = Settings.CultureInfo.StartsWith("sk", StringComparison.InvariantCultureIgnoreCase) ? 0 : 1;
-            SelectedLocalCountry = LocalCountries[defaultLegislative == 0 ? 0 : 1];
+            SelectedLocalCountry = LocalCountries[defaultLegislative];
 
             LocalVatPayers.Clear();
             LocalVatPayers.Add(new LocalWizardOption("notpayer", AppResources.SignInLocalVatNotPayer));
