@@ -251,7 +251,7 @@ namespace Artemis.App.ViewModels.Setup
             // Cultures starting with "sk" default to the sk country. All others, including "en",
             // default to cz.
             var defaultLegislative = Settings.CultureInfo.StartsWith("sk", StringComparison.InvariantCultureIgnoreCase) ? 0 : 1;
-            SelectedLocalCountry = LocalCountries[defaultLegislative == 0 ? 0 : 1];
+            SelectedLocalCountry = LocalCountries[defaultLegislative];
 
             LocalVatPayers.Clear();
             LocalVatPayers.Add(new LocalWizardOption("notpayer", AppResources.SignInLocalVatNotPayer));
@@ -480,7 +480,7 @@ namespace Artemis.App.ViewModels.Setup
 
                 if (registerNow)
                 {
-                    registerNow = await WebUrl.OpenURL(WebUrl.GetURL("pokladna2.postinstall"));
+                    registerNow = await WebUrl.OpenURL(WebUrl.GetURL(WebUrl.PostInstallKeyRef));
                 }
 
                 if (registerNow)
