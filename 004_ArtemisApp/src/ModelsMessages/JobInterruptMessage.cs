@@ -2,12 +2,12 @@ using CommunityToolkit.Mvvm.Messaging.Messages;
 
 namespace Artemis.App.ModelsMessages
 {
-    public class JobInteruptMessage : ValueChangedMessage<string>
+    public class JobInterruptMessage : ValueChangedMessage<string>
     {
         /// <summary>
         /// The payload is only the job name.
         /// </summary>
-        public JobInteruptMessage(string jobName) : base(jobName)
+        public JobInterruptMessage(string jobName) : base(jobName)
         {
         }
     }
