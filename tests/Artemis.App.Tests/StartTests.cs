@@ -58,9 +58,9 @@ public class StartTests(AppFixture app)
 
         await App.Services.GetScheduler().TriggerJob(TickTockJob.Key);
 
-        Assert.True(await AppFixture.WaitUntil(() => state.JobSate == JobStateEnum.Running));
+        Assert.True(await AppFixture.WaitUntil(() => state.JobState == JobStateEnum.Running));
         Assert.NotNull(state.StartRun);
-        Assert.True(await AppFixture.WaitUntil(() => state.JobSate == JobStateEnum.Completed, 30));
+        Assert.True(await AppFixture.WaitUntil(() => state.JobState == JobStateEnum.Completed, 30));
         Assert.NotNull(state.Duration);
     }
 

@@ -22,7 +22,7 @@ public partial class JobDetailState : ObservableObject
     public string Group => JobKey.Group;
     public string Description { get; }
 
-    [ObservableProperty] private JobStateEnum jobSate;
+    [ObservableProperty] private JobStateEnum jobState;
     [ObservableProperty] private DateTimeOffset? startRun;
     [ObservableProperty] private DateTimeOffset? lastRun;
     [ObservableProperty] private TimeSpan? duration;

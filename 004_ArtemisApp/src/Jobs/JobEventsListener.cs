@@ -62,7 +62,7 @@ namespace Artemis.App.Jobs
             var state = GetJobDetailState(ctx.JobDetail.Key);
             if (state is not null)
             {
-                state.JobSate = JobStateEnum.Running;
+                state.JobState = JobStateEnum.Running;
                 // StartRun is stored here so that JobWasExecuted can compute the duration from it.
                 state.StartRun = DateTimeOffset.Now.ToLocalTime();
                 // Duration is cleared so that the UI does not show the previous run's time while
@@ -86,7 +86,7 @@ namespace Artemis.App.Jobs
             var state = GetJobDetailState(ctx.JobDetail.Key);
             if (state is not null)
             {
-                state.JobSate = JobStateEnum.Vetoed;
+                state.JobState = JobStateEnum.Vetoed;
                 // StartRun is cleared because a vetoed run never started. A later duration
                 // computed from it becomes null, not a stale value.
                 state.StartRun = null;
@@ -116,7 +116,7 @@ namespace Artemis.App.Jobs
                 // If StartRun is null, for example when the state appeared after the start event,
                 // the Duration comes out null.
                 state.Duration = state.LastRun - state.StartRun;
-                state.JobSate = hasError ? JobStateEnum.Faulted : JobStateEnum.Completed;
+                state.JobState = hasError ? JobStateEnum.Faulted : JobStateEnum.Completed;
             }
             WeakReferenceMessenger.Default.Send(new JobFinishedMessage(ctx.JobDetail, state, jobExecutionException));
             return Task.CompletedTask;

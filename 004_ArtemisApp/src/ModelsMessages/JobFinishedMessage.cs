@@ -16,7 +16,7 @@ namespace Artemis.App.ModelsMessages
         /// An error is either a state of Error or any exception. A null state with no exception
         /// counts as success.
         /// </summary>
-        public bool IsError => JobDetailState?.JobSate == JobStateEnum.Error || JobEx != null; 
+        public bool IsError => JobDetailState?.JobState == JobStateEnum.Error || JobEx != null; 
 
 
         public JobFinishedMessage(IJobDetail jobRunResult, JobDetailState jobDetailState, JobExecutionException jobExecutionException) : base(jobRunResult)
