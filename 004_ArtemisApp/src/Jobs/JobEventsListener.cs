@@ -56,7 +56,7 @@ namespace Artemis.App.Jobs
         public Task JobToBeExecuted(IJobExecutionContext ctx, CancellationToken ct)
         {
             if (!IsQuiet(ctx))
-                log.LogInformation("START {Job} @ {Time}", (object)ctx.JobDetail.Key, DateTimeOffset.Now);
+                log.LogInformation("START {Job} @ {Time}", ctx.JobDetail.Key, DateTimeOffset.Now);
 
             // Nastav stav job-a v App-ovom JobsDetailState.
             var state = GetJobDetailState(ctx.JobDetail.Key);
