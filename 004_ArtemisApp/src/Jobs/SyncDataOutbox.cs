@@ -21,12 +21,12 @@ internal class SyncDataOutbox : JobSyncBase<SyncDataOutbox>, IJobSyncBasePropert
     public static bool JobUseStoreDurably => true;
 
     protected override Func<CancellationToken, IProgress<ProgressInfo>, Task> JobWork => (ct, pg) =>
-        SendFinPapesToServer(pg, ct);
+        SendFinPapersToServer(pg, ct);
 
     public SyncDataOutbox(ILogger<SyncDataOutbox> logger, ISaleInitialService saleInitialService, IServiceProvider serviceProvider)
         : base(logger, saleInitialService, serviceProvider) { }
 
-    private async Task SendFinPapesToServer(IProgress<ProgressInfo> pg, CancellationToken ct)
+    private async Task SendFinPapersToServer(IProgress<ProgressInfo> pg, CancellationToken ct)
     {
         // With cloud sync off, the job ends successfully without sending or reporting status.
         if (!Settings.AllowCloudSync)
