@@ -28,10 +28,10 @@ namespace Artemis.App.Jobs
         {
             JobDataMap md = context.MergedJobDataMap;
             // A job without the key is never vetoed, even while offline.
-            bool flag = md.ContainsKey(RequiresInternetKey) && md.GetBoolean(RequiresInternetKey);
+            bool requiresInternet = md.ContainsKey(RequiresInternetKey) && md.GetBoolean(RequiresInternetKey);
             NetworkAccess current = Connectivity.Current.NetworkAccess;
             // Constrained internet counts as online. Local, None and Unknown all cause a veto.
-            if (flag && current != NetworkAccess.Internet && current != NetworkAccess.ConstrainedInternet)
+            if (requiresInternet && current != NetworkAccess.Internet && current != NetworkAccess.ConstrainedInternet)
             {
                 return Task.FromResult(result: true);
             }
