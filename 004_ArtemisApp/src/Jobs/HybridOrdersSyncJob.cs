@@ -106,7 +106,7 @@ namespace Artemis.App.Jobs
             {
                 var log = App.Log;
                 if (log is not null)
-                    Microsoft.Extensions.Logging.LoggerExtensions.LogWarning(log, ex, "Hybrid: takty pollingu sa nepodarilo nacitat, pouziju sa defaulty ({Poll} s / {PushPoll} s).", IntervalSeconds, PushConnectedIntervalSeconds);
+                    log.LogWarning(ex, "Hybrid: takty pollingu sa nepodarilo nacitat, pouziju sa defaulty ({Poll} s / {PushPoll} s).", IntervalSeconds, PushConnectedIntervalSeconds);
             }
         }
 
@@ -183,12 +183,12 @@ namespace Artemis.App.Jobs
             {
                 // zrusenie pri odstavke Pokladne — planovane skoncenie, nie chyba
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
                 // Errors are logged here and rethrown as JobExecutionException so that
                 // JobEventsListener marks the run Faulted.
-                _logger.LogError(q, "{Job} error {Key}", nameof(HybridOrdersSyncJob), ctx.JobDetail.Key);
-                throw new JobExecutionException(q.Message, q);
+                _logger.LogError(ex, "{Job} error {Key}", nameof(HybridOrdersSyncJob), ctx.JobDetail.Key);
+                throw new JobExecutionException(ex.Message, ex);
             }
         }
 
