@@ -211,10 +211,9 @@ namespace Artemis.App.Jobs
                     .RepeatForever()
                     .WithMisfireHandlingInstructionNextWithRemainingCount());
 
-            // The quiet_log key must match JobEventsListener.QuietLogKey, or the START/END info
-            // logs come back for every tick.
+            // Without the quiet key, JobEventsListener logs START/END info for every tick.
             if (quiet)
-                builder = builder.UsingJobData("quiet_log", true);
+                builder = builder.UsingJobData(JobEventsListener.QuietLogKey, true);
 
             return builder.Build();
         }
