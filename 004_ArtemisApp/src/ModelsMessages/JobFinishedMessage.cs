@@ -19,7 +19,7 @@ namespace Artemis.App.ModelsMessages
         public bool IsError => JobDetailState?.JobState == JobStateEnum.Error || JobEx != null; 
 
 
-        public JobFinishedMessage(IJobDetail jobRunResult, JobDetailState jobDetailState, JobExecutionException jobExecutionException) : base(jobRunResult)
+        public JobFinishedMessage(IJobDetail jobInfo, JobDetailState jobDetailState, JobExecutionException jobExecutionException) : base(jobInfo)
         {
             JobEx = jobExecutionException;
             JobDetailState = jobDetailState;
