@@ -22,7 +22,6 @@ namespace Artemis.App.Models
             Extension = file.Extension;
             LastWriteTime = file.LastWriteTime;
             CreationTime = file.CreationTime;
-            Extension = file.Extension;
             FileName = file.Name;
             Length = file.Length;
         }
