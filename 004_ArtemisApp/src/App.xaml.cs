@@ -20,7 +20,7 @@ namespace Artemis.App
         private static Services.ApiServices _apiServices;
         private static Helpers.IServiceState _services;
 
-        // ✅ Uchovávame vytvorené okno
+        // Uchovávame vytvorené okno
         public static AppShell Shell;
 
         public App(
@@ -385,7 +385,7 @@ namespace Artemis.App
 
         protected override Window CreateWindow(IActivationState activationState)
         {
-            // ✅ Bezpečné získanie služby AppShell
+            // Bezpečné získanie služby AppShell
             Shell = activationState?.Context?.Services.GetRequiredService<AppShell>()
                      ?? this.Handler?.MauiContext?.Services.GetRequiredService<AppShell>();
 
