@@ -16,10 +16,10 @@ namespace Artemis.App.ModelsMessages
         /// An error is either a state of Error or any exception. A null state with no exception
         /// counts as success.
         /// </summary>
-        public bool IsError => JobDetailState?.JobSate == JobStateEnum.Error || JobEx != null; 
+        public bool IsError => JobDetailState?.JobState == JobStateEnum.Error || JobEx != null; 
 
 
-        public JobFinishedMessage(IJobDetail jobRunResult, JobDetailState jobDetailState, JobExecutionException jobExecutionException) : base(jobRunResult)
+        public JobFinishedMessage(IJobDetail jobInfo, JobDetailState jobDetailState, JobExecutionException jobExecutionException) : base(jobInfo)
         {
             JobEx = jobExecutionException;
             JobDetailState = jobDetailState;
