@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Quartz;
 using Quartz.Util;
 using Artemis.App;
+using Artemis.App.Jobs;
 using Artemis.Data;
 using Artemis.Shared.Data;
 using Artemis.App.Helpers;
@@ -45,25 +46,25 @@ internal class NotifyService : INotifyService
                 // pushOnly limits this run to sending; the full variant below omits it.
                 var dataMapHybridSync = new JobDataMap();
                 dataMapHybridSync.Add("pushOnly", true);
-                dataMapHybridSync.Add("quiet_log", true);
+                dataMapHybridSync.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridSync));
                 break;
             case RunJobTypeEnum.HybridOrdersSyncFull:
             case RunJobTypeEnum.ArtemisHybridOrdersSync:
                 var dataMapHybridFull = new JobDataMap();
-                dataMapHybridFull.Add("quiet_log", true);
+                dataMapHybridFull.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridFull));
                 break;
             case RunJobTypeEnum.HybridOrdersPreparesRefresh:
             case RunJobTypeEnum.ArtemisHybridOrdersPreparesRefresh:
                 var dataMapHybridPreparesRefresh = new JobDataMap();
                 dataMapHybridPreparesRefresh.Add("preparesRefresh", true);
-                dataMapHybridPreparesRefresh.Add("quiet_log", true);
+                dataMapHybridPreparesRefresh.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridPreparesRefresh));
                 break;
             case RunJobTypeEnum.PrintQueueDispatch:
                 var dataMapPrintQueueDispatch = new JobDataMap();
-                dataMapPrintQueueDispatch.Add("quiet_log", true);
+                dataMapPrintQueueDispatch.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("PrintQueueDispatchJob", force: true, data: dataMapPrintQueueDispatch));
                 break;
             case RunJobTypeEnum.SyncVersionsCheck:
