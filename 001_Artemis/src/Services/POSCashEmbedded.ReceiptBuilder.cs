@@ -1025,7 +1025,7 @@ namespace Artemis.Services
 
                 BillItem itemRecordSeparator = null;
                 int indexLastRecord = 0;
-                bool vatWritten = false;
+                bool summaryWritten = false;
                 // The last item before the VAT summary is remembered here. The records separator
                 // goes on it only later, once something has actually been written after the
                 // records.
@@ -1067,7 +1067,7 @@ namespace Artemis.Services
                 // paper. It needs the setting on, no tax exception and at least one tax row.
                 if ((documentsForDPHCatalog.Contains(paper != null ? paper.KindType : 0) || settings.IsNonFiskal) && (settings.PaperDphCatalog && paper?.TaxException != true) && totalPrice != null && totalPrice.Tax != null && totalPrice.Tax.Count > 0)
                 {
-                    vatWritten = true;
+                    summaryWritten = true;
 
                     // Column widths 5/9/9 match the data rows built below, so the headings stay
                     // above their values.
@@ -1191,7 +1191,7 @@ namespace Artemis.Services
 
                     if (!string.IsNullOrWhiteSpace(groupsText))
                     {
-                        vatWritten = true;
+                        summaryWritten = true;
                         groupsText = settings.PaperRecordsGroupsText + groupsText;
                         result.BillItems.Add(
                         new BillItem()
@@ -1226,7 +1226,7 @@ namespace Artemis.Services
 
                 if (!String.IsNullOrWhiteSpace(paperAfterText))
                 {
-                    vatWritten = true;
+                    summaryWritten = true;
                     result.BillItems.Add(new BillItem()
                     {
                         ItemType = ItemType.Text,
@@ -1440,7 +1440,7 @@ namespace Artemis.Services
                 // The records separator and spacer are applied only when the VAT summary, group
                 // totals or after-text were written. Otherwise nothing follows the records that
                 // needs separating.
-                if (vatWritten)
+                if (summaryWritten)
                 {
                     if (settings.PaperRecordsSeparator && itemRecordSeparator != null)
                     {
