@@ -78,8 +78,8 @@ namespace Artemis.Services
                 BeforeSale = false,
             };
 
-            var nbill = await TransformCommand(cmdArgs, device.Code, false, device).ConfigureAwait(false);
-            return await SendBillToDevice(nbill).ConfigureAwait(false);
+            var bill = await TransformCommand(cmdArgs, device.Code, false, device).ConfigureAwait(false);
+            return await SendBillToDevice(bill).ConfigureAwait(false);
         }
 
         /// <summary>
