@@ -454,7 +454,7 @@ namespace Artemis.Services
                         result.BillItems.Add(new BillItem()
                         {
                             ItemType = ItemType.Text,
-                            Name = $"{String.Concat(Enumerable.Repeat("\u00A0" + Commands.CRLF, settings.PaperInformationSeparatorSpace - 1))}",
+                            Name = String.Concat(Enumerable.Repeat("\u00A0" + Commands.CRLF, settings.PaperInformationSeparatorSpace - 1)),
                             FontAtt = new FontAttribute(16),
                         });
                     }
@@ -684,7 +684,7 @@ namespace Artemis.Services
                         string? note = "";
                         if (settings.PaperRecordNote && !String.IsNullOrWhiteSpace(item.ItemInternalNote))
                         {
-                            note += $"{(!String.IsNullOrWhiteSpace(note) ? $"{Convert.ToChar(Commands.CR)}{Convert.ToChar(Commands.LF)}" : "")}" + item.ItemInternalNote.TrimOrEmpty();
+                            note += (!String.IsNullOrWhiteSpace(note) ? $"{Convert.ToChar(Commands.CR)}{Convert.ToChar(Commands.LF)}" : "") + item.ItemInternalNote.TrimOrEmpty();
 
                         }
 
@@ -906,7 +906,7 @@ namespace Artemis.Services
                         result.BillItems.Add(new BillItem
                         {
                             ItemType = ItemType.Text,
-                            Name = $"{String.Concat(Enumerable.Repeat("\u00A0" + Commands.CRLF, settings.AfterRecordsSeparatorSpace - 1))}",
+                            Name = String.Concat(Enumerable.Repeat("\u00A0" + Commands.CRLF, settings.AfterRecordsSeparatorSpace - 1)),
                             FontAtt = new FontAttribute(settings.FontAfterRecordsSeparator),
                         });
                     }
