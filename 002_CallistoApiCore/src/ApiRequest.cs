@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Net;
 using System.Text;
 using Callisto.Api.Data.Request;
@@ -215,7 +216,7 @@ namespace Callisto.Api.Core
       prms["emsg"] = message ?? "";
       // The event type defaults to 8 when none is given; etime is a Unix timestamp from local
       // DateTime.Now unless a time is passed.
-      prms["etype"] = eventTrackType ?? 8;
+      prms["etype"] = eventTrackType ?? (int)TraceEventType.Information;
       prms["etime"] = ApiResponseBase.ToUnixTimestamp(eventTime ?? DateTime.Now);
 
       // edata is only sent when it has non-whitespace content; message is always sent, as "" when
@@ -232,7 +233,7 @@ namespace Callisto.Api.Core
       prms["access_token"] = accessToken;
       prms["emsg"] = message ?? "";
       // Defaults match LogEvent: type 8, local current time, and edata left out when blank.
-      prms["etype"] = eventTrackType ?? 8;
+      prms["etype"] = eventTrackType ?? (int)TraceEventType.Information;
       prms["etime"] = ApiResponseBase.ToUnixTimestamp(eventTime ?? DateTime.Now);
 
       if (!string.IsNullOrWhiteSpace(eventData))
