@@ -57,13 +57,13 @@ internal static class CrashReporter
     {
         try
         {
-            List<KeyValuePair<string, string>> h = SupportLogsSender.BuildBaseHeader(SupportLogsFormat.NewReportCode(), "CRASH");
-            h.Add(new KeyValuePair<string, string>("source", source));
-            h.Add(new KeyValuePair<string, string>("exception-type", ex.GetType().FullName));
-            h.Add(new KeyValuePair<string, string>("exception-message", Truncate(ex.Message, 150)));
-            h.Add(new KeyValuePair<string, string>("active-log-file", GetActiveLogFileName()));
+            List<KeyValuePair<string, string>> header = SupportLogsSender.BuildBaseHeader(SupportLogsFormat.NewReportCode(), "CRASH");
+            header.Add(new KeyValuePair<string, string>("source", source));
+            header.Add(new KeyValuePair<string, string>("exception-type", ex.GetType().FullName));
+            header.Add(new KeyValuePair<string, string>("exception-message", Truncate(ex.Message, 150)));
+            header.Add(new KeyValuePair<string, string>("active-log-file", GetActiveLogFileName()));
 
-            string content = SupportLogsFormat.BuildHeader(h) + ex + Environment.NewLine;
+            string content = SupportLogsFormat.BuildHeader(header) + ex + Environment.NewLine;
 
             string dir = CrashDir;
             string fileName = Path.Combine(dir, $"{CrashPrefix}{DateTime.Now:yyyyMMdd_HHmmss}.log");
@@ -267,14 +267,14 @@ internal static class CrashReporter
 
         for (int i = 0; i < logParts.Count; i++)
         {
-            List<KeyValuePair<string, string>> h = SupportLogsSender.BuildBaseHeader(code, "CRASH");
-            h.Add(new KeyValuePair<string, string>("file", logName));
-            h.Add(new KeyValuePair<string, string>("file-part", $"{i + 1}/{logParts.Count}"));
-            h.Add(new KeyValuePair<string, string>("message", $"{i + 2}/{total}"));
+            List<KeyValuePair<string, string>> partHeader = SupportLogsSender.BuildBaseHeader(code, "CRASH");
+            partHeader.Add(new KeyValuePair<string, string>("file", logName));
+            partHeader.Add(new KeyValuePair<string, string>("file-part", $"{i + 1}/{logParts.Count}"));
+            partHeader.Add(new KeyValuePair<string, string>("message", $"{i + 2}/{total}"));
 
             if (!await SupportLogsSender.SendMessageAsync(
                     SupportLogsFormat.BuildSubject("CRASH", code, i + 2, total, logName, version, device),
-                    SupportLogsFormat.BuildHeader(h) + logParts[i], TraceEventType.Information).ConfigureAwait(false))
+                    SupportLogsFormat.BuildHeader(partHeader) + logParts[i], TraceEventType.Information).ConfigureAwait(false))
                 return false;
         }
         return true;
