@@ -184,7 +184,7 @@ internal static class SupportLogsFormat
 
     private static (int Group, string Stamp, long Sequence) SendKey(string name)
     {
-        if (string.Equals(name, "log_diag.log", StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(name, LogTools.RawLogFileName, StringComparison.OrdinalIgnoreCase))
             return (0, string.Empty, 0);
         Match m = TraceFileName.Match(name);
         if (m.Success)

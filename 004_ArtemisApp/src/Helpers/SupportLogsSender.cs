@@ -99,7 +99,7 @@ internal static class SupportLogsSender
                 .Select(Path.GetFileName)
                 .Where(n => n is not null)
                 .Select(n => n!)
-                .Where(n => string.Equals(n, "log_diag.log", StringComparison.OrdinalIgnoreCase) ||
+                .Where(n => string.Equals(n, LogTools.RawLogFileName, StringComparison.OrdinalIgnoreCase) ||
                             SupportLogsFormat.TryParseLogFileDay(n) == day.Date)
                 .ToList();
 
