@@ -1553,7 +1553,7 @@ internal sealed class BackupDataService : IBackupDataService
                 // key.
                 var value = element.ValueKind switch
                 {
-                    JsonValueKind.String => (object?)element.GetString(),
+                    JsonValueKind.String => element.GetString(),
                     JsonValueKind.True => true,
                     JsonValueKind.False => false,
                     JsonValueKind.Number => element.TryGetInt32(out var n) ? (object?)n : null,
