@@ -45,7 +45,7 @@ internal class NotifyService : INotifyService
             case RunJobTypeEnum.HybridOrdersSync:
                 // pushOnly limits this run to sending; the full variant below omits it.
                 var dataMapHybridSync = new JobDataMap();
-                dataMapHybridSync.Add("pushOnly", true);
+                dataMapHybridSync.Add(HybridOrdersSyncJob.PushOnlyKey, true);
                 dataMapHybridSync.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridSync));
                 break;
@@ -58,7 +58,7 @@ internal class NotifyService : INotifyService
             case RunJobTypeEnum.HybridOrdersPreparesRefresh:
             case RunJobTypeEnum.ArtemisHybridOrdersPreparesRefresh:
                 var dataMapHybridPreparesRefresh = new JobDataMap();
-                dataMapHybridPreparesRefresh.Add("preparesRefresh", true);
+                dataMapHybridPreparesRefresh.Add(HybridOrdersSyncJob.PreparesRefreshKey, true);
                 dataMapHybridPreparesRefresh.Add(JobEventsListener.QuietLogKey, true);
                 WeakReferenceMessenger.Default.Send(new JobRunMessage("HybridOrdersSyncJob", force: true, data: dataMapHybridPreparesRefresh));
                 break;
