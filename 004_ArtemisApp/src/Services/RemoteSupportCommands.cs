@@ -194,8 +194,8 @@ internal static class RemoteSupportCommands
             await scheduler.TriggerJob(BackupCloudDataJob.JobKey,
                 new JobDataMap
                 {
-                    { "forceIncludeLogs", true },
-                    { "remoteRunId", runId }
+                    { BackupCloudDataJob.ForceIncludeLogsKey, true },
+                    { BackupCloudDataJob.RemoteRunIdKey, runId }
                 }).ConfigureAwait(false);
 
             // On timeout the job may keep running; its later result finds no entry in _backupRuns
