@@ -87,7 +87,7 @@ public static class Settings
     public static int LastBackupErrorKind { get => Get(nameof(LastBackupErrorKind), 0); set => Set(nameof(LastBackupErrorKind), value); }
     public static bool LocalGoogleDriveConnected { get => Get(nameof(LocalGoogleDriveConnected), false); set => Set(nameof(LocalGoogleDriveConnected), value); }
     /// <summary>The app's culture, kept under the key its readers use (Settings.CultureInfo).</summary>
-    public static string GlobalCultureInfo { get => Get("CultureInfo", string.Empty); set => Set("CultureInfo", value); }
+    public static string GlobalCultureInfo { get => Get(nameof(CultureInfo), string.Empty); set => Set(nameof(CultureInfo), value); }
     public static bool AutoStart { get => Get(nameof(AutoStart), false); set => Set(nameof(AutoStart), value); }
     public static bool CheckUpdate { get => Get(nameof(CheckUpdate), true); set => Set(nameof(CheckUpdate), value); }
     public static bool IsWebBrowserAvailable { get => Get(nameof(IsWebBrowserAvailable), true); set => Set(nameof(IsWebBrowserAvailable), value); }
