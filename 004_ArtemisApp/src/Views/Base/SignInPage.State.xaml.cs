@@ -19,8 +19,8 @@ public partial class SignInPage : BaseContentPage {
     private void OnPinChanged(object? sender, EventArgs e) => ViewModel.ErrorText = string.Empty;
     private void OnPasswordLoginRequested(object? sender, EventArgs e) => ViewModel.IsPasswordMode = true;
 
-    // Startup codes and device pairing belong to another version of this page: this one takes no
-    // startup code and pairs no device, so the overlay shows them as absent.
+    // This page takes no startup code and pairs no device, so the overlay shows startup codes and
+    // device pairing as absent.
     private bool StartupCodesProcessing => false;
     private StartupCode StartupCodeData => null;
     private sealed record StartupCode(bool DestinationCodeExpired);
