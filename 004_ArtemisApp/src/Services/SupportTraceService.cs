@@ -275,7 +275,7 @@ internal sealed class SupportTraceService : ISupportTraceService, IDisposable
             // Sent files are trace files whose name contains this run's start stamp, plus regular
             // dated log_ files or log_diag.log that were written since the start. Any enumeration
             // error yields an empty list.
-            return SupportLogsFormat.OrderFilesForSend(Directory.EnumerateFiles(dir, "*.log").Select(p => new FileInfo(p)).Where(f => (SupportLogsFormat.IsTraceFile(f.Name) && f.Name.Contains(stamp, StringComparison.Ordinal)) || ((f.Name.StartsWith("log_", StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, "log_diag.log", StringComparison.OrdinalIgnoreCase)) && !SupportLogsFormat.IsTraceFile(f.Name) && f.LastWriteTime >= since && (SupportLogsFormat.TryParseLogFileDay(f.Name) != null || string.Equals(f.Name, "log_diag.log", StringComparison.OrdinalIgnoreCase)))).Select(f => f.Name)).Select(n => Path.Combine(dir, n)).ToList();
+            return SupportLogsFormat.OrderFilesForSend(Directory.EnumerateFiles(dir, "*.log").Select(p => new FileInfo(p)).Where(f => (SupportLogsFormat.IsTraceFile(f.Name) && f.Name.Contains(stamp, StringComparison.Ordinal)) || ((f.Name.StartsWith("log_", StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, LogTools.RawLogFileName, StringComparison.OrdinalIgnoreCase)) && !SupportLogsFormat.IsTraceFile(f.Name) && f.LastWriteTime >= since && (SupportLogsFormat.TryParseLogFileDay(f.Name) != null || string.Equals(f.Name, LogTools.RawLogFileName, StringComparison.OrdinalIgnoreCase)))).Select(f => f.Name)).Select(n => Path.Combine(dir, n)).ToList();
         }
         catch (Exception)
         {
